@@ -1,0 +1,9 @@
+/*
+ * An empty MonoBehaviour with no fields or methods of its own.
+ */
+using UnityEngine;
+
+public class ActorObject : MonoBehaviour
+{
+
+}

@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+using Mcs;
+
+namespace TelnoFen.MagicCraft.Content
+{
+    /// <summary>
+    /// Implicit values follow declaration order.
+    /// </summary>
+    enum ValueType
+    {
+        Int = 0,
+        Float,
+        Stirng
+    }
+}

@@ -1,0 +1,94 @@
+namespace TelnoFen.MagicCraft.GameStates
+{
+    using TelnoFen.Infrastructure;
+    using TelnoFen.Infrastructure.FileSystem;
+    using System;
+    using System.IO;
+
+    using UnityEngine;
+
+    /// <summary>
+    /// Unzips stream to directory
+    /// </summary>
+    public class UnzipTask : ProgressableTask
+    {
+        private FileHolder fileHolder_;
+        private UnityEvent unityEvent_;
+        private ZipUtilProgressable zip_;
+
+        public string Destination
+        {
+            get;
+            private set;
+        }
+
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="directory"> directory inside the unpack destination, it should be without extension and special symbols</param>
+        /// <param name="fileHolder"> must have Completed event which is fired on load complete.
+        /// It is strongly to supply preloaded file
+        /// </param>
+        public UnzipTask(string directory, FileHolder fileHolder)
+        {
+            zip_ = new ZipUtilProgressable();
+            fileHolder_ = fileHolder;
+
+            // Destination is persistentDataPath/<archive file name without extension>/<directory>.
+            // For example, an address ending "maps.zip" with directory "a" becomes
+            // persistentDataPath/maps/a.
+            string filename = Path.GetFileNameWithoutExtension(fileHolder_.fileGetter.Address);
+            string directoryPath = Path.Combine(filename, directory);
+
+            string persistentDataPath = Application.persistentDataPath;
+            Destination = Path.Combine(persistentDataPath, directoryPath);
+        }
+
+        public override void Start()
+        {
+            Log.Info("UnzipTask to directory {0}", Destination);
+
+            var streamSource = fileHolder_.loadedBytes;
+
+
+            // Any existing folder, even a partly extracted one, skips extraction entirely.
+            if (Directory.Exists(Destination))
+            {
+                Complete();
+            }
+            else
+            {
+                SingletonManager.Get(out unityEvent_);
+                // Progress is polled each frame and stops when the archive completes.
+                unityEvent_.Subscribe(UnityEventType.Update, Report);
+
+                TelnoFen.Utils.IOUtils.DeleteDirectory(Destination);
+                Directory.CreateDirectory(Destination);
+
+                zip_.ExtractFile(streamSource, Destination);
+                // The handlers are attached after ExtractFile is called, so they only take effect
+                // if extraction completes asynchronously.
+                zip_.Completed += HandleZipCompleted;
+                zip_.ErrorHappened += HandleError;
+            }
+        }
+
+        private void HandleZipCompleted(object sender, EventArgs e)
+        {
+            unityEvent_.Unsubscribe(UnityEventType.Update, Report);
+            Complete();
+        }
+
+        private void HandleError(object sender, ErrorEventArguments e)
+        {
+            // The Update subscription stays in place on error.
+            CompleteWithError(e.Message, -1);
+        }
+
+        private void Report()
+        {
+            ReportProgress(zip_.Progress);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+/*
+ * A game state whose constructor and Init override are both empty, so it adds no behaviour beyond
+ * what GameState itself provides.
+ */
+using UnityEngine;
+using TelnoFen.Utils;
+using Cute;
+using TelnoFen.MagicCraft.Logic;
+using TelnoFen.MagicCraft.Infrastructure;
+using TelnoFen.MagicCraft.Providers;
+using TelnoFen.MagicCraft.PlayerModel;
+using TelnoFen.Infrastructure;
+
+namespace TelnoFen.MagicCraft.GameStates
+{
+    public class WindowsDebugGameState : GameState
+    {
+
+        public WindowsDebugGameState()
+        {
+            
+        }
+
+        public override void Init()
+        {
+
+        }
+    }
+}
