@@ -70,8 +70,8 @@ public class CraftController : SlotController
 
     void OnResultCraftSlotChanged(object sender, EventArgs e)
     {
-		// No mediator may be active. Without this guard, CheckCraftState would dereference null.
-		if (this.craftManager_.currentMediator == null)
+		// No mediator may be active, or one of another grid. Without this guard, CheckCraftState would dereference null.
+		if (this.craftManager_.currentMediator == null || this.craftManager_.currentMediator.craftSlotsCount != slotsView_.Length)
 		{
 			return;
 		}

@@ -64,6 +64,7 @@ public class HUDWindow : TelnoFen.MagicCraft.GameWindow {
             // isOtherPlayerIsland_ before removing them.
             this.slotManager_.ActiveSlotChanged += OnActiveSlotChanged;
             this.inputManager_.ButtonAlphaReleased += HandleInputManagerButtonPressed;
+            this.inputManager_.MouseScroll += HandleScroll;
         }
         this.menuButton_ = this.prefabsManager_.InstantiateNGUIIn<UIButton>(PrefabNamesNGUI.UIMenuButton, this.nguiManager_.UiRoot.TopLeftContainer.gameObject);
         EventDelegate.Set(this.menuButton_.onClick, HandleMenuClick);
@@ -199,6 +200,7 @@ public class HUDWindow : TelnoFen.MagicCraft.GameWindow {
         if(this.isOtherPlayerIsland_ == false) {
             this.slotManager_.ActiveSlotChanged -= OnActiveSlotChanged;
             this.inputManager_.ButtonAlphaReleased -= HandleInputManagerButtonPressed;
+            this.inputManager_.MouseScroll -= HandleScroll;
             this.bottomPanelSlotsController.Clear();
         }
         this.timeManager_.OnEndTimeReceived -= HandleEndTimeReceived;
@@ -367,6 +369,7 @@ public class RateMeWindow : TelnoFen.MagicCraft.GameWindow {
         // when the external rating runs.
         EventDelegate.Set(rateMeWindowHierarchy.SendExternal, ActionGoToGooglePlay);
         EventDelegate.Set(rateMeWindowHierarchy.ButtonSend.onClick, ActionSendMessage);
+        EventDelegate.Set(rateMeWindowHierarchy.MessageInput.onChange, rateMeWindowHierarchy.ActionUpdateButtonEnable);
         EventDelegate.Set(rateMeWindowHierarchy.ButtonRefuse.onClick, ActionRefuse);
         // Each star passes its zero-based index. EnterRate turns that into the 1 to 5 rating.
         EventDelegate.Set(rateMeWindowHierarchy.Stars[0].onClick, () => { this.EnterRate(0); });

@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using TelnoFen.MagicCraft.Actors;
-using TelnoFen.MagicCraft.Graphics.Visualizer;
-using TelnoFen.MagicCraft.Environment;
 
 using DG.Tweening;
 

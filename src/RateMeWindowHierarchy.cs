@@ -114,7 +114,7 @@ public class RateMeWindowHierarchy : MonoBehaviour
             {
                 // Unscaled time keeps the animation running even when Time.timeScale is 0.
                 float animateTime = Time.unscaledTime - startTranslation_;
-                if (rate < 4)
+                if (rate < 3)
                 {
                     PromptGroup.alpha = Mathf.Lerp(PromptGroup.alpha, 0, ColorCoef);
                     // The star line moves by curve value times the height span. A curve value of

@@ -15,7 +15,6 @@ using TelnoFen.MagicCraft.Managers;
 using TelnoFen.MagicCraft.Content;
 using TelnoFen.MagicCraft.Infrastructure;
 using DG.Tweening;
-using TelnoFen.MagicCraft.GameObjects;
 using System;
 using TelnoFen.MagicCraft.Logic;
 

@@ -9,7 +9,6 @@
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Content;
-using TelnoFen.MagicCraft.GameObjects;
 using TelnoFen.MagicCraft.Infrastructure;
 using TelnoFen.MagicCraft.Managers;
 using TelnoFen.Utils;
@@ -216,12 +215,14 @@ class SelectIslandWindow : GameWindow
     }
 
     /// <summary>
-    /// Stops the countdown timer, detaches both handlers and destroys every pooled button.
+    /// Stops both timers, detaches their handlers and the instances handler, and destroys every pooled button.
     /// </summary>
     public override void Clear()
     {
         timer_.Stop();
         timer_.Completeted -= HandleTimer;
+        updateTimer_.Stop();
+        updateTimer_.Completeted -= HandleUpdateTimer;
         pvpInstancesManager_.PVPInstancesReceived -= OnPVPInstancesReceived;
         ClearInstances();
     }

@@ -4,6 +4,7 @@
  * content before its Init phase starts.
  */
 using TelnoFen.Infrastructure;
+using SingletonManagerCore = TelnoFen.Infrastructure.SingletonManagerCore;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Content;
 using TelnoFen.Infrastructure.FileSystem;

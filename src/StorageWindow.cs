@@ -5,7 +5,6 @@
  */
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
-using TelnoFen.MagicCraft.GameObjects;
 using TelnoFen.MagicCraft.Infrastructure;
 
     public class StorageWindow : GameWindow

@@ -1,5 +1,5 @@
 /*
- * Prepares particle rendering in two steps. OnLogicLoaded gets the file and prefab managers,
+ * Prepares particle rendering in two steps. OnDataLoaded gets the file and prefab managers,
  * creates the ParticleController and queues the texture bundle load. InitParticleSystem must run
  * only after that bundle has loaded. It copies a material from the VoxelMaterialHolder prefab,
  * sets the bundle's "atlas" texture on the copy and gives the copy to the controller.
@@ -25,7 +25,7 @@ namespace TelnoFen.FX
 
 		private Material paticleMaterial_;
 
-		public override void OnLogicLoaded()
+		public override void OnDataLoaded()
 		{
 			SingletonManager.Get<FilesManager>(out filesManager_);
 			SingletonManager.Get<PrefabsManager>(out prefabsManager_);

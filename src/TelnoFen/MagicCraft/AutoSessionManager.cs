@@ -2,13 +2,10 @@ namespace TelnoFen.MagicCraft
 {
     using System;
     using Authorization;
-    using Dialogs;
     using Infrastructure;
     using TelnoFen.Infrastructure;
-    using Logging;
     using Network.Chat;
     using UnityEngine;
-    using DesignPattern;
 
     /// <summary>
     /// Drives the startup session check as a chain of callbacks: internet check, saved-session
@@ -187,14 +184,16 @@ namespace TelnoFen.MagicCraft
         private void EnterStep7_HandlePersCreate(object sender, EventArgs e)
         {
             HttpCommandTask task = (HttpCommandTask)sender;
-            // On failure nothing else is raised, so SessionCheckingCompleted never fires on this
-            // path.
-            if (task.success)
+            // A failed create, or a reply without pers_id, goes on to the login fallback.
+            CharacterData pers = task.success ? this.ReadPres(task, string.Empty) : null;
+            if (pers != null)
             {
-                CharacterData pers = this.ReadPres(task, string.Empty);
-
                 HttpCommandTask persEnterTask = this.PersEnter(pers);
                 persEnterTask.Completed += this.HandlePersEnter;
+            }
+            else
+            {
+                this.CreateSessionFromLogin();
             }
         }
 
@@ -202,7 +201,6 @@ namespace TelnoFen.MagicCraft
         {
             HttpCommandTask task = (HttpCommandTask)sender;
             Log.Info("Pers Enter task: " + task);
-            // A failed character enter also raises no completion event.
             if (task.success)
             {
                 this.hasSession = true;
@@ -215,6 +213,10 @@ namespace TelnoFen.MagicCraft
                 }
 
                 this.SessionCheckingCompleted();
+            }
+            else
+            {
+                this.CreateSessionFromLogin();
             }
         }
 

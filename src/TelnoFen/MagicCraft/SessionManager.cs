@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Interlace.Amf;
 using TelnoFen.MagicCraft.Authorization;
 using TelnoFen.Utils;

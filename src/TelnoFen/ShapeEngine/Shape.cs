@@ -1,7 +1,5 @@
-using TelnoFen.CommonLib;
 using TelnoFen.Infrastructure.FileSystem;
 using TelnoFen.MagicCraft.Content;
-using TelnoFen.MagicCraft.Gameplay;
 using System;
 using UnityEngine;
 

@@ -23,8 +23,8 @@ namespace TelnoFen.VoxelEngine
 
         protected override void Build(BoxData boxData)
         {
-            Mesh mesh;
-            Mesh voxelMesh = boxData.voxelData.Mesh;
+            DLL.Mesh mesh;
+            DLL.Mesh voxelMesh = boxData.voxelData.Mesh;
             if (voxelMesh == null)
             {
                 BuildMesh(boxData);

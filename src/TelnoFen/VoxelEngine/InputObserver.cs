@@ -3,7 +3,6 @@ using TelnoFen.MagicCraft.Actors;
 using TelnoFen.MagicCraft.GameStates;
 using System;
 using TelnoFen.ShapeEngine;
-using TelnoFen.Unified;
 
 namespace TelnoFen.VoxelEngine
 {

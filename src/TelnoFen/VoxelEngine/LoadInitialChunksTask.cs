@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using TelnoFen.Infrastructure;
-using TelnoFen.Infrastructure.Async;
 using TelnoFen.MagicCraft.Actors;
 using System.Timers;
-using TelnoFen.VoxelEngine.Rendering;
 using TelnoFen.VoxelEngine.MapFile;
 using UnityEngine;
 
@@ -52,6 +50,8 @@ namespace TelnoFen.VoxelEngine {
             playerPosition2D_ = new Vector2(playerPosition.x, playerPosition.z);
 
             SingletonManager.Get<UnityEvent>(out unityEvent_);
+            // Building the task list counts as work in progress, so Flush cannot end the load first.
+            inProgress = 1;
             unityEvent_.Subscribe(UnityEventType.Update, Flush);
 
             // The closest-chunk list is built on its own thread; the load cannot go on without it,
@@ -68,7 +68,7 @@ namespace TelnoFen.VoxelEngine {
         }
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e) {
-            Log.Temp("LoadInitialChunksTask states", inProgress, tasks_.Count, voxelManager_.Renderer.renderers.Count);
+            Log.Temp("LoadInitialChunksTask states", inProgress, tasks_?.Count, voxelManager_.Renderer.renderers.Count);
 
             for (int i = 0; i < voxelManager_.Renderer.renderers.Count; i++) {
                 VoxelChunkRenderer renderer = voxelManager_.Renderer.renderers[i];
@@ -198,9 +198,10 @@ namespace TelnoFen.VoxelEngine {
                 if (threadManager_.TryReserve(out loadClosestChunksThread, false)) {
                     threadManager_.Start(loadClosestChunksThread, LoadClosestChunks, false, "LoadClosestChunks " + (++id));
                 } else {
-                    return;
+                    break;
                 }
             }
+            lock (this) inProgress--;
         }
 
         private void HandleSomethingWentWrong(VoxelChunk obj) {

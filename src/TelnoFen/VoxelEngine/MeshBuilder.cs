@@ -293,15 +293,15 @@ namespace TelnoFen.VoxelEngine
 		}
 
 		/// <summary>
-		/// Returns every collected mesh to the pool recorded in its poolSizeIndex, then empties the
-		/// list.
+		/// Returns every collected mesh to the pool recorded in its poolSizeIndex (exact-size meshes
+		/// belong to no pool), then empties the list.
 		/// </summary>
 		public void Release()
 		{
 			for (var i = 0; i < meshes.Count; i++)
 			{
 				var mesh = meshes[i];
-				pool_[mesh.poolSizeIndex].Release(mesh);
+				if (!useExactMesh_) pool_[mesh.poolSizeIndex].Release(mesh);
 			}
 
 			meshes.Clear();

@@ -1,5 +1,4 @@
 using TelnoFen.Infrastructure;
-using TelnoFen.Loader;
 using TelnoFen.VoxelEngine.Logic;
 using TelnoFen.VoxelEngine.Lighting;
 using System;
@@ -14,7 +13,7 @@ namespace TelnoFen.VoxelEngine
     /// player edits in dif, and the views that display it.
     /// </summary>
     [Serializable]
-    public class VoxelChunk : IDisposable, IEquatable<VoxelChunk>
+    public partial class VoxelChunk : IDisposable, IEquatable<VoxelChunk>
     {
         /// <summary>
         /// Voxel maps are shared through this pool; a map is taken in Init and handed back in
@@ -352,10 +351,9 @@ namespace TelnoFen.VoxelEngine
         {
             var wrap = VoxelWrap.Get();
             GetNeighbour(wrap, key, side);
-            if (wrap.parent != this)
+            // wrap.parent is null when the voxel lies on the world border.
+            if (wrap.parent != this && wrap.parent != null)
             {
-                // wrap.parent can be null when the neighbouring chunk is missing; the code then
-                // dereferences null.
                 wrap.parent.neighbourHasDif = true;
                 if (render && wrap.parent.Is(VoxelChunkState.Rendered))
                 {
@@ -720,8 +718,8 @@ namespace TelnoFen.VoxelEngine
                         // wrapped back to the neighbour's local range.
                         VoxelKey nextKey = currentVoxelKey_ + VoxelKey.Directions[boxSide];
 
-                        // This tests the member voxel rather than wrap, and the result is built
-                        // from voxel, not from the neighbour found.
+                        // The neighbour found is kept in voxel, since wrap goes back to its pool.
+                        voxel.set(wrap.parent, wrap.map, wrap.Index3D);
                         if (voxel.parent != this)
                         {
                                 switch (boxSide)

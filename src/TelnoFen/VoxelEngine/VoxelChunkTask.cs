@@ -5,7 +5,6 @@ using System.IO.Compression;
 using Ionic.Zlib;
 
 using TelnoFen.Infrastructure;
-using TelnoFen.Infrastructure.Logging;
 using TelnoFen.VoxelEngine.MapFile;
 using TelnoFen.VoxelEngine.Lighting;
 

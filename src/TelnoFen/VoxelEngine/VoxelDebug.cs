@@ -1,10 +1,7 @@
 using System.Text;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft.Actors;
-using TelnoFen.MagicCraft.GameObjects.Input;
 using TelnoFen.MagicCraft.GameStates;
-using TelnoFen.MagicCraft.GameStates.SinglePlayer;
-using TelnoFen.MagicCraft.Game;
 using TelnoFen.MagicCraft.Targeting;
 using TelnoFen.VoxelEngine.Logic;
 using TelnoFen.VoxelEngine.Lighting;

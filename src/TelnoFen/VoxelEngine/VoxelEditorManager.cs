@@ -107,7 +107,7 @@ namespace TelnoFen.VoxelEngine
         /// </summary>
         public bool HandleClick(VoxelEventArgs Full)
         {
-            if (Input.GetKey(KeyCode.Tab) && Full.Voxel.Value != 0)
+            if (Input.GetKey(KeyCode.Tab) && Full != null && Full.Voxel.Value != 0)
             {
                 voxelSelector_.SetPosition(Full.GlobalKey);
                 voxelSelector_.RegionHolded = false;

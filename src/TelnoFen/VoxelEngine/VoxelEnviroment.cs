@@ -2,9 +2,7 @@ using TelnoFen.FX;
 using TelnoFen.Infrastructure;
 using TelnoFen.Infrastructure.FileSystem;
 using TelnoFen.MagicCraft.Content;
-using TelnoFen.MagicCraft.Localization;
 using TelnoFen.MagicCraft.MeshParser;
-using TelnoFen.MagicCraft.MiscGlobals;
 using TelnoFen.VoxelEngine.MapFile;
 using System;
 using System.Collections.Generic;
@@ -40,13 +38,13 @@ namespace TelnoFen.VoxelEngine
         {
         }
         /// <summary>
-        /// mapMeshFile_ is null whenever the island has no map mesh URL, so only it is checked. The
-        /// other two holders are assumed set by LoadMap and OnDataLoaded.
+        /// A holder is null until LoadMap or OnDataLoaded made it (the VoxelGenerator state loads
+        /// no map), and mapMeshFile_ whenever the island has no map mesh URL.
         /// </summary>
         public override void Dispose()
         {
-            textureBundleFile_.Dispose();
-            mapDataFile_.Dispose();
+            textureBundleFile_?.Dispose();
+            mapDataFile_?.Dispose();
             if (mapMeshFile_ != null)
             {
                 mapMeshFile_.Dispose();
@@ -59,7 +57,7 @@ namespace TelnoFen.VoxelEngine
             SingletonManager.Get<VoxelManager>(out voxelManager_);
             SingletonManager.Get<CameraManager>(out cameraManager_);
             SingletonManager.Get<UnityEvent>(out unityEvent_);
-            SingletonManager.Get<FXManager>(out fxManager_);
+            SingletonManager.TryGet<FXManager>(out fxManager_);
             SingletonManager.Get<VoxelEnviromentRuntime>(out runtime_);
             // Builds the eight horizontal neighbour offsets. y stays 0, so the loop walks a 3x3
             // square in x and z and skips the centre, giving exactly eight keys with no vertical
@@ -290,7 +288,7 @@ namespace TelnoFen.VoxelEngine
                         vd = settings_.dataMap[voxelId];
                         if (vd != null && vd.ModelId == kvp.Key)
                         {
-                            Mesh mesh = new Mesh();
+                            DLL.Mesh mesh = new DLL.Mesh();
                             mesh.SetSize(quadsCount);
                             mesh.vertices = vertices;
                             mesh.normals = normals;

@@ -4,7 +4,7 @@ namespace TelnoFen.VoxelEngine
     /// Concrete queue that pools tasks of type T, so the task objects are reused rather than
     /// allocated for each chunk.
     /// </summary>
-    public class VoxelEnviromentTaskQueue<T> : VoxelEnviromentTaskQueue
+    public partial class VoxelEnviromentTaskQueue<T> : VoxelEnviromentTaskQueue
         where T : VoxelChunkTask, new()
     {
         private ThreadObjectPool<T> pool_;

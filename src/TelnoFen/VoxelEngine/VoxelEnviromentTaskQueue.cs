@@ -11,7 +11,7 @@ namespace TelnoFen.VoxelEngine
     /// them to QueueChunkState on enqueue, runs a pooled task on each and can hand the finished
     /// chunk to nextQueue_.
     /// </summary>
-    public abstract class VoxelEnviromentTaskQueue
+    public abstract partial class VoxelEnviromentTaskQueue
     {
         #region Data
         /// <summary>

@@ -78,6 +78,7 @@ namespace TelnoFen.VoxelEngine {
 
         public VoxelInteraction(Island currentIsland, VoxelManager voxelManager) {
             voxelManager_ = voxelManager;
+            this.currentIsland = currentIsland;
             SingletonManager.Get(out unityEvent_);
             SingletonManager.Get(out cameraManager_);
             SingletonManager.Get(out inputManager_);
@@ -177,7 +178,7 @@ namespace TelnoFen.VoxelEngine {
             VoxelRayCastWrap(inputManager_.Target, out Free, out Busy, out point);
             
             // A weak block breaks on the press itself, before the timed dig is armed below.
-            TryInstantDig(Busy);
+            if (enabled) TryInstantDig(Busy);
 
             // Digging is only armed here. UnityUpdate decides after digStartPause whether it
             // really starts.
@@ -269,7 +270,7 @@ namespace TelnoFen.VoxelEngine {
                                     }
 
                                     Log.Warning("Unable to change voxel - chunk not Rendered! " +
-                                        Free.Voxel.parent.ToString());
+                                        Free.Voxel.parent);
                                 } else {
                                     // args.used is set only when a block was actually placed.
                                     if (voxelManager_.BlockLogic.BuildVoxelLogic(Free, Busy, voxelId, side, cameraManager_.PlayerCamera.transform.position, point)) {
@@ -342,9 +343,12 @@ namespace TelnoFen.VoxelEngine {
             // Converts the global key into a key local to the voxel's chunk. For example, global x
             // = 35 with chunk x = 2 and ChunkSize 16 gives local x = 3.
             VoxelKey voxelKey = GlobalKey - voxel.parent.ChunkKey * voxelManager_.Settings.ChunkSize;
+            foreach (var ar in ContentMap.Artikuls.Values)
+                if (ar.voxel_id != 0 && ar.voxel_id == voxel.Value && ar.building_id != 0 && ar.type_id == 2 && InteractiveVoxelRemoved != null)
+                    InteractiveVoxelRemoved(this, new InteractiveVoxelArgs(GlobalKey.ToPositionId(), ar.building_id, GlobalKey));
             int id = VoxelMath.KeyToIndexHex(voxelKey);
             // With update false the chunk is not rebuilt per voxel. BigPopSelectedVoxel passes
-            // true only for the centre block, so a 5x5x5 pop causes a single rebuild.
+            // true for the centre block and for blocks of other chunks, so each chunk is rebuilt.
             voxel.parent.SetVoxel(id, 0, true, update); // If Update==False - used for big pops only
 
             if (VoxelDestroyed != null && this.restrictSpawn) {
@@ -451,6 +455,7 @@ namespace TelnoFen.VoxelEngine {
             // One pooled wrapper is reused for every cell and returned to the pool after the loop.
             // It must not be stored beyond this call.
             VoxelWrap vox = VoxelWrap.Get();
+            VoxelChunk centre = voxelManager_.GetChunk(source.x >> 4, source.y >> 4, source.z >> 4);
             // xyz is a local copy of st. The inner loops reset z and x from st each pass, so each
             // cell is visited once, y outermost.
             for (VoxelKey xyz = st; xyz.y <= en.y; ++xyz.y)
@@ -458,7 +463,7 @@ namespace TelnoFen.VoxelEngine {
                     for (xyz.x = st.x; xyz.x <= en.x; ++xyz.x) {
                         voxelManager_.GetVoxel(vox, xyz);
                         if (vox != null && vox.Value != 0)
-                            PopSelectedVoxel(xyz, vox, false, xyz.Equals(source) && vox.parent.Interactable);
+                            PopSelectedVoxel(xyz, vox, false, (xyz.Equals(source) || vox.parent != centre) && vox.parent.Interactable);
                     }
             VoxelWrap.Release(vox);
         }

@@ -9,7 +9,6 @@ using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft.Targeting;
 using System;
 using UnityEngine;
-using TelnoFen.Infrastructure.Resources;
 
 namespace TelnoFen.MagicCraft.Actors
 {

@@ -201,7 +201,7 @@ namespace TelnoFen.MagicCraft.Authorization
         void CheckEmailConfirm(object sender, EventArgs e)
         {
             HttpCommandTask task = (HttpCommandTask)sender;
-            task.Completed -= CheckLogin;
+            task.Completed -= CheckEmailConfirm;
             if (task.success)
             {
                 userData_.login = AuthBlockController.GetStringValue(AuthBlockType.LoginField);

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using TelnoFen;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Content;
-using TelnoFen.Amf3;
 
 namespace TelnoFen.MagicCraft.Content
 {

@@ -33,11 +33,11 @@ namespace TelnoFen.MagicCraft.Data
 				return false;
 
 			var count = slotA.count;
-			// Asks to move A's whole stack. NoError moves the accepted count, which may be smaller
+			// Asks to move A's whole stack. Move moves the accepted count, which may be smaller
 			// than asked; Swap exchanges the two slots; any other result changes nothing.
 			var result = SlotLogic.CanMoveSwapSlot(slotA, slotB, slotA.count, out count);
 
-			if (result == MoveSwapError.NoError)
+			if (result == MoveSwapError.Move)
 			{
 				SlotLogic.MoveSlots(slotA, slotB, count);
 				return true;
@@ -65,7 +65,7 @@ namespace TelnoFen.MagicCraft.Data
 			// exchanges slots.
 			var result = SlotLogic.CanMoveSwapSlot(slotA, slotB, count, out acceptedCount);
 
-			if (result == MoveSwapError.NoError)
+			if (result == MoveSwapError.Move)
 			{
 				SlotLogic.MoveSlots(slotA, slotB, acceptedCount);
 				return true;

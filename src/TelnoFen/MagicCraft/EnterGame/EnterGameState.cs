@@ -67,7 +67,7 @@ namespace TelnoFen.MagicCraft.EnterGame
                 ServerConfig.DEPLOY_BASE_URL = args[DEPLOY_URL_ARGUMENT];
                 FilesManager filesManager;
                 if (SingletonManager.TryGet(out filesManager))
-                    filesManager.defaultHosting = ServerConfig.DEPLOY_BASE_URL;
+                    filesManager.defaultHosting = ServerConfig.DEPLOY_URL;
             }
 		}
 

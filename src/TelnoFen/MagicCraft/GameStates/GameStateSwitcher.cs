@@ -12,6 +12,7 @@ namespace TelnoFen.MagicCraft.GameStates
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using TelnoFen.Infrastructure;
+    using SingletonManagerCore = TelnoFen.Infrastructure.SingletonManagerCore;
     using TelnoFen.Infrastructure.FileSystem;
     using TelnoFen.Utils;
     using MagicCraft.Managers;
@@ -176,6 +177,7 @@ namespace TelnoFen.MagicCraft.GameStates
             else
             {
                 ContentManager contentManager_ = SingletonManager.Get<ContentManager>();
+                contentManager_.Loaded -= PerformDataLoaded;
                 contentManager_.Loaded += PerformDataLoaded;
                 contentManager_.Load();
             }
@@ -250,6 +252,7 @@ namespace TelnoFen.MagicCraft.GameStates
                 SingletonManager.TryAddPermanentSingleton<TimeManager>();
                 SingletonManager.TryAddPermanentSingleton<ClientSettings>();
                 SingletonManager.TryAddPermanentSingleton<RateManager>();
+                SingletonManager.TryAddPermanentSingleton<Network.Chat.ChatManager>();
             }
 
             // non permanent
@@ -355,9 +358,9 @@ namespace TelnoFen.MagicCraft.GameStates
             switch (type)
             {
                 case GameStateType.UnityServerIdle:
-                    return new MagicCraft.UnityServerIdleGameState();
+                    return new UnityServerIdleGameState();
                 case GameStateType.UnityServer:
-                    return new MagicCraft.UnityServerGameState();
+                    return new UnityServerGameState();
                 case GameStateType.Enter:
                     return new MagicCraft.EnterGame.EnterGameState();
                 case GameStateType.MainMenu:
@@ -367,19 +370,19 @@ namespace TelnoFen.MagicCraft.GameStates
                 case GameStateType.LimboIsland:
                     return new MagicCraft.LimboIslandGameState();
                 case GameStateType.PrivateIsland:
-                    return new MagicCraft.PrivateIslandGameState();
+                    return new PrivateIslandGameState();
                 case GameStateType.CommonIsland:
                     return new MagicCraft.CommonIslandGameState();
                 case GameStateType.OtherPlayerIsland:
                     return new MagicCraft.OtherPlayerIslandGameState();
                 case GameStateType.VoxelGenerator:
-                    return new MagicCraft.VoxelGeneratorGameState();
+                    return new VoxelGeneratorGameState();
                 case GameStateType.WindowsDebug:
-                    return new MagicCraft.WindowsDebugGameState();
+                    return new WindowsDebugGameState();
                 case GameStateType.LoadSession:
-                    return new MagicCraft.LoadSessionGameState();
+                    return new LoadSessionGameState();
                 case GameStateType.InitSession:
-                    return new MagicCraft.InitSessionGameState();
+                    return new InitSessionGameState();
                 case GameStateType.StopGame:
                     return GetStopGameState();
                 default:

@@ -14,7 +14,7 @@ namespace TelnoFen.MagicCraft.GameStates
     /// </summary>
     public class InitSessionGameState : GameState
     {
-        protected Server server;
+        protected Network.Server.Server server;
         protected PVPInstancesManager pvpInstancesManager;
         private TimeManager timeManager_;
         private LoadingScreenManager loadingScreenManager_;

@@ -2,10 +2,8 @@ namespace TelnoFen.MagicCraft.GameStates
 {
     using Infrastructure;
     using TelnoFen.Infrastructure;
-    using Localisation;
     using System;
     using UnityEngine;
-    using Dialogs;
     using Content;
     using UnityEngine.SceneManagement;
 
@@ -140,7 +138,7 @@ namespace TelnoFen.MagicCraft.GameStates
                 {
                     // A guest cannot log in again with credentials, so the session is kept and an
                     // error is shown instead of going to the menu.
-                    SingletonManager.Get<DialogueManager>().HandleError(ErrorCode.GuestSessionRestore);
+                    SingletonManager.Get<DialogueManager>().HandleError(TelnoFen.Server.Input.ErrorCode.GuestSessionRestore);
                 }
                 else
                 {

@@ -70,6 +70,7 @@ namespace TelnoFen.MagicCraft.GameStates
             isOtherPlayerIsland_ = gameState.type == GameStateType.OtherPlayerIsland;
 
             hudWindow_ = new HUDWindow(isOtherPlayerIsland_);
+            EventDelegate.Set(nguiManager_.UIPopUp.button.onClick, HandlePopupButtonClick);
 
             if (!isOtherPlayerIsland_)
             {
@@ -92,6 +93,7 @@ namespace TelnoFen.MagicCraft.GameStates
                     // Subscribed only on private islands; Clear unsubscribes under the same
                     // condition so the handler sets stay balanced.
                     buildingsManager_.OpenCraftWindow += HandleOpenCraftWindow;
+                    buildingsManager_.OpenStorageWindow += HandleOpenStorageWindow;
                 }
             }
             
@@ -139,6 +141,11 @@ namespace TelnoFen.MagicCraft.GameStates
         private void HandleOpenCraftWindow(object sender, EventArgs e)
         {
             windowsManager_.ToggleWindow(craftWindow_);
+        }
+
+        private void HandleOpenStorageWindow(object sender, EventArgs e)
+        {
+            OpenStorageWindow();
         }
 
         private void HandleMenuClick(object sender, EventArgs e)
@@ -202,7 +209,7 @@ namespace TelnoFen.MagicCraft.GameStates
             {
                 sideMenuManager_.AddLeftButton(Localisations.Get("UI_LeftSideMenu_SaveMap"), KeyCode.M, () =>
                 {
-                    MapFile.VoxelMapFile.SaveCurrentMap();
+                    VoxelEngine.MapFile.VoxelMapFile.SaveCurrentMap();
                 });
 
                 sideMenuManager_.AddLeftButton(Localisations.Get("UI_LeftSideMenu_MaxDistance"), KeyCode.L, ToggleMaxDistance);
@@ -310,6 +317,7 @@ namespace TelnoFen.MagicCraft.GameStates
                 if (isPrivateIsland_)
                 {
                     buildingsManager_.OpenCraftWindow -= HandleOpenCraftWindow;
+                    buildingsManager_.OpenStorageWindow -= HandleOpenStorageWindow;
                     craftWindow_.OnRecipeLibraryClicked -= HandleRecipeLibraryClick;
 
                     craftWindow_.Clear();

@@ -78,7 +78,7 @@ namespace TelnoFen.MagicCraft.GameStates
                                 var index = Int32.Parse(voxelAmf.Key);
                                 // Block ids arrive as int and are narrowed to ushort. The
                                 // id-to-rotation map is left as it is.
-                                chunk.SetVoxel(index, (ushort)(int)voxelAmf.Value, raiseEvents: true, updateIdToRotations: false, rotation: null);
+                                chunk.SetVoxel(index, (ushort)(int)voxelAmf.Value, saveToDif: true, update: false, rotation: null);
                             }
                         }
 
@@ -90,7 +90,7 @@ namespace TelnoFen.MagicCraft.GameStates
                                 var index = Int32.Parse(_voxel.Key);
                                 // A null block id updates only the rotation. Rotations are applied
                                 // after the block ids so they land on the new blocks.
-                                chunk.SetVoxel(index, null, raiseEvents: true, updateIdToRotations: false, rotation: (byte)(int)_voxel.Value);
+                                chunk.SetVoxel(index, null, saveToDif: true, update: false, rotation: (byte)(int)_voxel.Value);
                             }
                         }
                     }

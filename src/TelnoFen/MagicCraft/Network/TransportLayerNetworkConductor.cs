@@ -1,3 +1,4 @@
+using TelnoFen.Infrastructure;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -30,6 +31,8 @@ namespace TelnoFen.MagicCraft.Network
         // Server
         public void CreateServer()
         {
+            buffer = new byte[bufferLength];
+            SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
             ConnectionConfig config = GetConfig();
             channelId_ = config.AddChannel(QosType.Unreliable);
 
@@ -42,8 +45,9 @@ namespace TelnoFen.MagicCraft.Network
         // Client
         public void ConnectToServer(int hostId, int channelId)
         {
-            // The buffer is allocated here, so Update can only read after ConnectToServer has run.
+            // The buffer is allocated here (and in CreateServer), as Update reads once a role is taken.
             buffer = new byte[bufferLength];
+            SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
             hostId_ = hostId;
             channelId_ = channelId;
 

@@ -201,6 +201,7 @@ namespace TelnoFen.MagicCraft.Sound
 
         public override void Init()
         {
+            SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
             if (INACTIVE) return;
 
             if (ContentMap.Sounds == null)

@@ -245,7 +245,7 @@ namespace TelnoFen.Network.Client
             for (int i = 0; i < e.loot.Length; i++)
             {
                 PlayerLootItem loot = e.loot[i];
-                slotManager_.loot.Add(new LootItem(loot.artikulId, loot.position, loot.count));
+                slotManager_.loot.Add(new LootItem(loot.artikulId, loot.position, loot.lootId) { count = loot.count });
             }
 
             voxelSandbox.VoxelInteraction.LootManager.SpawnInitialLootItems();

@@ -58,7 +58,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
         public ChatView chatView;
 
-        public static bool Enabled = false;
+        public static bool Enabled = true;
 
         public bool Ready
         {
@@ -67,6 +67,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
         }
 
         Dictionary<string, Channel> Channels;
+        string currentChannel_ = "general";
         int seq;
         string ChatURL;
         WebSocket webSocket;
@@ -92,6 +93,8 @@ namespace TelnoFen.MagicCraft.Network.Chat
         /// </summary>
         public override void OnDataLoaded()
         {
+            // Kept for the session: its view outlives every later state.
+            if (chatView != null) return;
             chatView = new ChatView();
             chatView.sendMessage += SendMessage;
             chatView.switchChannel += SwitchChannel;
@@ -269,16 +272,25 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
 
         /// <summary>
-        /// Always posts to the general channel with the Russian language tag.
+        /// Posts to the channel shown, with the Russian language tag.
         /// </summary>
         public void SendMessage(string message)
         {
-            var channel = GetFirstChannel();
+            var channel = GetChannel(currentChannel_);
             Send(NewMessage(channel.id, "ru", 0, message));
         }
 
+        /// <summary>
+        /// Shows the next channel the chat knows, in the order they came, after the last the first.
+        /// </summary>
         public void SwitchChannel()
         {
+            GetFirstChannel();
+            var ids = new List<string>(Channels.Keys);
+            currentChannel_ = ids[(ids.IndexOf(currentChannel_) + 1) % ids.Count];
+            var channel = GetChannel(currentChannel_);
+            chatView.charHierarchy.ChannelLabel.text = channel.name;
+            UpdateChat(channel);
         }
 
         /// <summary>
@@ -328,7 +340,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
         }
         public StringDic Abuse(string channel, string authorId, string text)
         {
-            var dict = GetMessageBase(ChatServerCommands.NEW_MESSAGE);
+            var dict = GetMessageBase(ChatServerCommands.ABUSE);
             dict[ChatServerKeys.CHANNEL_ID] = channel;
             dict[ChatServerKeys.AUTHOR_ID] = authorId;
             dict[ChatServerKeys.TEXT] = text;
@@ -356,7 +368,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
         }
         /// <summary>
         /// Channels are merged by id; messages are appended without removing duplicates, and the
-        /// view always shows the general channel.
+        /// view shows the channel chosen (general at first).
         /// </summary>
         public void RecieveChatData(AmfObject amfObj)
         {
@@ -384,7 +396,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
                 }
             }
             chatView.DeferredIncrement(newMsg);
-            var defaultChannel = GetFirstChannel();
+            var defaultChannel = GetChannel(currentChannel_);
             UpdateChat(defaultChannel);
         }
     }

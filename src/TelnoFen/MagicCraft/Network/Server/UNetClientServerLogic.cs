@@ -1,7 +1,6 @@
 using TelnoFen.Data;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft.Data;
-using TelnoFen.MagicCraft.Gameplay;
 using TelnoFen.MagicCraft.Infrastructure;
 using TelnoFen.MagicCraft.Models;
 using TelnoFen.MagicCraft.Network.Client;
