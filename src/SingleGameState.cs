@@ -18,6 +18,7 @@ public class SingleGameState
         SingletonManager.Dispose();
         SingletonManager.Init("current");
         SingletonManager.Add<UnityEventRuntimeConductor>(false);
+        SingletonManager.Add<UnityEvent>(SingletonManager.Get<UnityEventRuntimeConductor>(), false);
         SingletonManager.Add<QueueManager>(false);
         SingletonManager.Add<FilesManager>(false);
         SingletonManager.Add<ContentManager>(false);

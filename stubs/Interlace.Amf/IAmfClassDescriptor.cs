@@ -1,3 +1,4 @@
+// A file of the vendored Interlace AMF library, kept as the game had it; the rest of this folder stands in for the library.
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Interlace.Amf;
-using TelnoFen;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Content;
 using TelnoFen.MagicCraft.Data;

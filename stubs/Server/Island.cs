@@ -40,6 +40,9 @@ namespace BackendStandIn
     {
         public readonly Dictionary<string, IslandVoxels> Islands = new Dictionary<string, IslandVoxels>();
 
+        /// <summary>Characters (pers ids) the sync marks as admins (main flags bit 0).</summary>
+        public readonly HashSet<string> Admins = new HashSet<string>();
+
         public IslandVoxels IslandOf(Character character)
         {
             if (!Islands.TryGetValue(character.persId, out var island))
@@ -58,7 +61,7 @@ namespace BackendStandIn
     /// block's loot lies there). A change the island does not allow is REJECTED with the text
     /// "... voxel X Y Z".
     /// </summary>
-    public static class Island
+    public static class IslandCommands
     {
         [Command("sync")]
         static void Sync(Command c)
@@ -66,7 +69,7 @@ namespace BackendStandIn
             Character character = c.State.CharacterOf(c);
             var player = new AmfObject();
             c.State.WriteInventory(character, player);
-            player.Properties["main"] = Inventory.Rows(new[] { Inventory.Row(("flags", 0)) });
+            player.Properties["main"] = Inventory.Rows(new[] { Inventory.Row(("flags", c.State.Admins.Contains(character.persId) ? 1 : 0)) });
             c["player"] = player;
             c["common"] = Inventory.Row(("server_time", ServerState.Now));
         }

@@ -12,8 +12,9 @@ namespace BackendStandIn
 {
     /// <summary>
     /// Every island map is the same floating island: x and z in 32..95, bedrock at y 60, stone at
-    /// 61-62, dirt at 63 and grass on top at 64, with a log post at (70, 65..67, 70) and a flower
-    /// at (60, 65, 60); the player stands on it at the client settings' spawn (64, 65, 64). Art is
+    /// 61-62, dirt at 63 and grass on top at 64, with a log post at (70, 65..67, 70), a bedrock
+    /// block at (64, 65, 67) and a flower at (60, 65, 60); the player stands on it at the client
+    /// settings' spawn (64, 65, 64). Art is
     /// blank: the voxel atlas bundle (an "atlas" PNG and its "meta" cell list, one 1/16 cell per
     /// texture id), and each object model a bundle whose object has a box collider.
     /// </summary>
@@ -29,6 +30,8 @@ namespace BackendStandIn
                 return 4;
             if (x == 60 && z == 60 && y == Ground + 1)
                 return 11;
+            if (x == 64 && z == 67 && y == Ground + 1)
+                return 10;
             if (x < Min || x > Max || z < Min || z > Max || y < Ground - 4 || y > Ground)
                 return 0;
             return y == Ground ? (ushort)2 : y == Ground - 1 ? (ushort)1 : y == Ground - 4 ? (ushort)10 : (ushort)3;

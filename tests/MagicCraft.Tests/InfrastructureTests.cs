@@ -87,6 +87,23 @@ public class InfrastructureTests
     }
 
     [Fact]
+    public void SingleGameState_RegistersItsServices_AndRunsTheirInit()
+    {
+        Boot();
+        SingleGameState.Init();
+
+        var queue = SingletonManager.Get<QueueManager>();
+        Assert.Same(SingletonManager.Get<UnityEventRuntimeConductor>(), SingletonManager.Get<UnityEvent>());
+        Assert.True(SingletonManager.Contains<TelnoFen.Infrastructure.FileSystem.FilesManager>());
+        Assert.True(SingletonManager.Contains<TelnoFen.MagicCraft.Content.ContentManager>());
+        bool ran = false;
+        queue.AddTask(() => ran = true, queue.AddUnityThreadQueue());
+        Host.Frame();
+        Assert.True(ran);
+        SingletonManager.Dispose();
+    }
+
+    [Fact]
     public void UnityEvent_RaisesOnSnapshot_IgnoresDuplicates_ReportsResize()
     {
         Boot();

@@ -41,11 +41,6 @@ namespace TelnoFen.FX
             SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
         }
 
-        public int AliveCount
-        {
-            get { return alive_.Count; }
-        }
-
         public void SetMaterial(Material material)
         {
             material_ = material;

@@ -4,11 +4,8 @@
  */
 using UnityEngine;
 using TelnoFen.Utils;
-using Cute;
 using TelnoFen.MagicCraft.Logic;
 using TelnoFen.MagicCraft.Infrastructure;
-using TelnoFen.MagicCraft.Providers;
-using TelnoFen.MagicCraft.PlayerModel;
 using TelnoFen.Infrastructure;
 
 namespace TelnoFen.MagicCraft.GameStates

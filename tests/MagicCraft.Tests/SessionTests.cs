@@ -1,0 +1,381 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BackendStandIn;
+using MagicCraft.GameStates;
+using TelnoFen;
+using TelnoFen.Infrastructure;
+using TelnoFen.MagicCraft;
+using TelnoFen.MagicCraft.Content;
+using TelnoFen.MagicCraft.GameStates;
+using UnityEngine;
+using Xunit;
+using static TestFrames;
+
+/// <summary>
+/// From LoadSession to InitSession: the game started by its Executer, played through its windows,
+/// against the backend stand-in on a free port.
+/// </summary>
+public class SessionTests : IDisposable
+{
+    readonly Backend backend_ = Backend.Start(0, Backend.DefaultDataFolder);
+    readonly string run_ = Path.Combine(Path.GetTempPath(), "session-tests", Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        SingletonManager.InitiatePhase(TelnoFen.Infrastructure.SingletonManagerCore.SingletonPhase.ThreadStop);
+        Pump(() => !SingletonManager.TryGet(out ThreadManager threads) || !threads.InProgress, 5000);
+        SingletonManager.Dispose();
+        backend_.Stop();
+        NotObsolete();
+    }
+
+    /// <summary>As at a new start: the content check, which only ever sets it, has not run yet.</summary>
+    static void NotObsolete() => typeof(ContentManager).GetProperty(nameof(ContentManager.Obsolete)).SetValue(null, false);
+
+    void Launch(PersistanceUserData saved = null)
+    {
+        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
+        Host.Language = SystemLanguage.English;
+        ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
+        SingletonManager.Dispose();
+        NotObsolete();
+        if (saved != null)
+        {
+            RuntimePersistanceManager.Init();
+            PersistanceManager.Save(saved);
+        }
+        new GameObject("Executer").AddComponent<Executer>();
+    }
+
+    static GameState State => SingletonManager.TryGet(out GameState state) ? state : null;
+
+    static void Reach(GameStateType type) => Assert.True(Pump(() => State?.type == type), "state " + type + " not reached, in " + State?.type + string.Join("\n", Host.Errors));
+
+    int Requests(string command)
+    {
+        lock (backend_.State.Requests)
+            return backend_.State.Requests.Count(r => r.StartsWith("POST ") && r.EndsWith(" " + command));
+    }
+
+    User AddUser(string email, bool guest = false) => backend_.State.AddUser(email, "secret1", guest);
+
+    static PersistanceUserData Saved(User user, string sid, string realmId, string persId) => new PersistanceUserData
+    {
+        login = user.email, password = user.passwd, userId = user.userId.ToString(), sesstionId = sid,
+        realmId = realmId, persId = persId, remember = true, guestUser = user.guest,
+    };
+
+    static PersistanceUserData SavedNow()
+    {
+        PersistanceManager.Get(out PersistanceUserData saved);
+        return saved;
+    }
+
+    static T[] All<T>() where T : Component => Host.Roots.SelectMany(root => root.GetComponentsInChildren<T>()).ToArray();
+
+    static void Click(string text)
+    {
+        UIButton button = null;
+        Assert.True(Pump(() => (button = All<UIButton>().FirstOrDefault(b => b.GetComponentInChildren<UILabel>().text == text)) != null), "no button " + text);
+        button.SendMessage("OnClick");
+    }
+
+    static void Type(string input, string text) => All<UIInput>().First(i => i.name == input).value = text;
+
+    /// <summary>The open dialog showing the text of this key (texts come with the content).</summary>
+    static UIDialogWindowHierarchy Dialog(string key)
+    {
+        UIDialogWindowHierarchy dialog = null;
+        Assert.True(Pump(() => (dialog = All<UIDialogWindowHierarchy>().FirstOrDefault(d => d.message.text == Localisations.Get(key))) != null), "no dialog " + key);
+        return dialog;
+    }
+
+    static void Ok(string key, string button = "ok")
+    {
+        UIDialogWindowHierarchy dialog = Dialog(key);
+        Assert.Contains(dialog.okButtonMessage.text, new[] { button, Localisations.Get(button) });
+        dialog.okButton.SendMessage("OnClick");
+    }
+
+    [Fact]
+    public void SavedSession_RestoredWithPingServersServerEnterPersEnter_InitSession()
+    {
+        User user = AddUser("hero@mail.com");
+        Session session = backend_.State.OpenSession(user);
+        Character hero = backend_.State.AddCharacter(user, backend_.State.Realms[0], "Hero");
+        Launch(Saved(user, session.sid, "1", hero.persId));
+
+        Reach(GameStateType.InitSession);
+        Assert.Equal(new[] { 1, 1, 1, 1, 0, 0 }, new[] { Requests("ping"), Requests("servers"), Requests("server_enter"), Requests("pers_enter"), Requests("login"), Requests("pers_create") });
+        Assert.Same(hero, session.character);
+        var sessionManager = SingletonManager.Get<SessionManager>();
+        Assert.Equal(backend_.Url + "realm/1", sessionManager.luaServer);
+        Assert.Equal(hero.persId, sessionManager.Data["pers_id"]);
+    }
+
+    [Fact]
+    public void ExpiredSession_StoredLoginOnce_MissingCharacterCreated_InitSession()
+    {
+        User user = AddUser("hero@mail.com");
+        Launch(Saved(user, "expired", "1", "gone"));
+
+        Reach(GameStateType.InitSession);
+        Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { Requests("ping"), Requests("login"), Requests("pers_create"), Requests("pers_enter") });
+        Session session = backend_.State.Sessions.Values.Single();
+        Assert.Equal(session.sid, SavedNow().sesstionId);
+        Assert.Equal(string.Empty, session.character.name);
+        Assert.Equal(session.character.persId, SavedNow().persId);
+    }
+
+    [Fact]
+    public void SavedRealmGone_LoginFallbackTakenOnce_MainMenuWithSessionCleared()
+    {
+        User user = AddUser("hero@mail.com");
+        Launch(Saved(user, backend_.State.OpenSession(user).sid, "9", "p1"));
+
+        Reach(GameStateType.MainMenu);
+        Assert.Equal(new[] { 1, 2, 0 }, new[] { Requests("login"), Requests("servers"), Requests("server_enter") });
+        Assert.Empty(SingletonManager.Get<SessionManager>().Data);
+    }
+
+    [Fact]
+    public void SavedCharacterOnAnotherRealm_RefusedPersEnter_EndsInMainMenu()
+    {
+        User user = AddUser("hero@mail.com");
+        Character nomad = backend_.State.AddCharacter(user, backend_.State.Realms[1], "Nomad");
+        Launch(Saved(user, backend_.State.OpenSession(user).sid, "1", nomad.persId));
+
+        Reach(GameStateType.MainMenu);
+        Assert.Equal(new[] { 2, 1 }, new[] { Requests("pers_enter"), Requests("login") });
+    }
+
+    [Fact]
+    public void GuestWithoutSession_GuestSessionRestoreDialog_RestartReloads()
+    {
+        Launch(new PersistanceUserData { guestUser = true });
+
+        Reach(GameStateType.LoadSession);
+        GameState first = State;
+        Ok("Error_GuestSessionRestore", "UI_RestartButton");
+        Assert.True(Pump(() => State != first && State?.type == GameStateType.LoadSession));
+    }
+
+    [Fact]
+    public void NoInternet_MessageThenOkRunsTheRestoreAgain()
+    {
+        Launch();
+        Host.Reachability = NetworkReachability.NotReachable;
+
+        Dialog("Error_No_Internet_Connection");
+        Assert.Equal(GameStateType.LoadSession, State.type);
+        Host.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Ok("Error_No_Internet_Connection");
+        Reach(GameStateType.MainMenu);
+    }
+
+    [Fact]
+    public void NoSession_MainMenu_PlayAsGuest_RealmChosen_BlankCharacter_InitSession()
+    {
+        Launch();
+        Reach(GameStateType.MainMenu);
+        Assert.Equal(0, Requests("ping") + Requests("login"));
+
+        Click(Localisations.Get("UI_MainMenu_Play"));
+        Click("Emerald");
+        Reach(GameStateType.InitSession);
+        User guest = backend_.State.Users.Values.Single();
+        Character character = backend_.State.Characters.Values.Single();
+        Assert.True(guest.guest);
+        Assert.Equal(new[] { "1", string.Empty, guest.userId.ToString() }, new[] { character.realmId, character.name, SavedNow().userId });
+        PersistanceUserData saved = SavedNow();
+        Assert.True(saved.guestUser && saved.guestPers && saved.remember);
+        Assert.Equal(guest.email, saved.login);
+        Assert.Equal(0, Requests("set_skin"));
+    }
+
+    [Fact]
+    public void Login_EmptyFieldsTold_Remembered_CharacterChosen_InitSession()
+    {
+        User user = AddUser("hero@mail.com");
+        Character hero = backend_.State.AddCharacter(user, backend_.State.Realms[1], "Hero");
+        Launch();
+        Reach(GameStateType.MainMenu);
+        Click(Localisations.Get("UI_MainMenu_Auth"));
+
+        Click(Localisations.Enter);
+        Ok(nameof(Localisations.UI_Auth_TypeYourEmail));
+        Type("LoginField", user.email);
+        Click(Localisations.Enter);
+        Ok(nameof(Localisations.UI_Auth_TypeYourPassword));
+        Assert.Equal(0, Requests("login"));
+
+        Type("PasswordField", "secret1");
+        All<UIToggle>().First(t => t.name == "RemeberToggle").value = true;
+        Click(Localisations.Enter);
+        Click("Amber");
+        Click("Hero");
+        Reach(GameStateType.InitSession);
+        PersistanceUserData saved = SavedNow();
+        Assert.True(saved.remember);
+        Assert.Equal(new[] { user.email, "secret1", "2", hero.persId, backend_.State.Sessions.Values.Single().sid },
+            new[] { saved.login, saved.password, saved.realmId, saved.persId, saved.sesstionId });
+    }
+
+    [Fact]
+    public void Login_WrongPassword_ServerErrorShownWithRestart()
+    {
+        User user = AddUser("hero@mail.com");
+        Launch();
+        Reach(GameStateType.MainMenu);
+        Click(Localisations.Get("UI_MainMenu_Auth"));
+        Type("LoginField", user.email);
+        Type("PasswordField", "wrong");
+        Click(Localisations.Enter);
+
+        Ok("Wrong e-mail or password", "UI_RestartButton");
+        Reach(GameStateType.MainMenu);
+        Assert.Equal(0, Requests("servers"));
+    }
+
+    [Fact]
+    public void NewUserCreatesCharacter_SkinAndNameLengthTold_NamedWithSkin_InitSession()
+    {
+        User user = AddUser("hero@mail.com");
+        Launch();
+        Reach(GameStateType.MainMenu);
+        Click(Localisations.Get("UI_MainMenu_Auth"));
+        Type("LoginField", user.email);
+        Type("PasswordField", "secret1");
+        Click(Localisations.Enter);
+        Click("Emerald");
+        CreateCharacterWindowHierarchy window = null;
+        Assert.True(Pump(() => (window = All<CreateCharacterWindowHierarchy>().FirstOrDefault()) != null));
+
+        Type("input", "Alice");
+        window.submit.SendMessage("OnClick");
+        Ok("Error_SkinNotSelected");
+        Assert.Equal(2, All<UIToggle>().Count(t => t.transform.parent == window.skinCell.transform.parent));
+        All<UIToggle>().First(t => t.name == "Miner").value = true;
+        Type("input", "Al");
+        window.submit.SendMessage("OnClick");
+        Ok("Error_ERR_INPUT_NAME_LENGTH");
+        Type("input", "Alice");
+        window.submit.SendMessage("OnClick");
+
+        Reach(GameStateType.InitSession);
+        Character alice = backend_.State.Characters.Values.Single();
+        Assert.Equal(new object[] { "Alice", 2, "1" }, new object[] { alice.name, alice.skinId, alice.realmId });
+        Assert.Same(alice, backend_.State.Sessions.Values.Single().character);
+    }
+
+    [Fact]
+    public void ObsoleteClientGuest_RegistersEmail_TakenEmailTold_GuestBecomesAccount()
+    {
+        User guest = AddUser("guest1@guest.local", true);
+        AddUser("taken@mail.com");
+        backend_.State.Builds.ForEach(build => build.build = "99.0.0");
+        Launch(Saved(guest, backend_.State.OpenSession(guest).sid, string.Empty, string.Empty));
+
+        Ok("UI_Register_Warning");
+        Dialog("Obsolete_Version_Standalone");
+        Type("LoginField", "taken@mail.com");
+        Type("NewPasswordField", "secret2");
+        Click(Localisations.UI_Auth_Register);
+        Ok("Error_ERR_INPUT_EMAIL_UNIQUE");
+        Type("LoginField", "me@mail.com");
+        Click(Localisations.UI_Auth_Register);
+
+        Assert.True(Pump(() => !guest.guest && !SavedNow().guestUser));
+        Assert.Equal(new[] { "me@mail.com", "secret2" }, new[] { guest.email, guest.passwd });
+        Assert.True(SavedNow().remember);
+        Assert.Equal("me@mail.com", SavedNow().login);
+        Assert.Equal(2, Requests("email_confirm"));
+    }
+
+    [Fact]
+    public void LogoutFromTheMenu_ForgetsTheLogin_NextStartDoesNotLogIn()
+    {
+        User user = AddUser("hero@mail.com");
+        Launch(Saved(user, string.Empty, string.Empty, string.Empty));
+        Reach(GameStateType.MainMenu);
+        Assert.Equal(1, Requests("login"));
+
+        Click(Localisations.Get("UI_MainMenu_Settings"));
+        Click(Localisations.Get("UI_InGameMenu_Logout"));
+        Ok(nameof(Localisations.UI_Auth_LogoutConfirm), "yes");
+        GameState menu = State;
+        Assert.True(Pump(() => State != menu && State?.type == GameStateType.MainMenu));
+        Assert.Equal(1, Requests("login"));
+        Assert.False(SavedNow().remember);
+        Assert.Equal(string.Empty, SavedNow().login);
+    }
+
+    [Fact]
+    public void ResumeOnTheIsland_PingRefused_RestartsAtEnter()
+    {
+        User user = AddUser("hero@mail.com");
+        Session session = backend_.State.OpenSession(user);
+        Character hero = backend_.State.AddCharacter(user, backend_.State.Realms[0], "Hero");
+        Launch(Saved(user, session.sid, "1", hero.persId));
+        Reach(GameStateType.PrivateIsland);
+        LoadingScreenManager loading = SingletonManager.Get<LoadingScreenManager>();
+        Assert.True(Pump(() => !loading.SplashScreen.gameObject.activeSelf, 30000), "island not shown");
+        GameState island = State;
+
+        Host.Pause(true);
+        Host.Pause(false);
+        Assert.True(Pump(() => Requests("ping") == 2));
+        Host.Frames(10);
+        Assert.Same(island, State);
+        lock (backend_.State)
+            backend_.State.Sessions.Clear();
+        Host.Pause(true);
+        Host.Pause(false);
+        Assert.True(Pump(() => State != island && State?.type == GameStateType.LoadSession));
+    }
+
+    [Fact]
+    public void LoadingScreens_IndicatorDotsCycle_TutorialPagesThenSkip()
+    {
+        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
+        SingletonManager.Dispose();
+        SingletonManager.Init("test");
+        var conductor = new UnityEventRuntimeConductor();
+        SingletonManager.Add(conductor, false);
+        SingletonManager.Add<UnityEvent>(conductor, false);
+        SingletonManager.Add<NGUIManager>(false);
+        SingletonManager.Add<PrefabsManager>(false);
+        SingletonManager.Add<CursorManager>(false);
+        var loading = SingletonManager.Add<LoadingScreenManager>(true);
+        SingletonManager.InitiatePhase(TelnoFen.Infrastructure.SingletonManagerCore.SingletonPhase.Init);
+
+        loading.ShowSplashScreen(true, "Wait");
+        var texts = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < 100; i++)
+        {
+            Host.Frame();
+            string text = loading.SplashScreen.loadingLabel.text;
+            if (text.Length > 0 && texts.LastOrDefault() != text)
+                texts.Add(text);
+        }
+        string loadingText = Localisations.Get("UI_Loading");
+        Assert.Equal(new[] { loadingText + ".", loadingText + "..", loadingText, loadingText + "." }, texts.Take(4).ToArray());
+        Assert.Equal("Wait", loading.SplashScreen.description.text);
+
+        loading.ShowTutorialScreen();
+        TutorialScreenHierarchy tutorial = loading.TutorialScreen;
+        Assert.True(SingletonManager.Get<CursorManager>().Visible);
+        Assert.Equal(Localisations.Get("tutor_text_1"), tutorial.description.text);
+        tutorial.nextButton.SendMessage("OnClick");
+        Assert.Equal(Localisations.Get("tutor_text_2"), tutorial.description.text);
+        Assert.Same(tutorial.tutorialImages[1], tutorial.texture.mainTexture);
+        tutorial.playButton.SendMessage("OnClick");
+        Assert.False(tutorial.gameObject.activeSelf);
+        Assert.False(SingletonManager.Get<CursorManager>().Visible);
+        loading.CanHideLoadingScreen();
+        Assert.False(loading.SplashScreen.gameObject.activeSelf);
+    }
+}
