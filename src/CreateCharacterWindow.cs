@@ -4,6 +4,7 @@ using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Authorization;
 using TelnoFen.MagicCraft.Content;
+using TelnoFen.MagicCraft.Network.Chat;
 
 /// <summary>
 /// Creates a character on the entered realm and enters it, or names the current one. With a blank
@@ -143,6 +144,10 @@ public class CreateCharacterWindow : AuthGameWindow
 
     private void Finish()
     {
+        if (!string.IsNullOrEmpty(name_))
+        {
+            ChatManager.TryConnect();
+        }
         if (Visible)
         {
             SingletonManager.Get<WindowsManager>().ToggleWindow(this);

@@ -2,6 +2,7 @@ using System;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Authorization;
+using TelnoFen.MagicCraft.Network.Chat;
 
 /// <summary>
 /// Shows the player's characters on the entered realm and a button for a new one; a click enters
@@ -73,6 +74,10 @@ public class SelectCharacterWindow : AuthGameWindow
         task.Completed -= HandlePersEnter;
         if (task.success)
         {
+            if (!string.IsNullOrEmpty(sessionManager.character.name))
+            {
+                ChatManager.TryConnect();
+            }
             Close();
             ReportCompleted();
         }

@@ -197,7 +197,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void Login_EmptyFieldsTold_Remembered_CharacterChosen_InitSession()
+    public void Login_EmptyFieldsTold_Remembered_CharacterChosen_InitSession_ChatConnected()
     {
         User user = AddUser("hero@mail.com");
         Character hero = backend_.State.AddCharacter(user, backend_.State.Realms[1], "Hero");
@@ -222,6 +222,7 @@ public class SessionTests : IDisposable
         Assert.True(saved.remember);
         Assert.Equal(new[] { user.email, "secret1", "2", hero.persId, backend_.State.Sessions.Values.Single().sid },
             new[] { saved.login, saved.password, saved.realmId, saved.persId, saved.sesstionId });
+        Assert.True(Pump(() => backend_.State.ChatListeners.Count == 1), "the named character's chat is not connected");
     }
 
     [Fact]
