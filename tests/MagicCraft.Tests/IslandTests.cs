@@ -316,6 +316,7 @@ public class IslandTests : IDisposable
     [Fact]
     public void OfflineSandbox_CreativeWithoutServer_BlocksBuiltAndRemovedFreely()
     {
+        ContentMap.ClientSettings = null; // as in a new process: the backend in this one has filled the content
         Play(GameStateType.OfflineSandbox, null, "-gamestate", "OfflineSandbox");
         VoxelInteraction interaction = Get<VoxelSandbox>().VoxelInteraction;
         Assert.True(interaction.creativeMode);
@@ -329,6 +330,7 @@ public class IslandTests : IDisposable
         Assert.Equal(0, Voxel(new VoxelKey(66, 64, 66)).Value);
         Assert.Equal(1, Voxel(new VoxelKey(67, 63, 64)).Value);
         Assert.DoesNotContain(backend_.State.Requests, r => r.StartsWith("POST"));
+        Assert.Empty(Host.Errors);
     }
 
     /// <summary>

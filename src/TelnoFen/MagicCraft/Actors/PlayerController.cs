@@ -39,7 +39,7 @@ namespace TelnoFen.MagicCraft.Actors
         }
 
         /// <summary>
-        /// Puts the player's camera at eye height and starts using the world.
+        /// Carries the player's camera and starts using the world.
         /// </summary>
         public void Init(Camera camera)
         {
@@ -47,7 +47,6 @@ namespace TelnoFen.MagicCraft.Actors
             SingletonManager.TryGet(out playerStatus_);
             camera_ = camera.transform;
             camera_.SetParent(transform, false);
-            camera_.localPosition = new Vector3(0, ContentMap.ClientSettings.playerCameraHeight, 0);
             camera_.localRotation = Quaternion.identity;
         }
 
@@ -60,10 +59,12 @@ namespace TelnoFen.MagicCraft.Actors
         }
 
         /// <summary>
-        /// Stands the player at the position (feet), looking along rotation (Euler angles).
+        /// Stands the player at the position (feet), looking along rotation (Euler angles), the
+        /// camera at eye height.
         /// </summary>
         public void Place(Vector3 feet, Vector3 rotation)
         {
+            camera_.localPosition = new Vector3(0, ContentMap.ClientSettings.playerCameraHeight, 0);
             transform.position = feet;
             transform.rotation = Quaternion.Euler(0, rotation.y, 0);
             pitch_ = rotation.x;
