@@ -14,8 +14,6 @@ namespace TelnoFen.Infrastructure
 
         private readonly HashSet<object> hiders_ = new HashSet<object>();
 
-        private bool ssao_;
-
         public override void Init()
         {
             PlayerCamera = new GameObject("PlayerCamera").AddComponent<Camera>();
@@ -39,11 +37,10 @@ namespace TelnoFen.Infrastructure
 
         /// <summary>
         /// Screen-space ambient occlusion on the player's view; nothing is drawn headless, so only
-        /// the choice is kept.
+        /// the choice is logged.
         /// </summary>
         public void ToggleSSAO(bool enabled)
         {
-            ssao_ = enabled;
             Log.Info("CameraManager: SSAO {0}", enabled);
         }
     }

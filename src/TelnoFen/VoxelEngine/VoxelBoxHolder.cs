@@ -165,19 +165,7 @@ namespace TelnoFen.VoxelEngine
         /// </summary>
         private static byte Turn(byte rotation, Quaternion turn)
         {
-            Quaternion target = turn * VoxelMath.GetRotation(rotation);
-            byte best = rotation;
-            float bestDot = -1;
-            for (byte r = 0; r < 24; r++)
-            {
-                float dot = Mathf.Abs(Quaternion.Dot(target, VoxelMath.GetRotation(r)));
-                if (dot > bestDot)
-                {
-                    bestDot = dot;
-                    best = r;
-                }
-            }
-            return best;
+            return VoxelMath.NearestRotation(turn * VoxelMath.GetRotation(rotation), 24);
         }
 
         private void Mirror(VoxelKey axis)

@@ -59,24 +59,6 @@ namespace TelnoFen.VoxelEngine
             SingletonManager.Get<UnityEvent>(out unityEvent_);
             SingletonManager.TryGet<FXManager>(out fxManager_);
             SingletonManager.Get<VoxelEnviromentRuntime>(out runtime_);
-            // Builds the eight horizontal neighbour offsets. y stays 0, so the loop walks a 3x3
-            // square in x and z and skips the centre, giving exactly eight keys with no vertical
-            // neighbours.
-            VoxelKey.Neighbours = new VoxelKey[8];
-            int idx = 0;
-            int y = 0;
-            for (int i = -1; i <= 1; ++i)
-            {
-                for (int j = -1; j <= 1; ++j)
-                {
-                    if (i == 0 && y == 0 && j == 0)
-                    {
-                        continue;
-                    }
-                    VoxelKey.Neighbours[idx] = new VoxelKey(i, y, j);
-                    ++idx;
-                }
-            }
             cameraManager_.SetVisiblePlease(this, false);
             settings_ = voxelManager_.Settings;
             // Creative mode is on only for the offline sandbox state. InitVoxelManager reads this

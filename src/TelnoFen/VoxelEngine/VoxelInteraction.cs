@@ -209,24 +209,24 @@ namespace TelnoFen.VoxelEngine {
                 // A click on a block whose content entry has a building_id and type_id 2 raises
                 // InteractiveVoxelClicked instead of building. The first matching entry wins.
                 if (Busy != null && Busy.Voxel != null && Busy.Voxel.Value != 0 && InteractiveVoxelClicked != null) {
-                    foreach (var ar in ContentMap.Artikuls.Values)
-                        if (ar.voxel_id != 0 && ar.voxel_id == Busy.Voxel.Value && ar.building_id != 0 && ar.type_id == 2) {
+                    var ar = InteractiveArtikul(Busy.Voxel.Value);
+                    if (ar != null) {
 
-                            // Replaces the block value in the args with the content id before
-                            // raising the event.
-                            Busy.Update((ushort)ar.id);
-                            InteractiveVoxelClicked(
-                                this,
-                                  new InteractiveVoxelArgs(
-                                        Busy.GlobalKey.ToPositionId(),
-                                        ar.building_id,
-                                        Busy.GlobalKey
-                                    )
-                                );
+                        // Replaces the block value in the args with the content id before
+                        // raising the event.
+                        Busy.Update((ushort)ar.id);
+                        InteractiveVoxelClicked(
+                            this,
+                              new InteractiveVoxelArgs(
+                                    Busy.GlobalKey.ToPositionId(),
+                                    ar.building_id,
+                                    Busy.GlobalKey
+                                )
+                            );
 
-                            args.used = true;
-                            return;
-                        }
+                        args.used = true;
+                        return;
+                    }
                 }
 
                 this.handController.SingleHit();
@@ -326,6 +326,16 @@ namespace TelnoFen.VoxelEngine {
                 VoxelValueChanged(this, voxel);
         }
 
+        /// <summary>
+        /// The first content entry of the block value with a building_id and type_id 2, or null.
+        /// </summary>
+        private static ArtikulsEntries InteractiveArtikul(ushort value) {
+            foreach (var ar in ContentMap.Artikuls.Values)
+                if (ar.voxel_id != 0 && ar.voxel_id == value && ar.building_id != 0 && ar.type_id == 2)
+                    return ar;
+            return null;
+        }
+
         public void PopSelectedVoxel(VoxelKey GlobalKey, VoxelWrap voxel,
             bool particle = true, bool update = true) {
             if (particle) {
@@ -343,9 +353,11 @@ namespace TelnoFen.VoxelEngine {
             // Converts the global key into a key local to the voxel's chunk. For example, global x
             // = 35 with chunk x = 2 and ChunkSize 16 gives local x = 3.
             VoxelKey voxelKey = GlobalKey - voxel.parent.ChunkKey * voxelManager_.Settings.ChunkSize;
-            foreach (var ar in ContentMap.Artikuls.Values)
-                if (ar.voxel_id != 0 && ar.voxel_id == voxel.Value && ar.building_id != 0 && ar.type_id == 2 && InteractiveVoxelRemoved != null)
+            if (InteractiveVoxelRemoved != null) {
+                var ar = InteractiveArtikul(voxel.Value);
+                if (ar != null)
                     InteractiveVoxelRemoved(this, new InteractiveVoxelArgs(GlobalKey.ToPositionId(), ar.building_id, GlobalKey));
+            }
             int id = VoxelMath.KeyToIndexHex(voxelKey);
             // With update false the chunk is not rebuilt per voxel. BigPopSelectedVoxel passes
             // true for the centre block and for blocks of other chunks, so each chunk is rebuilt.

@@ -78,5 +78,24 @@ namespace TelnoFen.VoxelEngine
             }
             return result;
         }
+
+        /// <summary>
+        /// The block rotation among the first count that is closest to the turn.
+        /// </summary>
+        public static byte NearestRotation(Quaternion turn, int count)
+        {
+            byte best = 0;
+            float bestDot = -1;
+            for (byte r = 0; r < count; r++)
+            {
+                float dot = Mathf.Abs(Quaternion.Dot(turn, GetRotation(r)));
+                if (dot > bestDot)
+                {
+                    bestDot = dot;
+                    best = r;
+                }
+            }
+            return best;
+        }
     }
 }

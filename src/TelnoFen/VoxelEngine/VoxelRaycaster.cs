@@ -38,10 +38,10 @@ namespace TelnoFen.VoxelEngine
 
             VoxelKey previous = new VoxelKey(cell[0], cell[1], cell[2]);
             float t = 0f;
+            var wrap = new VoxelWrap();
             while (t <= maxDistance)
             {
                 VoxelKey key = new VoxelKey(cell[0], cell[1], cell[2]);
-                var wrap = new VoxelWrap();
                 voxelManager_.GetVoxel(wrap, key);
                 if (wrap.Value != 0)
                 {

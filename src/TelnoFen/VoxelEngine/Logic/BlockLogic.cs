@@ -102,35 +102,16 @@ namespace TelnoFen.VoxelEngine.Logic
             if (data != null && data.TorchRotation)
                 return sideRotations_[side % 6];
             if (entry != null && VoxelMath.GetBit((byte)entry.logic_flags, 3) && handController_ != null)
-                return Nearest(handController_.GetHandledRotation(), 24);
+                return VoxelMath.NearestRotation(handController_.GetHandledRotation(), 24);
             if (data != null && data.ModelId == 3)
             {
                 Vector3 toPlayer = cameraPosition - (free.ToVector3() + Vector3.one * 0.5f);
                 toPlayer.y = 0;
-                return toPlayer.sqrMagnitude > 0 ? Nearest(Quaternion.LookRotation(toPlayer), 4) : (byte)0;
+                return toPlayer.sqrMagnitude > 0 ? VoxelMath.NearestRotation(Quaternion.LookRotation(toPlayer), 4) : (byte)0;
             }
             if (data != null && data.ModelId == 10 && side != 2 && (side == 3 || hitPoint.y - Mathf.FloorToInt(hitPoint.y) > 0.5f))
                 return 20;
             return 0;
-        }
-
-        /// <summary>
-        /// The block rotation among the first count that is closest to the turn.
-        /// </summary>
-        private static byte Nearest(Quaternion turn, int count)
-        {
-            byte best = 0;
-            float bestDot = -1;
-            for (byte r = 0; r < count; r++)
-            {
-                float dot = Mathf.Abs(Quaternion.Dot(turn, VoxelMath.GetRotation(r)));
-                if (dot > bestDot)
-                {
-                    bestDot = dot;
-                    best = r;
-                }
-            }
-            return best;
         }
     }
 }
