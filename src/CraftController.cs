@@ -71,7 +71,7 @@ public class CraftController : SlotController
     void OnResultCraftSlotChanged(object sender, EventArgs e)
     {
 		// No mediator may be active, or one of another grid. Without this guard, CheckCraftState would dereference null.
-		if (this.craftManager_.currentMediator == null || this.craftManager_.currentMediator.craftSlotsCount != slotsView_.Length)
+		if (!HasOwnMediator())
 		{
 			return;
 		}
@@ -79,6 +79,14 @@ public class CraftController : SlotController
         FillSlotView(resultCraftSlotView, this.craftManager_.currentMediator.resultCraftSlot);
 
         CheckCraftState();
+    }
+
+    /// <summary>
+    /// A mediator is active and it is of this window's grid.
+    /// </summary>
+    bool HasOwnMediator()
+    {
+        return craftManager_.currentMediator != null && craftManager_.currentMediator.craftSlotsCount == slotsView_.Length;
     }
 
     void OnCraftGetResult(object sender, EventArgs e)
@@ -104,8 +112,7 @@ public class CraftController : SlotController
     {
         // Skips the redraw when the mediator belongs to a grid of another size, so views are never
         // paired with models of a different grid.
-        if ((craftManager_.currentMediator == null)
-             ||(craftManager_.currentMediator.craftSlotsCount != slotsView_.Length))
+        if (!HasOwnMediator())
         {
             return;
         }

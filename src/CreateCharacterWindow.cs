@@ -39,7 +39,7 @@ public class CreateCharacterWindow : AuthGameWindow
         {
             window_ = prefabsManager.InstantiateNGUIIn<CreateCharacterWindowHierarchy>(PrefabNamesNGUI.UICreateCharacterWindow, conteiner);
             SetContent(window_.transform, true);
-            window_.help.text = Localisations.Get(Localisations.UI_Auth_TypeYourNickname);
+            window_.help.text = Localisations.UI_Auth_TypeYourNickname;
             window_.submitText.text = Localisations.Enter;
             EventDelegate.Set(window_.submit.onClick, Submit);
             EventDelegate.Set(window_.input.onSubmit, Submit);
@@ -75,7 +75,7 @@ public class CreateCharacterWindow : AuthGameWindow
         name_ = window_.input.value.Trim();
         if (name_.Length == 0)
         {
-            SendErrorMessage(Localisations.Get(Localisations.UI_Auth_TypeYourNickname), false);
+            SendErrorMessage(Localisations.UI_Auth_TypeYourNickname, false);
             return;
         }
 
@@ -144,14 +144,8 @@ public class CreateCharacterWindow : AuthGameWindow
 
     private void Finish()
     {
-        if (!string.IsNullOrEmpty(name_))
-        {
-            ChatManager.TryConnect();
-        }
-        if (Visible)
-        {
-            SingletonManager.Get<WindowsManager>().ToggleWindow(this);
-        }
+        ChatManager.TryConnect();
+        Close();
         ReportCompleted();
     }
 }

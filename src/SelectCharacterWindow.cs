@@ -74,20 +74,9 @@ public class SelectCharacterWindow : AuthGameWindow
         task.Completed -= HandlePersEnter;
         if (task.success)
         {
-            if (!string.IsNullOrEmpty(sessionManager.character.name))
-            {
-                ChatManager.TryConnect();
-            }
+            ChatManager.TryConnect();
             Close();
             ReportCompleted();
-        }
-    }
-
-    private void Close()
-    {
-        if (Visible)
-        {
-            SingletonManager.Get<WindowsManager>().ToggleWindow(this);
         }
     }
 }

@@ -66,10 +66,7 @@ public class SelectRealmWindow : AuthGameWindow
         task.Completed -= HandleServerEnter;
         if (sessionManager.ReadServerEnter(task))
         {
-            if (Visible)
-            {
-                SingletonManager.Get<WindowsManager>().ToggleWindow(this);
-            }
+            Close();
             ReportCompleted();
         }
     }

@@ -13,18 +13,20 @@ public class UIPopupMessageBox : MonoBehaviour
     public float fadeTime = 0.5f;
 
     private float shownAt_ = float.MinValue;
+    private UIWidget widget_;
 
     public void Show(string message, Color color)
     {
         label.text = message;
         label.color = color;
         shownAt_ = Time.unscaledTime;
-        GetComponent<UIWidget>().alpha = 1f;
+        widget_.alpha = 1f;
     }
 
     private void Awake()
     {
-        GetComponent<UIWidget>().alpha = 0f;
+        widget_ = GetComponent<UIWidget>();
+        widget_.alpha = 0f;
     }
 
     private void Update()
@@ -32,7 +34,7 @@ public class UIPopupMessageBox : MonoBehaviour
         float fading = Time.unscaledTime - shownAt_ - showTime;
         if (fading > 0f)
         {
-            GetComponent<UIWidget>().alpha = Mathf.Max(0f, 1f - fading / fadeTime);
+            widget_.alpha = Mathf.Max(0f, 1f - fading / fadeTime);
         }
     }
 }

@@ -205,12 +205,7 @@ namespace TelnoFen.MagicCraft
             {
                 this.hasSession = true;
 
-                // Chat is connected only when the character has a name; characters created here
-                // get an empty name.
-                if (!string.IsNullOrEmpty(this.character.name))
-                {
-                    ChatManager.TryConnect();
-                }
+                ChatManager.TryConnect();
 
                 this.SessionCheckingCompleted();
             }

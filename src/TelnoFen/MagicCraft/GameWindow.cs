@@ -131,7 +131,7 @@ namespace TelnoFen.MagicCraft
             }
         }
 
-        private void Close()
+        protected void Close()
         {
             WindowsManager windowsManager;
             SingletonManager.Get(out windowsManager);

@@ -308,9 +308,14 @@ namespace TelnoFen.MagicCraft.Network.Chat
             return dict;
         }
 
+        /// <summary>
+        /// Chat is connected only when the entered character has a name; characters created with
+        /// an empty name are not.
+        /// </summary>
         internal static void TryConnect()
         {
-            if (SingletonManager.TryGet<ChatManager>(out var manager))
+            if (SingletonManager.TryGet<ChatManager>(out var manager)
+                && !string.IsNullOrEmpty(SingletonManager.Get<SessionManager>().character.name))
             {
                 manager.Connect();
             }
