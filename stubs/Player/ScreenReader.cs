@@ -51,7 +51,13 @@ namespace PlayerStandIn
 
         static bool IsControl(GameObject go)
         {
-            return go.GetComponents<Component>().Any(c => c is UIButton || c is UIEventTrigger || c is UIToggle || c is UIInput);
+            return go.GetComponents<Component>().Any(c => IsClickable(c) || c is UIInput);
+        }
+
+        /// <summary>A button, event trigger or toggle.</summary>
+        static bool IsClickable(Component c)
+        {
+            return c is UIButton || c is UIEventTrigger || c is UIToggle;
         }
 
         /// <summary>
@@ -87,7 +93,7 @@ namespace PlayerStandIn
 
         static IEnumerable<Component> Clickables()
         {
-            return All<Component>().Where(c => (c is UIButton || c is UIEventTrigger || c is UIToggle) && Visible(c.gameObject));
+            return All<Component>().Where(c => IsClickable(c) && Visible(c.gameObject));
         }
 
         static bool Enabled(Component c)
@@ -103,15 +109,16 @@ namespace PlayerStandIn
         public static Component FindClickable(string text, out bool disabled)
         {
             Component[] all = Clickables().ToArray();
-            Func<Component, bool>[] tiers =
+            string[][] texts = all.Select(c => Texts(c.gameObject)).ToArray();
+            Func<int, bool>[] tiers =
             {
-                c => Texts(c.gameObject).Any(t => string.Equals(t, text, StringComparison.OrdinalIgnoreCase)),
-                c => Texts(c.gameObject).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0),
-                c => string.Equals(Name(c.gameObject), text, StringComparison.OrdinalIgnoreCase),
+                i => texts[i].Any(t => string.Equals(t, text, StringComparison.OrdinalIgnoreCase)),
+                i => texts[i].Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0),
+                i => string.Equals(Name(all[i].gameObject), text, StringComparison.OrdinalIgnoreCase),
             };
-            foreach (Func<Component, bool> tier in tiers)
+            foreach (Func<int, bool> tier in tiers)
             {
-                Component[] found = all.Where(tier).ToArray();
+                Component[] found = Enumerable.Range(0, all.Length).Where(tier).Select(i => all[i]).ToArray();
                 if (found.Length > 0)
                 {
                     Component pick = found.FirstOrDefault(Enabled) ?? found[0];
@@ -211,7 +218,7 @@ namespace PlayerStandIn
             UIInput input = go.GetComponent<UIInput>();
             if (input != null)
                 return "input " + Name(go) + string.Concat(Texts(go, true).Select(t => " \"" + t + "\"")) + ": \"" + input.value + "\"" + (input.enabled ? "" : " [disabled]");
-            Component clickable = go.GetComponents<Component>().FirstOrDefault(c => c is UIButton || c is UIEventTrigger || c is UIToggle);
+            Component clickable = go.GetComponents<Component>().FirstOrDefault(IsClickable);
             if (clickable == null)
                 return null;
             string[] texts = Texts(go);

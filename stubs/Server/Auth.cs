@@ -76,14 +76,10 @@ namespace BackendStandIn
         static void Servers(Command c)
         {
             User user = c.State.SessionOf(c).user;
-            var servers = new AmfArray();
-            foreach (Realm realm in c.State.Realms)
-                servers.DenseElements.Add(Object((AuthServerKeys.ID, realm.id), (AuthServerKeys.NAME, realm.name), (AuthServerKeys.LOCATION, realm.location)));
-            var characters = new AmfArray();
-            foreach (Character character in c.State.Characters.Values.Where(p => p.userId == user.userId))
-                characters.DenseElements.Add(Object((AuthServerKeys.SERVER_ID, character.realmId), (AuthServerKeys.PERS_ID, character.persId), (AuthServerKeys.NAME, character.name)));
-            c[AuthServerKeys.SERVER_LIST] = servers;
-            c[AuthServerKeys.PERS_LIST] = characters;
+            c[AuthServerKeys.SERVER_LIST] = Inventory.Rows(c.State.Realms.Select(realm => Inventory.Row(
+                (AuthServerKeys.ID, realm.id), (AuthServerKeys.NAME, realm.name), (AuthServerKeys.LOCATION, realm.location))));
+            c[AuthServerKeys.PERS_LIST] = Inventory.Rows(c.State.Characters.Values.Where(p => p.userId == user.userId).Select(character => Inventory.Row(
+                (AuthServerKeys.SERVER_ID, character.realmId), (AuthServerKeys.PERS_ID, character.persId), (AuthServerKeys.NAME, character.name))));
         }
 
         [Command(AuthServerCommands.SERVER_ENTER)]
@@ -141,14 +137,6 @@ namespace BackendStandIn
         {
             if (name.Trim().Length < 3 || name.Length > 16)
                 throw new CommandException(AuthServerStatus.ERR_INPUT_NAME_LENGTH, "Name length");
-        }
-
-        static AmfObject Object(params (string key, object value)[] fields)
-        {
-            var amf = new AmfObject();
-            foreach (var field in fields)
-                amf.Properties[field.key] = field.value;
-            return amf;
         }
     }
 }

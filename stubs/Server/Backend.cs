@@ -185,7 +185,7 @@ namespace BackendStandIn
         {
             var request = AmfHelper.ReadObject(body) ?? new AmfObject();
             AmfHelper.TryGet(request, AuthServerKeys.COMMAND, out string name);
-            var command = new Command(this, name, path, request);
+            var command = new Command(this, request);
             lock (State)
             {
                 State.Note("POST " + path + " " + name);

@@ -115,8 +115,8 @@ namespace BackendStandIn
                             break;
                         AmfHelper.TryGet(request, "lang", out string lang);
                         AmfHelper.TryGet(request, "type", out int type);
-                        var message = Row(("pers_id", persId), ("pers_name", session.character.name), ("pers_type", 1), ("lang", lang),
-                            ("type", type), ("text", text), ("ts", (double)DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
+                        var message = Inventory.Row(("pers_id", persId), ("pers_name", session.character.name), ("pers_type", 1), ("lang", lang),
+                            ("type", type), ("text", text), ("ts", (double)ServerState.Now));
                         channel.Messages.Add(message);
                         reply = ChannelList(new[] { (channel, new List<AmfObject> { message }) });
                         everyone = state.ChatListeners.ToList();
@@ -137,23 +137,8 @@ namespace BackendStandIn
 
         static AmfObject ChannelList(IEnumerable<(ChatChannel channel, List<AmfObject> messages)> channels)
         {
-            var list = new AmfArray();
-            foreach (var (channel, messages) in channels)
-            {
-                var rows = new AmfArray();
-                foreach (AmfObject message in messages)
-                    rows.DenseElements.Add(message);
-                list.DenseElements.Add(Row(("id", channel.Id), ("name", channel.Name), ("type", 0), ("messages", rows)));
-            }
-            return Row(("channel_list", list));
-        }
-
-        static AmfObject Row(params (string key, object value)[] fields)
-        {
-            var amf = new AmfObject();
-            foreach (var field in fields)
-                amf.Properties[field.key] = field.value;
-            return amf;
+            var list = Inventory.Rows(channels.Select(c => Inventory.Row(("id", c.channel.Id), ("name", c.channel.Name), ("type", 0), ("messages", Inventory.Rows(c.messages)))));
+            return Inventory.Row(("channel_list", list));
         }
 
         static void Send(ChatListener listener, byte[] frame)

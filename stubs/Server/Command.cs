@@ -23,22 +23,18 @@ namespace BackendStandIn
 
     /// <summary>
     /// What a handler gets: the decoded request (cmd, the session's fields, ts, sig, the command's
-    /// own fields), the path it was posted to, the backend and its state. Handlers fill Reply; a
-    /// reply without status gets status 0 (success).
+    /// own fields), the backend and its state. Handlers fill Reply; a reply without status gets
+    /// status 0 (success).
     /// </summary>
     public class Command
     {
         public readonly Backend Backend;
-        public readonly string Name;
-        public readonly string Path;
         public readonly AmfObject Request;
         public readonly AmfObject Reply = new AmfObject();
 
-        public Command(Backend backend, string name, string path, AmfObject request)
+        public Command(Backend backend, AmfObject request)
         {
             Backend = backend;
-            Name = name;
-            Path = path;
             Request = request;
         }
 
@@ -56,8 +52,6 @@ namespace BackendStandIn
             AmfHelper.TryGet(Request, key, out T value);
             return value;
         }
-
-        public bool Has(string key) => Request.Properties.ContainsKey(key) && Request.Properties[key] != null;
 
         public void Fail(int status, string error)
         {

@@ -10,6 +10,7 @@ using TelnoFen.MagicCraft.Data;
 using TelnoFen.MagicCraft.Logic;
 using TelnoFen.MagicCraft.Models;
 using TelnoFen.MagicCraft.Network;
+using TelnoFen.ShapeEngine;
 using TelnoFen.VoxelEngine;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -139,7 +140,7 @@ namespace BackendStandIn
             {
                 if (!state.UnetPlayers.TryGetValue(conn.connectionId, out UnetPlayer player))
                     return;
-                if (player.Room.Fork.endTime != 0 && player.Room.Fork.endTime <= ServerState.Now)
+                if (ServerState.Ended(player.Room.Fork))
                 {
                     EndRound(state, player.Room.Fork.forkId);
                     return;
@@ -161,33 +162,31 @@ namespace BackendStandIn
             state.Sessions.TryGetValue(request.player.sid ?? string.Empty, out Session session);
             Character character = session?.user.userId == request.player.userId ? session.character : null;
             PlayerInventory inventory = character != null ? state.InventoryOf(character) : null;
-            PVPInstanceModel fork = state.PvpInstances.FirstOrDefault(p => inventory != null && p.forkId == inventory.PvpFork);
-            if (fork == null || (fork.endTime != 0 && fork.endTime <= ServerState.Now))
+            PVPInstanceModel fork = character != null ? state.RunningForkOf(character) : null;
+            if (fork == null)
             {
                 conn.Send(ServerToClientMessageId.ERROR, new ErrorMessage { errorText = character == null ? "Session expired" : "No PvP island joined" });
                 conn.Send(ServerToClientMessageId.DISCONNECTED, new NullMessage());
                 conn.Disconnect();
                 return;
             }
+            CommonIslandsEntries island = ContentMap.CommonIslands[fork.islandId];
             if (!state.UnetRooms.TryGetValue(fork.forkId, out UnetRoom room))
-                state.UnetRooms[fork.forkId] = room = new UnetRoom { Fork = fork, Rules = new GameIsland(ContentMap.CommonIslands[fork.islandId]) };
+                state.UnetRooms[fork.forkId] = room = new UnetRoom { Fork = fork, Rules = new GameIsland(island) };
             var spawn = ContentMap.CommonIslandSpawnPoints.Values.FirstOrDefault(s => s.island_id == fork.islandId);
+            Vector3 rotation = ShapeManager.ParseVector(spawn?.rotation);
             var player = new UnetPlayer { Connection = conn, Character = character, Inventory = inventory, Room = room, Hand = request.playerLooksMessage.hand,
-                Position = Parse(spawn?.pos), Rotation = Quaternion.Euler(Parse(spawn?.rotation)) };
+                Position = ShapeManager.ParseVector(spawn?.pos), Rotation = Quaternion.Euler(rotation) };
             state.UnetPlayers[conn.connectionId] = player;
             room.Players.Add(player);
 
-            CommonIslandsEntries island = ContentMap.CommonIslands[fork.islandId];
             InitialMessage start = Initial(player);
-            start.spawnRotation = Parse(spawn?.rotation);
+            start.spawnRotation = rotation;
             start.slots = inventory.Slots.slots.Where(g => g.Key != SlotLogic.Storage).SelectMany(g => g.Value).ToArray();
             start.loot = inventory.Loot.lootItems.Values.ToArray();
             start.startTime = fork.endTime != 0 ? fork.endTime - island.ttl : ServerState.Now;
             conn.Send(ServerToClientMessageId.SEND_INITIAL_DATA, start);
-
-            var actors = new ActorsCountMessage { initial = room.Players.Select(Initial).ToArray() };
-            foreach (UnetPlayer other in room.Players)
-                other.Connection.Send(ServerToClientMessageId.ACTORS_COUNT_CHANGED, actors);
+            SendActors(room);
 
             var changes = room.Voxels.Changes.SelectMany(c => c.Value.Select(v => new VoxelStateChangeMessage { chunkIndex3D = c.Key, voxelIndex3D = v.Key, value = v.Value.value, rotation = v.Value.rotation })).ToList();
             int batch = 0;
@@ -211,8 +210,14 @@ namespace BackendStandIn
             state.Note("UNET " + player.UserId + " leave");
             player.Room.Players.Remove(player);
             conn.Disconnect();
-            var actors = new ActorsCountMessage { initial = player.Room.Players.Select(Initial).ToArray() };
-            foreach (UnetPlayer other in player.Room.Players)
+            SendActors(player.Room);
+        }
+
+        /// <summary>The copy's players' list (ACTORS_COUNT_CHANGED) to each of them.</summary>
+        static void SendActors(UnetRoom room)
+        {
+            var actors = new ActorsCountMessage { initial = room.Players.Select(Initial).ToArray() };
+            foreach (UnetPlayer other in room.Players)
                 other.Connection.Send(ServerToClientMessageId.ACTORS_COUNT_CHANGED, actors);
         }
 
@@ -298,12 +303,5 @@ namespace BackendStandIn
         {
             userId = player.UserId, position = player.Position, rotation = player.Rotation, isDigging = player.Digging
         };
-
-        /// <summary>"x,y,z" of the spawn points table.</summary>
-        static Vector3 Parse(string text)
-        {
-            float[] v = (text ?? "0,0,0").Split(',').Select(p => float.Parse(p, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            return new Vector3(v[0], v[1], v[2]);
-        }
     }
 }

@@ -86,9 +86,19 @@ namespace BackendStandIn
         /// <summary>For the PvP check: the copy the character joined while it still runs, else null.</summary>
         public AmfObject PvpInfoOf(Character character)
         {
-            var fork = PvpInstances.FirstOrDefault(p => p.forkId == InventoryOf(character).PvpFork);
-            return fork != null && (fork.endTime == 0 || fork.endTime > Now) ? Inventory.PvpRow(this, fork) : null;
+            var fork = RunningForkOf(character);
+            return fork != null ? Inventory.PvpRow(this, fork) : null;
         }
+
+        /// <summary>The copy the character joined while it still runs, else null.</summary>
+        public PVPInstanceModel RunningForkOf(Character character)
+        {
+            var fork = PvpInstances.FirstOrDefault(p => p.forkId == InventoryOf(character).PvpFork);
+            return fork != null && !Ended(fork) ? fork : null;
+        }
+
+        /// <summary>Whether the copy's round is over (a copy without end time never is).</summary>
+        public static bool Ended(PVPInstanceModel fork) => fork.endTime != 0 && fork.endTime <= Now;
 
         internal PVPInstanceModel StartPvp(CommonIslandsEntries island)
         {
@@ -297,7 +307,7 @@ namespace BackendStandIn
         {
             c.State.CharacterOf(c);
             int islandId = c.Get<int>("island_id");
-            c.State.PvpInstances.RemoveAll(p => p.endTime != 0 && p.endTime <= ServerState.Now);
+            c.State.PvpInstances.RemoveAll(ServerState.Ended);
             foreach (CommonIslandsEntries island in ContentMap.CommonIslands.Values.Where(i => islandId == -1 || i.id == islandId))
             {
                 if (c.Get<int>("create") != 0 || !c.State.PvpInstances.Any(p => p.islandId == island.id))

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
+using TelnoFen.VoxelEngine;
 using TelnoFen.VoxelEngine.MapFile;
 
 namespace BackendStandIn
@@ -48,10 +49,12 @@ namespace BackendStandIn
             var writer = new BinaryWriter(data);
             for (int chunk = 0; chunk < 4096; chunk++)
             {
-                int cx = (chunk & 15) * 16, cy = (chunk >> 4 & 15) * 16, cz = (chunk >> 8 & 15) * 16;
                 ushort[] values = new ushort[4096];
                 for (int i = 0; i < 4096; i++)
-                    values[i] = Block(cx + (i & 15), cy + (i >> 4 & 15), cz + (i >> 8 & 15));
+                {
+                    VoxelKey key = VoxelMath.Index3DToGlobalKey(chunk, i);
+                    values[i] = Block(key.x, key.y, key.z);
+                }
                 if (values.All(v => v == 0))
                     continue;
                 var header = new ChunkHeader { index3D = chunk, valueStart = (int)data.Position };
@@ -68,20 +71,8 @@ namespace BackendStandIn
                 header.rotationStart = header.colorStart = (int)data.Position;
                 headers.Add(header);
             }
-            int offset = sizeof(ulong) + sizeof(uint) + sizeof(int) + headers.Count * ChunkHeader.Size;
             var file = new MemoryStream();
-            var fileWriter = new BinaryWriter(file);
-            fileWriter.Write(MapFileTask.MAGIC);
-            fileWriter.Write(MapFileTask.VERSION);
-            fileWriter.Write(headers.Count);
-            foreach (ChunkHeader header in headers)
-            {
-                header.valueStart += offset;
-                header.rotationStart += offset;
-                header.colorStart += offset;
-                header.Write(fileWriter);
-            }
-            data.WriteTo(file);
+            MapFileTask.WriteMap(file, headers, data);
             return file.ToArray();
         }
 

@@ -103,7 +103,10 @@ namespace TelnoFen.ShapeEngine
             Shapes.Add(shape);
         }
 
-        private static Vector3 ParseVector(string text)
+        /// <summary>
+        /// A content table's "x,y,z"; a missing or unreadable part is 0.
+        /// </summary>
+        public static Vector3 ParseVector(string text)
         {
             float[] v = new float[3];
             string[] parts = (text ?? string.Empty).Split(',');

@@ -1,9 +1,9 @@
 using System;
-using System.Globalization;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft.Content;
 using TelnoFen.MagicCraft.Managers;
 using TelnoFen.MagicCraft.Targeting;
+using TelnoFen.ShapeEngine;
 using TelnoFen.VoxelEngine;
 using UnityEngine;
 
@@ -56,8 +56,8 @@ namespace TelnoFen.MagicCraft.Actors
             Vector3 rotation = slotManager != null ? slotManager.playerSpawnRotation : Vector3.zero;
             if (position == Vector3.zero)
             {
-                position = Parse(ContentMap.ClientSettings.spawnPosition);
-                rotation = Parse(ContentMap.ClientSettings.spawnRotation);
+                position = ShapeManager.ParseVector(ContentMap.ClientSettings.spawnPosition);
+                rotation = ShapeManager.ParseVector(ContentMap.ClientSettings.spawnRotation);
             }
             PlayerController.Place(position, rotation);
             VoxelDebug voxelDebug;
@@ -100,15 +100,6 @@ namespace TelnoFen.MagicCraft.Actors
         private void HandleTargetAttacked(object sender, ActorEventArgs e)
         {
             unet_.SendPlayerAttack(e.Target.UserId);
-        }
-
-        private static Vector3 Parse(string text)
-        {
-            float[] v = new float[3];
-            string[] parts = (text ?? string.Empty).Split(',');
-            for (int i = 0; i < 3 && i < parts.Length; i++)
-                float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i]);
-            return new Vector3(v[0], v[1], v[2]);
         }
     }
 }

@@ -39,20 +39,9 @@ namespace TelnoFen.VoxelEngine.MapFile
                 Report(0.9f * i / voxelManager.map.Length);
             }
 
-            int offset = sizeof(ulong) + sizeof(uint) + sizeof(int) + headers.Count * ChunkHeader.Size;
-            using (var file = new BinaryWriter(File.Create(path_ + EXTENSION)))
+            using (Stream file = File.Create(path_ + EXTENSION))
             {
-                file.Write(MAGIC);
-                file.Write(VERSION);
-                file.Write(headers.Count);
-                foreach (ChunkHeader header in headers)
-                {
-                    header.valueStart += offset;
-                    header.rotationStart += offset;
-                    header.colorStart += offset;
-                    header.Write(file);
-                }
-                data.WriteTo(file.BaseStream);
+                WriteMap(file, headers, data);
             }
             Report(1);
             Complete();

@@ -8,6 +8,7 @@
  * implement Perform and report progress through Report.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.ComponentModel;
 
@@ -159,6 +160,29 @@ namespace TelnoFen.VoxelEngine.MapFile
             }
 
             length += dataSize + sizeof(UInt16);
+        }
+
+        /// <summary>
+        /// Writes a map file to output: MAGIC, VERSION, the chunk count, the headers with their
+        /// starts moved past the file's header (so they are offsets in the file, not in data), then
+        /// data, whose runs the headers' starts and lengths point at.
+        /// </summary>
+        public static void WriteMap(Stream output, List<ChunkHeader> headers, MemoryStream data)
+        {
+            int offset = sizeof(ulong) + sizeof(uint) + sizeof(int) + headers.Count * ChunkHeader.Size;
+            var writer = new BinaryWriter(output);
+            writer.Write(MAGIC);
+            writer.Write(VERSION);
+            writer.Write(headers.Count);
+            foreach (ChunkHeader header in headers)
+            {
+                header.valueStart += offset;
+                header.rotationStart += offset;
+                header.colorStart += offset;
+                header.Write(writer);
+            }
+            writer.Flush();
+            data.WriteTo(output);
         }
 
         public static void Deserialize(VoxelDataSet setter, int dataSize, VoxelChunk chunk,
