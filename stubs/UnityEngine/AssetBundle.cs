@@ -10,8 +10,6 @@ public class AssetBundle : Object
 {
     readonly Dictionary<string, Object> assets_ = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
-    public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? LoadFromMemory(File.ReadAllBytes(path)) : null;
-
     public static AssetBundle LoadFromMemory(byte[] binary)
     {
         var bundle = new AssetBundle();

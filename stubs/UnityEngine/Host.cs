@@ -19,7 +19,6 @@ public static class Host
 
     public static event Action AfterUpdate; // after Update, before LateUpdate (tweens)
     public static event Action Resetting; // by Boot once the old objects are gone (plug-ins drop their state)
-    internal static event Action NetworkDispatch;
 
     public static string ResourcesFolder { get; private set; }
     public static string RunFolder { get; private set; }
@@ -73,7 +72,7 @@ public static class Host
         Run(Messages.Update);
         Raise(AfterUpdate);
         Run(Messages.LateUpdate);
-        Raise(NetworkDispatch);
+        Raise(Networking.NetLoop.Pump);
         for (int i = delayed_.Count - 1; i >= 0; i--)
             if (delayed_[i].Item1 <= Time.time) { destroyQueue_.Add(delayed_[i].Item2); delayed_.RemoveAt(i); }
         for (int i = 0; i < destroyQueue_.Count; i++) DestroyNow(destroyQueue_[i]);

@@ -12,7 +12,6 @@ public class Input
     public static bool GetKey(KeyCode key) => held_.Contains(key);
     public static bool GetKeyDown(KeyCode key) => down_.Contains(key);
     public static bool GetKeyUp(KeyCode key) => up_.Contains(key);
-    public static bool GetMouseButton(int button) => held_.Contains(KeyCode.Mouse0 + button);
     public static bool GetMouseButtonDown(int button) => down_.Contains(KeyCode.Mouse0 + button);
     public static bool GetMouseButtonUp(int button) => up_.Contains(KeyCode.Mouse0 + button);
     public static float GetAxis(string axisName) => axes_.TryGetValue(axisName, out float v) ? v : 0f;

@@ -25,8 +25,6 @@ public sealed class Mesh : Object
     public int vertexCount => vertices_.Length;
     public Bounds bounds { get; set; }
 
-    internal Mesh Copy() => (Mesh)MemberwiseClone(); // arrays are never changed in place
-
     public void Clear()
     {
         vertices_ = new Vector3[0]; normals_ = new Vector3[0]; uv_ = new Vector2[0];

@@ -30,8 +30,6 @@ public class Object
         else Host.destroyQueue_.Add(obj);
     }
 
-    public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Host.DestroyNow(obj); }
-
     public static void DontDestroyOnLoad(Object target)
     {
         if (target is Component c) target = c.gameObject;
@@ -127,7 +125,7 @@ public class Object
 
     static readonly MethodInfo clone_ = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     static bool Serializable(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
-    static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+    internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
     static object Copy(object v, Dictionary<object, object> map)
     {

@@ -9,8 +9,7 @@ public struct RaycastHit
     public Vector3 normal { get; set; }
     public float distance { get; set; }
     public Collider collider { get; set; }
-    Transform transform_;
-    public Transform transform { get => transform_ ?? collider?.transform; set => transform_ = value; }
+    public Transform transform => collider?.transform;
 }
 
 public class Physics

@@ -9,27 +9,12 @@ public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3,
 
 public class MeshFilter : Component
 {
-    Mesh mesh_;
-    bool own_;
-    public Mesh sharedMesh { get => mesh_; set { mesh_ = value; own_ = false; } }
-
-    // The filter's own copy of the shared mesh, made on first use.
-    public Mesh mesh
-    {
-        get
-        {
-            if (!own_) mesh_ = mesh_ != null ? mesh_.Copy() : new Mesh();
-            own_ = true;
-            return mesh_;
-        }
-        set => sharedMesh = value;
-    }
+    public Mesh sharedMesh { get; set; }
 }
 
 public class Renderer : Component
 {
     Material[] mats_ = new Material[0];
-    bool own_;
 
     public bool enabled { get; set; } = true;
     public bool receiveShadows { get; set; } = true;
@@ -44,32 +29,14 @@ public class Renderer : Component
         {
             mats_ = mats_.Length > 0 ? (Material[])mats_.Clone() : new Material[1];
             mats_[0] = value;
-            own_ = false;
         }
     }
 
     public Material[] sharedMaterials
     {
         get => (Material[])mats_.Clone();
-        set { mats_ = value == null ? new Material[0] : (Material[])value.Clone(); own_ = false; }
+        set => mats_ = value == null ? new Material[0] : (Material[])value.Clone();
     }
-
-    // The renderer's own copies of its materials, made on first use.
-    public Material[] materials
-    {
-        get
-        {
-            if (!own_)
-            {
-                mats_ = Array.ConvertAll(mats_, m => m == null ? null : new Material(m) { name = m.name + " (Instance)" });
-                own_ = true;
-            }
-            return (Material[])mats_.Clone();
-        }
-        set => sharedMaterials = value;
-    }
-
-    public Material material { get => materials.Length > 0 ? mats_[0] : null; set => sharedMaterial = value; }
 }
 
 public class MeshRenderer : Renderer { }
@@ -123,31 +90,11 @@ public class MeshCollider : Collider
 
 public class Camera : Behaviour
 {
-    static readonly List<Camera> all_ = new List<Camera>();
-    public Camera() { all_.Add(this); }
-
     public float fieldOfView { get; set; } = 60f;
     public float nearClipPlane { get; set; } = 0.3f;
     public int cullingMask { get; set; } = -1;
     public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
     public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
-
-    // The first enabled camera tagged "MainCamera", else the first enabled camera.
-    public static Camera main
-    {
-        get
-        {
-            all_.RemoveAll(c => c.destroyed_);
-            Camera any = null;
-            foreach (var c in all_)
-                if (c.isActiveAndEnabled && !c.go_.asset_)
-                {
-                    if (c.tag == "MainCamera") return c;
-                    any = any ?? c;
-                }
-            return any;
-        }
-    }
 
     float HalfHeight => (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
 

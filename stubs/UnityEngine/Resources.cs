@@ -110,7 +110,7 @@ public class Resources
                     for (int i = 0; i < 5; i++) a.SetValue(Make(go, f.Name + i, ft.GetElementType(), path), i);
                     f.SetValue(c, a);
                 }
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && (v == null || ((IList)v).Count == 0))
+                else if (Object.IsList(ft) && (v == null || ((IList)v).Count == 0))
                 {
                     var l = (IList)(v ?? Activator.CreateInstance(ft));
                     Type e = ft.GetGenericArguments()[0];

@@ -46,7 +46,6 @@ public class WWW : IDisposable
     public string error => done_ ? error_ : null;
     public byte[] bytes => done_ ? bytes_ ?? new byte[0] : new byte[0];
     public string text => Encoding.UTF8.GetString(bytes);
-    public AssetBundle assetBundle => done_ && bytes_ != null ? AssetBundle.LoadFromMemory(bytes_) : null;
 
     // A clip named after the file; nothing is decoded.
     public AudioClip GetAudioClip(bool threeD, bool stream) =>
@@ -60,5 +59,4 @@ public class JsonUtility
     static readonly JsonSerializerOptions options_ = new JsonSerializerOptions { IncludeFields = true };
 
     public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options_);
-    public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), options_);
 }

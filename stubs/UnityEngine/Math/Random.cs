@@ -1,15 +1,10 @@
-// Stand-in for UnityEngine.Random: one shared, seedable, thread-safe generator.
+// Stand-in for UnityEngine.Random: one shared, thread-safe generator.
 namespace UnityEngine
 {
     public static class Random
     {
         static readonly object lock_ = new object();
-        static System.Random rng_ = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            lock (lock_) rng_ = new System.Random(seed);
-        }
+        static readonly System.Random rng_ = new System.Random();
 
         // A float in [0, 1).
         public static float value

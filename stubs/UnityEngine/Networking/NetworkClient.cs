@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         public void Connect(string serverIp, int serverPort)
         {
             Disconnect();
-            NetLoop.Attach();
             var conn = new NetworkConnection { address = serverIp, connectionId = 1 };
             pending_ = conn;
             NetLoop.Open(serverIp, serverPort, tcp =>

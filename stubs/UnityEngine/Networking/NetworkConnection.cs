@@ -92,15 +92,9 @@ namespace UnityEngine.Networking
         private static readonly ConcurrentQueue<Action> queue_ = new ConcurrentQueue<Action>();
         internal static readonly byte[] Empty = new byte[0];
 
-        internal static void Attach()
-        {
-            Host.NetworkDispatch -= Pump;
-            Host.NetworkDispatch += Pump;
-        }
-
         internal static void Post(Action action) => queue_.Enqueue(action);
 
-        private static void Pump()
+        internal static void Pump()
         {
             while (queue_.TryDequeue(out Action action)) action();
         }

@@ -1,7 +1,5 @@
 // Stand-in for UNet's NetworkServer: listens on a loopback TCP port; handlers run on the main thread during frames.
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -19,8 +17,6 @@ namespace UnityEngine.Networking
         /// <summary>The port listened on (the one the system picked when Listen was given 0).</summary>
         public static int listenPort { get; private set; }
 
-        public static ReadOnlyCollection<NetworkConnection> connections => connections_.Values.Where(c => c.isConnected).ToList().AsReadOnly();
-
         /// <summary>Each accepted socket dispatches MsgType.Connect, its messages, and MsgType.Disconnect when the client drops.</summary>
         public static bool Listen(int serverPort)
         {
@@ -32,7 +28,6 @@ namespace UnityEngine.Networking
             listener_ = listener;
             listenPort = ((IPEndPoint)listener.LocalEndpoint).Port;
             int generation = ++generation_;
-            NetLoop.Attach();
             NetLoop.Accept(listener, tcp =>
             {
                 var conn = new NetworkConnection { link = new Link(tcp), address = ((IPEndPoint)tcp.Client.RemoteEndPoint).Address.ToString() };
@@ -58,13 +53,6 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => handlers_[msgType] = handler;
 
         public static void UnregisterHandler(short msgType) => handlers_.Remove(msgType);
-
-        public static bool SendToAll(short msgType, MessageBase msg)
-        {
-            bool sent = true;
-            foreach (NetworkConnection conn in connections) sent &= conn.Send(msgType, msg);
-            return sent;
-        }
 
         /// <summary>Stops listening, drops every connection and forgets the handlers.</summary>
         public static void Shutdown()
