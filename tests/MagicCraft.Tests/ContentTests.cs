@@ -36,9 +36,7 @@ public class ContentTests : IDisposable
         DataStorage.version = "1.0.0";
         SingletonManager.Dispose();
         SingletonManager.Init("test");
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
+        AddEvents();
         SingletonManager.Add<QueueManager>(false);
         SingletonManager.Add<FilesManager>(false).defaultHosting = backend_.Url;
         if (withUi)
@@ -61,9 +59,6 @@ public class ContentTests : IDisposable
         SingletonManager.Dispose();
         NotObsolete();
     }
-
-    /// <summary>As at a new start: the content check only ever sets it.</summary>
-    static void NotObsolete() => typeof(ContentManager).GetProperty(nameof(ContentManager.Obsolete)).SetValue(null, false);
 
     void LoadAndWait(int expectedLoads)
     {

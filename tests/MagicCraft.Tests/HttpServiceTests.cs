@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
+using BackendStandIn;
 using Interlace.Amf;
 using TelnoFen;
 using TelnoFen.Infrastructure;
@@ -12,6 +11,7 @@ using TelnoFen.MagicCraft;
 using TelnoFen.Utils;
 using UnityEngine;
 using Xunit;
+using static TestFrames;
 
 public class HttpServiceTests : IDisposable
 {
@@ -25,13 +25,13 @@ public class HttpServiceTests : IDisposable
     public HttpServiceTests()
     {
         Host.Boot(Path.Combine(folder_, "res"), Path.Combine(folder_, "run"));
-        port_ = FreePort();
+        port_ = Backend.FreePort();
         listener_.Prefixes.Add("http://127.0.0.1:" + port_ + "/");
         listener_.Start();
         _ = Serve();
         SingletonManager.Dispose();
         SingletonManager.Init("test");
-        SingletonManager.Add<UnityEvent>(SingletonManager.Add<UnityEventRuntimeConductor>(false), false);
+        AddEvents();
         SingletonManager.Add<QueueManager>(false);
         httpService_ = SingletonManager.Add<HttpService>(false);
     }
@@ -41,15 +41,6 @@ public class HttpServiceTests : IDisposable
         listener_.Close();
         SingletonManager.Dispose();
         ServerConfig.AUTH_BASE_URL = "127.0.0.1:8040";
-    }
-
-    static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
     }
 
     async Task Serve()
@@ -77,16 +68,6 @@ public class HttpServiceTests : IDisposable
         return AmfHelper.CreateAmfObject(data);
     }
 
-    static void PumpUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Host.Frame();
-            Thread.Sleep(5);
-        }
-        Assert.True(done());
-    }
-
     [Fact]
     public void SessionCommandGoesToTheAuthUrlWithTheSessionFieldsAndCompletesOnTheMainThread()
     {
@@ -99,7 +80,7 @@ public class HttpServiceTests : IDisposable
 
         HttpCommandTask task = httpService_.Send("ping");
         task.Completed += (s, e) => completedOn = Environment.CurrentManagedThreadId;
-        PumpUntil(() => completedOn != -1);
+        Assert.True(Pump(() => completedOn != -1));
 
         Assert.Equal(Environment.CurrentManagedThreadId, completedOn);
         Assert.True(task.success);
@@ -135,7 +116,7 @@ public class HttpServiceTests : IDisposable
         HttpCommandTask ignored = httpService_.Send(httpService_.BuildRequest("servers"), url);
         bool ignoredCompleted = false;
         ignored.Completed += (s, e) => ignoredCompleted = true;
-        PumpUntil(() => handledCompleted && ignoredCompleted);
+        Assert.True(Pump(() => handledCompleted && ignoredCompleted));
 
         Assert.False(handled.success);
         Assert.Equal(601, handled.status);
@@ -153,9 +134,9 @@ public class HttpServiceTests : IDisposable
         httpService_.UnhandledError += (s, e) => unhandled.Add(e);
         bool completed = false;
 
-        HttpCommandTask task = httpService_.Send(httpService_.BuildRequest("login"), "http://127.0.0.1:" + FreePort() + "/auth");
+        HttpCommandTask task = httpService_.Send(httpService_.BuildRequest("login"), "http://127.0.0.1:" + Backend.FreePort() + "/auth");
         task.Completed += (s, e) => completed = true;
-        PumpUntil(() => completed);
+        Assert.True(Pump(() => completed));
 
         Assert.False(task.success);
         Assert.Equal(100500, task.status);

@@ -10,6 +10,7 @@ using TelnoFen.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestFrames;
 
 public class InfrastructureTests
 {
@@ -54,9 +55,7 @@ public class InfrastructureTests
     public void UnityThreadQueue_PumpedByFrames_RunsEachTaskAfterThePreviousCompletes()
     {
         Boot();
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
+        AddEvents();
         var manager = SingletonManager.Add<QueueManager>(false);
         SingletonManager.InitiatePhase(SingletonPhase.Init);
 

@@ -209,9 +209,7 @@ public class InventoryJobTests : IDisposable
         InventoryTests.LoadContent();
         SingletonManager.Dispose();
         SingletonManager.Init("inventory jobs");
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
+        AddEvents();
         var session = new AutoSessionManager();
         SingletonManager.Add(session, true);
         SingletonManager.Add<SessionManager>(session, true);
@@ -270,18 +268,9 @@ public class InventoryJobTests : IDisposable
 
     static T Get<T>() where T : Singleton => SingletonManager.Get<T>();
 
-    static T Visible<T>() where T : Component =>
-        Host.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).FirstOrDefault(c => c.gameObject.activeInHierarchy);
-
     static T[] Views<T>(Component table) where T : Component => table.GetComponentsInChildren<T>();
 
     static void Click(Component c) => c.SendMessage("OnClick");
-
-    static void Drag(InventoryUISlot from, Component to)
-    {
-        from.SendMessage("OnDragStart");
-        to.SendMessage("OnDrop", from.gameObject);
-    }
 
     static void Key(KeyCode key)
     {
@@ -594,21 +583,8 @@ public class InventoryIslandTests : IDisposable
 
     public void Dispose()
     {
-        SingletonManager.InitiatePhase(SingletonPhase.ThreadStop);
-        Pump(() => !SingletonManager.TryGet(out ThreadManager threads) || !threads.InProgress, 5000);
-        SingletonManager.Dispose();
+        StopGame();
         backend_.Stop();
-    }
-
-    static T Get<T>() where T : Singleton => SingletonManager.TryGet(out T found) ? found : null;
-
-    static T Visible<T>() where T : Component =>
-        Host.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).FirstOrDefault(c => c.gameObject.activeInHierarchy);
-
-    static void Drag(InventoryUISlot from, Component to)
-    {
-        from.SendMessage("OnDragStart");
-        to.SendMessage("OnDrop", from.gameObject);
     }
 
     PlayerInventory Server => backend_.State.InventoryOf(hero_);
@@ -624,20 +600,10 @@ public class InventoryIslandTests : IDisposable
 
     void Enter()
     {
-        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(Path.GetTempPath(), "inventory-island", Guid.NewGuid().ToString("N")));
-        Host.Language = SystemLanguage.English;
-        ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
-        SingletonManager.Dispose();
-        RuntimePersistanceManager.Init();
         User user = backend_.State.AddUser("hero@mail.local", "secret1", false);
         Session session = backend_.State.OpenSession(user);
         hero_ = backend_.State.AddCharacter(user, backend_.State.Realms[0], "Hero");
-        PersistanceManager.Save(new PersistanceUserData
-        {
-            login = user.email, password = user.passwd, userId = user.userId.ToString(), sesstionId = session.sid,
-            realmId = backend_.State.Realms[0].id, persId = hero_.persId, remember = true,
-        });
-        new GameObject("Executer").AddComponent<MagicCraft.GameStates.Executer>();
+        Launch(backend_, Path.Combine(Path.GetTempPath(), "inventory-island", Guid.NewGuid().ToString("N")), Saved(user, session.sid, backend_.State.Realms[0].id, hero_.persId));
         Assert.True(Pump(() => Get<GameState>()?.type == GameStateType.PrivateIsland && Visible<PlayerPanelHierarchy>() != null
             && !Get<LoadingScreenManager>().SplashScreen.gameObject.activeSelf), "island not reached");
     }

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Threading;
 using BackendStandIn;
 using TelnoFen;
-using Interlace.Amf;
-using MagicCraft.GameStates;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft.Actors;
 using TelnoFen.MagicCraft.Content;
@@ -39,40 +37,24 @@ public class IslandTests : IDisposable
 
     public void Dispose()
     {
-        SingletonManager.InitiatePhase(TelnoFen.Infrastructure.SingletonManagerCore.SingletonPhase.ThreadStop);
-        Pump(() => Get<ThreadManager>() == null || !Get<ThreadManager>().InProgress, 5000);
-        SingletonManager.Dispose();
+        StopGame();
         CommandLineArgumentsConductor.commandLine = new string[0];
         backend_.Stop();
     }
 
     void Launch(params string[] options)
     {
-        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
-        Host.Language = SystemLanguage.English;
-        ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
         CommandLineArgumentsConductor.commandLine = options;
-        SingletonManager.Dispose();
-        RuntimePersistanceManager.Init();
+        PersistanceUserData saved = null;
         if (options.Length == 0)
         {
             User user = backend_.State.AddUser("hero@mail.local", "secret1", false);
             Session session = backend_.State.OpenSession(user);
             hero_ = backend_.State.AddCharacter(user, backend_.State.Realms[0], "Hero");
-            PersistanceManager.Save(new PersistanceUserData
-            {
-                login = user.email, password = user.passwd, userId = user.userId.ToString(), sesstionId = session.sid,
-                realmId = backend_.State.Realms[0].id, persId = hero_.persId, remember = true,
-            });
+            saved = Saved(user, session.sid, backend_.State.Realms[0].id, hero_.persId);
         }
-        new GameObject("Executer").AddComponent<Executer>();
+        TestFrames.Launch(backend_, run_, saved);
     }
-
-    static void Frames(int n) => Pump(() => n-- <= 0);
-
-    static T[] All<T>() where T : Component => Host.Roots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToArray();
-
-    static T Get<T>() where T : Singleton => SingletonManager.TryGet(out T found) ? found : null;
 
     static PlayerController Player => Get<PlayerManager>().PlayerController;
 
@@ -122,12 +104,6 @@ public class IslandTests : IDisposable
     /// <summary>Selects the panel slot (1 for p0) with its number key.</summary>
     static void Select(int number) => Press(KeyCode.Alpha0 + number);
 
-    int Requests(string command)
-    {
-        lock (backend_.State.Requests)
-            return backend_.State.Requests.Count(r => r.StartsWith("POST ") && r.EndsWith(" " + command));
-    }
-
     ushort ServerBlock(VoxelKey key)
     {
         lock (backend_.State)
@@ -140,9 +116,9 @@ public class IslandTests : IDisposable
     public void SavedSession_PvpCheckGoesHome_IslandSyncedLoadedStreamedAndPlayable()
     {
         Enter();
-        Assert.Equal(1, Requests("pvp_check"));
-        Assert.Equal(1, Requests("sync"));
-        Assert.Equal(1, Requests("island_chunks_all"));
+        Assert.Equal(1, Requests(backend_, "pvp_check"));
+        Assert.Equal(1, Requests(backend_, "sync"));
+        Assert.Equal(1, Requests(backend_, "island_chunks_all"));
         Assert.True(Player.Enabled);
         Assert.NotEmpty(ChunkOf(underFeet_).views);
         Assert.Equal(4, Get<VoxelSandbox>().VoxelInteraction.HandArticulId);
@@ -163,7 +139,7 @@ public class IslandTests : IDisposable
         Host.SetMouseButton(0, false);
         GameObject particles = Host.Roots.First(r => r.name == "Particles");
         Assert.Contains(particles.GetComponentsInChildren<MeshRenderer>(), r => r.sharedMaterial != null && r.sharedMaterial.mainTexture.name == "atlas");
-        Assert.True(Pump(() => Requests("destroy_voxel_and_drop_loot") == 1 && Requests("take_loot") == 1, 5000), "the dig and the loot pick-up were not sent");
+        Assert.True(Pump(() => Requests(backend_, "destroy_voxel_and_drop_loot") == 1 && Requests(backend_, "take_loot") == 1, 5000), "the dig and the loot pick-up were not sent");
         Assert.Equal(0, ServerBlock(underFeet_));
         Assert.Contains(Get<SlotManager>().slots['p'].Concat(Get<SlotManager>().slots['b']), slot => slot.artikul == 2 && slot.count == 1);
     }
@@ -180,7 +156,7 @@ public class IslandTests : IDisposable
         Assert.Equal(6, Voxel(key).Value);
         string positionId = key.ToPositionId();
         Assert.True(Get<BuildingsManager>().buildings.ContainsKey(positionId));
-        Assert.True(Pump(() => Requests("create_voxel") == 1 && ServerBlock(key) == 6, 3000));
+        Assert.True(Pump(() => Requests(backend_, "create_voxel") == 1 && ServerBlock(key) == 6, 3000));
         lock (backend_.State)
             Assert.True(backend_.State.InventoryOf(hero_).Buildings.ContainsKey(positionId));
         Assert.Equal(0, Get<SlotManager>().slots['p'][2].artikul);
@@ -213,7 +189,7 @@ public class IslandTests : IDisposable
         Assert.Equal(4, Voxel(key).Value);
         byte rotation = Voxel(key).Rotation;
         Assert.NotEqual(0, rotation);
-        Assert.True(Pump(() => Requests("create_voxel") == 1, 3000));
+        Assert.True(Pump(() => Requests(backend_, "create_voxel") == 1, 3000));
         lock (backend_.State)
             Assert.Equal(rotation, backend_.State.IslandOf(hero_).Changes.Values.SelectMany(c => c.Values).Single().rotation);
     }
@@ -244,7 +220,7 @@ public class IslandTests : IDisposable
         Frames(60);
         Host.SetMouseButton(0, false);
         Assert.Equal(10, Voxel(bedrock_).Value);
-        Assert.Equal(0, Requests("destroy_voxel_and_drop_loot") + Requests("destroy_voxel"));
+        Assert.Equal(0, Requests(backend_, "destroy_voxel_and_drop_loot") + Requests(backend_, "destroy_voxel"));
     }
 
     [Fact]
@@ -261,7 +237,7 @@ public class IslandTests : IDisposable
         Host.SetMouseButton(0, false);
         Assert.True(Pump(() => ServerBlock(underFeet_) == 0, 3000));
         GameStateSwitcher.LoadGameStateAsync(GameStateType.PrivateIsland);
-        Assert.True(Pump(() => Requests("island_chunks_all") == 2 && Playing(GameStateType.PrivateIsland) && ChunkOf(underFeet_).State == VoxelChunkState.Rendered));
+        Assert.True(Pump(() => Requests(backend_, "island_chunks_all") == 2 && Playing(GameStateType.PrivateIsland) && ChunkOf(underFeet_).State == VoxelChunkState.Rendered));
         Assert.Equal(0, Voxel(underFeet_).Value);
         Assert.Equal(3, Voxel(stone).Value);
         Assert.True(Pump(() => All<RateMeWindowHierarchy>().Any(w => w.gameObject.activeInHierarchy), 3000), "no rating asked on the return home");
@@ -310,7 +286,7 @@ public class IslandTests : IDisposable
         Select(3);
         Click();
         Assert.Same(portal, clicked.Shape);
-        Assert.Equal(0, Requests("create_voxel"));
+        Assert.Equal(0, Requests(backend_, "create_voxel"));
     }
 
     [Fact]
@@ -411,7 +387,7 @@ public class IslandTests : IDisposable
     [Fact]
     public void DigTime_FromTheBlockAndTheToolInHand_FixedOnThePrivateIsland()
     {
-        new ContentMap().SetValues(((AmfArray)AmfReader.Deserialize(Deploy.Encode(backend_.State, "en"))).AssociativeElements);
+        InventoryTests.LoadContent();
         SingletonManager.Dispose();
         SingletonManager.Init("dig");
         SingletonManager.Add<GameState>(new SandboxGameState { type = GameStateType.OfflineSandbox }, false);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using BackendStandIn;
-using MagicCraft.GameStates;
 using TelnoFen;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
@@ -73,47 +71,23 @@ public class MultiplayerTests : IDisposable
 
     void Launch((User user, Session session, Character character) hero, params string[] options)
     {
-        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
-        Host.Language = SystemLanguage.English;
+        CommandLineArgumentsConductor.commandLine = new[] { "game", "-url", "127.0.0.1", "-port", Server.UnetPort.ToString() }.Concat(options).ToArray();
+        TestFrames.Launch(backend_, run_, hero.user != null ? Saved(hero.user, hero.session.sid, "1", hero.character.persId) : null);
+        // In the data folder of the booted run, before the Executer starts at the next frame.
         Directory.CreateDirectory(Path.Combine(Application.dataPath, "sounds"));
         foreach (string sound in new[] { "dig_soil", "dig_stone", "ambient_1", "ambient_2" })
             File.WriteAllBytes(Path.Combine(Application.dataPath, "sounds", sound + ".ogg"), new byte[16]);
-        ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
-        CommandLineArgumentsConductor.commandLine = new[] { "game", "-url", "127.0.0.1", "-port", Server.UnetPort.ToString() }.Concat(options).ToArray();
-        SingletonManager.Dispose();
-        RuntimePersistanceManager.Init();
-        if (hero.user != null)
-        {
-            PersistanceManager.Save(new PersistanceUserData
-            {
-                login = hero.user.email, password = hero.user.passwd, userId = hero.user.userId.ToString(), sesstionId = hero.session.sid,
-                realmId = "1", persId = hero.character.persId, remember = true,
-            });
-        }
-        new GameObject("Executer").AddComponent<Executer>();
     }
-
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-        {
-            Host.Frame();
-            Thread.Sleep(1);
-        }
-    }
-
-    static GameState State => SingletonManager.TryGet(out GameState state) ? state : null;
-
-    static void Reach(GameStateType type) => Assert.True(Pump(() => State?.type == type), "state " + type + " not reached, in " + State?.type);
 
     static PlayerManager Players => SingletonManager.Get<PlayerManager>();
 
     static UNetClientServer Unet => (UNetClientServer)SingletonManager.Get<ServerSingleton>();
 
+    (User user, Session session, Character character) Join() => Join(Hero("Hero"));
+
     /// <summary>The hero's game restored, on the common island, in sync and walking.</summary>
-    (User user, Session session, Character character) Join()
+    (User user, Session session, Character character) Join((User user, Session session, Character character) hero)
     {
-        var hero = Hero("Hero");
         Launch(hero);
         Reach(GameStateType.CommonIsland);
         Assert.True(Pump(() => Unet.Synced && Players.PlayerController.Enabled && SingletonManager.Get<VoxelSandbox>().PlayerWindowsManager != null, 60000), "not in sync");
@@ -268,9 +242,7 @@ public class MultiplayerTests : IDisposable
         lock (Server)
             Server.InventoryOf(hero.character).Slots.TryAddToSlot("p4", 11, 1);
         var friend = Hero("Friend");
-        Launch(hero);
-        Reach(GameStateType.CommonIsland);
-        Assert.True(Pump(() => Unet.Synced && Players.PlayerController.Enabled && SingletonManager.Get<VoxelSandbox>().PlayerWindowsManager != null, 60000));
+        Join(hero);
         Other other = Enter(friend);
 
         Host.PressKey(KeyCode.Alpha5);
@@ -329,8 +301,6 @@ public class MultiplayerTests : IDisposable
         Assert.NotNull(Server.InventoryOf(hero.character).PvpFork);
         Assert.True(Pump(() => Unet.Synced), "not in sync");
     }
-
-    static T[] All<T>() where T : Component => Host.Roots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToArray();
 
     [Fact]
     public void Chat_HistorySendSwitchChannelAndReportAbuse()

@@ -6,6 +6,7 @@ using TelnoFen.MagicCraft.Network;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static TestFrames;
 
 public class NetworkMessageTests
 {
@@ -146,7 +147,7 @@ public class NetworkMessageTests
             {
                 raw.ReceiveTimeout = 5000;
                 raw.GetStream().Write(Convert.FromHexString("02001F27F13C"));
-                Frames(() => received != null);
+                Assert.True(Pump(() => received != null));
                 Assert.Equal(300, received.userId);
                 var reply = new byte[10];
                 raw.GetStream().ReadExactly(reply);
@@ -157,10 +158,10 @@ public class NetworkMessageTests
             AttackSucceedMessage answer = null;
             client.RegisterHandler(ServerToClientMessageId.ATTACK_SUCCEED, netMsg => answer = netMsg.reader.ReadMessage<AttackSucceedMessage>());
             client.Connect("127.0.0.1", NetworkServer.listenPort);
-            Frames(() => client.isConnected);
+            Assert.True(Pump(() => client.isConnected));
             Assert.True(client.Send(ClientToServerMessageId.PLAYER_ATTACK, new PlayerAttackMessage { userId = 5 }));
             Assert.Null(answer);
-            Frames(() => answer != null);
+            Assert.True(Pump(() => answer != null));
             Assert.Equal(5, answer.userId);
             Assert.Equal(12.5f, answer.damage);
             client.Disconnect();
@@ -169,15 +170,5 @@ public class NetworkMessageTests
         {
             NetworkServer.Shutdown();
         }
-    }
-
-    private static void Frames(Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            System.Threading.Thread.Sleep(5);
-            Host.Frame();
-        }
-        Assert.True(done());
     }
 }

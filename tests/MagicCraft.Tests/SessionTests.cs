@@ -4,11 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BackendStandIn;
-using MagicCraft.GameStates;
+using PlayerStandIn;
 using TelnoFen;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
-using TelnoFen.MagicCraft.Content;
 using TelnoFen.MagicCraft.GameStates;
 using UnityEngine;
 using Xunit;
@@ -25,48 +24,29 @@ public class SessionTests : IDisposable
 
     public void Dispose()
     {
-        SingletonManager.InitiatePhase(TelnoFen.Infrastructure.SingletonManagerCore.SingletonPhase.ThreadStop);
-        Pump(() => !SingletonManager.TryGet(out ThreadManager threads) || !threads.InProgress, 5000);
-        SingletonManager.Dispose();
+        StopGame();
         backend_.Stop();
         NotObsolete();
     }
 
-    /// <summary>As at a new start: the content check, which only ever sets it, has not run yet.</summary>
-    static void NotObsolete() => typeof(ContentManager).GetProperty(nameof(ContentManager.Obsolete)).SetValue(null, false);
-
     void Launch(PersistanceUserData saved = null)
     {
-        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
-        Host.Language = SystemLanguage.English;
-        ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
-        SingletonManager.Dispose();
         NotObsolete();
-        if (saved != null)
-        {
-            RuntimePersistanceManager.Init();
-            PersistanceManager.Save(saved);
-        }
-        new GameObject("Executer").AddComponent<Executer>();
+        TestFrames.Launch(backend_, run_, saved);
     }
 
-    static GameState State => SingletonManager.TryGet(out GameState state) ? state : null;
-
-    static void Reach(GameStateType type) => Assert.True(Pump(() => State?.type == type), "state " + type + " not reached, in " + State?.type + string.Join("\n", Host.Errors));
-
-    int Requests(string command)
+    /// <summary>Started without a saved session, the e-mail and password typed in the login window and sent.</summary>
+    void LogIn(User user, string password)
     {
-        lock (backend_.State.Requests)
-            return backend_.State.Requests.Count(r => r.StartsWith("POST ") && r.EndsWith(" " + command));
+        Launch();
+        Reach(GameStateType.MainMenu);
+        Click(Localisations.Get("UI_MainMenu_Auth"));
+        Type("LoginField", user.email);
+        Type("PasswordField", password);
+        Click(Localisations.Enter);
     }
 
     User AddUser(string email, bool guest = false) => backend_.State.AddUser(email, "secret1", guest);
-
-    static PersistanceUserData Saved(User user, string sid, string realmId, string persId) => new PersistanceUserData
-    {
-        login = user.email, password = user.passwd, userId = user.userId.ToString(), sesstionId = sid,
-        realmId = realmId, persId = persId, remember = true, guestUser = user.guest,
-    };
 
     static PersistanceUserData SavedNow()
     {
@@ -74,22 +54,20 @@ public class SessionTests : IDisposable
         return saved;
     }
 
-    static T[] All<T>() where T : Component => Host.Roots.SelectMany(root => root.GetComponentsInChildren<T>()).ToArray();
-
     static void Click(string text)
     {
         UIButton button = null;
-        Assert.True(Pump(() => (button = All<UIButton>().FirstOrDefault(b => b.GetComponentInChildren<UILabel>().text == text)) != null), "no button " + text);
+        Assert.True(Pump(() => (button = ScreenReader.All<UIButton>().FirstOrDefault(b => b.GetComponentInChildren<UILabel>().text == text)) != null), "no button " + text);
         button.SendMessage("OnClick");
     }
 
-    static void Type(string input, string text) => All<UIInput>().First(i => i.name == input).value = text;
+    static void Type(string input, string text) => ScreenReader.All<UIInput>().First(i => i.name == input).value = text;
 
     /// <summary>The open dialog showing the text of this key (texts come with the content).</summary>
     static UIDialogWindowHierarchy Dialog(string key)
     {
         UIDialogWindowHierarchy dialog = null;
-        Assert.True(Pump(() => (dialog = All<UIDialogWindowHierarchy>().FirstOrDefault(d => d.message.text == Localisations.Get(key))) != null), "no dialog " + key);
+        Assert.True(Pump(() => (dialog = ScreenReader.All<UIDialogWindowHierarchy>().FirstOrDefault(d => d.message.text == Localisations.Get(key))) != null), "no dialog " + key);
         return dialog;
     }
 
@@ -109,7 +87,7 @@ public class SessionTests : IDisposable
         Launch(Saved(user, session.sid, "1", hero.persId));
 
         Reach(GameStateType.InitSession);
-        Assert.Equal(new[] { 1, 1, 1, 1, 0, 0 }, new[] { Requests("ping"), Requests("servers"), Requests("server_enter"), Requests("pers_enter"), Requests("login"), Requests("pers_create") });
+        Assert.Equal(new[] { 1, 1, 1, 1, 0, 0 }, new[] { Requests(backend_, "ping"), Requests(backend_, "servers"), Requests(backend_, "server_enter"), Requests(backend_, "pers_enter"), Requests(backend_, "login"), Requests(backend_, "pers_create") });
         Assert.Same(hero, session.character);
         var sessionManager = SingletonManager.Get<SessionManager>();
         Assert.Equal(backend_.Url + "realm/1", sessionManager.luaServer);
@@ -123,7 +101,7 @@ public class SessionTests : IDisposable
         Launch(Saved(user, "expired", "1", "gone"));
 
         Reach(GameStateType.InitSession);
-        Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { Requests("ping"), Requests("login"), Requests("pers_create"), Requests("pers_enter") });
+        Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { Requests(backend_, "ping"), Requests(backend_, "login"), Requests(backend_, "pers_create"), Requests(backend_, "pers_enter") });
         Session session = backend_.State.Sessions.Values.Single();
         Assert.Equal(session.sid, SavedNow().sesstionId);
         Assert.Equal(string.Empty, session.character.name);
@@ -137,7 +115,7 @@ public class SessionTests : IDisposable
         Launch(Saved(user, backend_.State.OpenSession(user).sid, "9", "p1"));
 
         Reach(GameStateType.MainMenu);
-        Assert.Equal(new[] { 1, 2, 0 }, new[] { Requests("login"), Requests("servers"), Requests("server_enter") });
+        Assert.Equal(new[] { 1, 2, 0 }, new[] { Requests(backend_, "login"), Requests(backend_, "servers"), Requests(backend_, "server_enter") });
         Assert.Empty(SingletonManager.Get<SessionManager>().Data);
     }
 
@@ -149,7 +127,7 @@ public class SessionTests : IDisposable
         Launch(Saved(user, backend_.State.OpenSession(user).sid, "1", nomad.persId));
 
         Reach(GameStateType.MainMenu);
-        Assert.Equal(new[] { 2, 1 }, new[] { Requests("pers_enter"), Requests("login") });
+        Assert.Equal(new[] { 2, 1 }, new[] { Requests(backend_, "pers_enter"), Requests(backend_, "login") });
     }
 
     [Fact]
@@ -181,7 +159,7 @@ public class SessionTests : IDisposable
     {
         Launch();
         Reach(GameStateType.MainMenu);
-        Assert.Equal(0, Requests("ping") + Requests("login"));
+        Assert.Equal(0, Requests(backend_, "ping") + Requests(backend_, "login"));
 
         Click(Localisations.Get("UI_MainMenu_Play"));
         Click("Emerald");
@@ -193,7 +171,7 @@ public class SessionTests : IDisposable
         PersistanceUserData saved = SavedNow();
         Assert.True(saved.guestUser && saved.guestPers && saved.remember);
         Assert.Equal(guest.email, saved.login);
-        Assert.Equal(0, Requests("set_skin"));
+        Assert.Equal(0, Requests(backend_, "set_skin"));
     }
 
     [Fact]
@@ -210,10 +188,10 @@ public class SessionTests : IDisposable
         Type("LoginField", user.email);
         Click(Localisations.Enter);
         Ok(nameof(Localisations.UI_Auth_TypeYourPassword));
-        Assert.Equal(0, Requests("login"));
+        Assert.Equal(0, Requests(backend_, "login"));
 
         Type("PasswordField", "secret1");
-        All<UIToggle>().First(t => t.name == "RemeberToggle").value = true;
+        ScreenReader.All<UIToggle>().First(t => t.name == "RemeberToggle").value = true;
         Click(Localisations.Enter);
         Click("Amber");
         Click("Hero");
@@ -229,37 +207,27 @@ public class SessionTests : IDisposable
     public void Login_WrongPassword_ServerErrorShownWithRestart()
     {
         User user = AddUser("hero@mail.com");
-        Launch();
-        Reach(GameStateType.MainMenu);
-        Click(Localisations.Get("UI_MainMenu_Auth"));
-        Type("LoginField", user.email);
-        Type("PasswordField", "wrong");
-        Click(Localisations.Enter);
+        LogIn(user, "wrong");
 
         Ok("Wrong e-mail or password", "UI_RestartButton");
         Reach(GameStateType.MainMenu);
-        Assert.Equal(0, Requests("servers"));
+        Assert.Equal(0, Requests(backend_, "servers"));
     }
 
     [Fact]
     public void NewUserCreatesCharacter_SkinAndNameLengthTold_NamedWithSkin_InitSession()
     {
         User user = AddUser("hero@mail.com");
-        Launch();
-        Reach(GameStateType.MainMenu);
-        Click(Localisations.Get("UI_MainMenu_Auth"));
-        Type("LoginField", user.email);
-        Type("PasswordField", "secret1");
-        Click(Localisations.Enter);
+        LogIn(user, "secret1");
         Click("Emerald");
         CreateCharacterWindowHierarchy window = null;
-        Assert.True(Pump(() => (window = All<CreateCharacterWindowHierarchy>().FirstOrDefault()) != null));
+        Assert.True(Pump(() => (window = ScreenReader.All<CreateCharacterWindowHierarchy>().FirstOrDefault()) != null));
 
         Type("input", "Alice");
         window.submit.SendMessage("OnClick");
         Ok("Error_SkinNotSelected");
-        Assert.Equal(2, All<UIToggle>().Count(t => t.transform.parent == window.skinCell.transform.parent));
-        All<UIToggle>().First(t => t.name == "Miner").value = true;
+        Assert.Equal(2, ScreenReader.All<UIToggle>().Count(t => t.transform.parent == window.skinCell.transform.parent));
+        ScreenReader.All<UIToggle>().First(t => t.name == "Miner").value = true;
         Type("input", "Al");
         window.submit.SendMessage("OnClick");
         Ok("Error_ERR_INPUT_NAME_LENGTH");
@@ -293,7 +261,7 @@ public class SessionTests : IDisposable
         Assert.Equal(new[] { "me@mail.com", "secret2" }, new[] { guest.email, guest.passwd });
         Assert.True(SavedNow().remember);
         Assert.Equal("me@mail.com", SavedNow().login);
-        Assert.Equal(2, Requests("email_confirm"));
+        Assert.Equal(2, Requests(backend_, "email_confirm"));
     }
 
     [Fact]
@@ -302,14 +270,14 @@ public class SessionTests : IDisposable
         User user = AddUser("hero@mail.com");
         Launch(Saved(user, string.Empty, string.Empty, string.Empty));
         Reach(GameStateType.MainMenu);
-        Assert.Equal(1, Requests("login"));
+        Assert.Equal(1, Requests(backend_, "login"));
 
         Click(Localisations.Get("UI_MainMenu_Settings"));
         Click(Localisations.Get("UI_InGameMenu_Logout"));
         Ok(nameof(Localisations.UI_Auth_LogoutConfirm), "yes");
         GameState menu = State;
         Assert.True(Pump(() => State != menu && State?.type == GameStateType.MainMenu));
-        Assert.Equal(1, Requests("login"));
+        Assert.Equal(1, Requests(backend_, "login"));
         Assert.False(SavedNow().remember);
         Assert.Equal(string.Empty, SavedNow().login);
     }
@@ -328,7 +296,7 @@ public class SessionTests : IDisposable
 
         Host.Pause(true);
         Host.Pause(false);
-        Assert.True(Pump(() => Requests("ping") == 2));
+        Assert.True(Pump(() => Requests(backend_, "ping") == 2));
         Host.Frames(10);
         Assert.Same(island, State);
         lock (backend_.State)
@@ -344,9 +312,7 @@ public class SessionTests : IDisposable
         Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), run_);
         SingletonManager.Dispose();
         SingletonManager.Init("test");
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
+        AddEvents();
         SingletonManager.Add<NGUIManager>(false);
         SingletonManager.Add<PrefabsManager>(false);
         SingletonManager.Add<CursorManager>(false);

@@ -1,10 +1,7 @@
-using System.Diagnostics;
-using System.Threading;
-using TelnoFen.Infrastructure;
 using TelnoFen.VoxelEngine;
 using TelnoFen.VoxelEngine.MapFile;
-using UnityEngine;
 using Xunit;
+using static TestFrames;
 
 public partial class VoxelEngineTests
 {
@@ -18,24 +15,15 @@ public partial class VoxelEngineTests
         byte[] bytes = Save(manager);
 
         manager = World();
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
-        conductor.Init();
+        AddEvents().Init();
         SingletonManager.Add(new VoxelEnviroment(), false);
         manager.Settings.mapFile = new VoxelMapFile(bytes, false);
         var task = new LoadInitialChunksTask();
         bool completed = false;
         task.Completed += (s, e) => completed = true;
         task.Start();
-        var clock = Stopwatch.StartNew();
-        while (!completed && clock.ElapsedMilliseconds < 20000)
-        {
-            Host.Frame();
-            Thread.Sleep(1);
-        }
 
-        Assert.True(completed);
+        Assert.True(Pump(() => completed, 20000));
         Assert.Equal(1f, task.Progress);
         Assert.Equal(VoxelChunkState.Rendered, manager.GetChunk(1, 0, 1).State);
         Assert.Equal(VoxelChunkState.Rendered, manager.GetChunk(0, 0, 0).State);

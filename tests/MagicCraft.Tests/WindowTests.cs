@@ -7,6 +7,7 @@ using TelnoFen.Server.Input;
 using TelnoFen.Utils;
 using UnityEngine;
 using Xunit;
+using static TestFrames;
 
 public class WindowTests
 {
@@ -28,9 +29,7 @@ public class WindowTests
         Localisations.Init();
         SingletonManager.Dispose();
         SingletonManager.Init("test");
-        var conductor = new UnityEventRuntimeConductor();
-        SingletonManager.Add(conductor, false);
-        SingletonManager.Add<UnityEvent>(conductor, false);
+        AddEvents();
         SingletonManager.Add<NGUIManager>(false);
         SingletonManager.Add<LoadingScreenManager>(false);
         SingletonManager.Add<DialogueManager>(false);
