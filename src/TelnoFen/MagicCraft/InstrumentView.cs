@@ -28,10 +28,8 @@ namespace TelnoFen.MagicCraft
                 Log.Warning("InstrumentView: no artikul model {0}", modelId);
                 return;
             }
-            QueueManager queueManager = SingletonManager.Get<QueueManager>();
-            TaskQueue queue = queueManager.AddUnityThreadQueue();
-            holder_ = SingletonManager.Get<FilesManager>().AddLoadBundleTask(model.GetFullBundlePath(), queue, true, true);
-            queueManager.AddTask(AttachModel, queue);
+            holder_ = SingletonManager.Get<FilesManager>().AddLoadBundleTask(model.GetFullBundlePath(), null, true, true);
+            SingletonManager.Get<QueueManager>().AddTask(AttachModel);
         }
 
         private void AttachModel()

@@ -64,8 +64,8 @@ namespace TelnoFen.MagicCraft
             {
                 if (slot.IsEmpty && next < blocks.Count)
                 {
-                    slot.artikul = (ushort)blocks[next].id;
-                    slot.count = System.Math.Max(1, blocks[next++].stack_size);
+                    slot.artikul = (ushort)blocks[next++].id;
+                    slot.count = SlotLogic.GetStackSize(slot.artikul);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace TelnoFen.MagicCraft.Network
         /// </summary>
         private const int bufferLength = 1024;
 
-        private byte[] buffer;
+        private readonly byte[] buffer = new byte[bufferLength];
         private int hostId_;
         private int connectionId_;
         private int channelId_;
@@ -31,7 +31,6 @@ namespace TelnoFen.MagicCraft.Network
         // Server
         public void CreateServer()
         {
-            buffer = new byte[bufferLength];
             SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
             ConnectionConfig config = GetConfig();
             channelId_ = config.AddChannel(QosType.Unreliable);
@@ -45,8 +44,6 @@ namespace TelnoFen.MagicCraft.Network
         // Client
         public void ConnectToServer(int hostId, int channelId)
         {
-            // The buffer is allocated here (and in CreateServer), as Update reads once a role is taken.
-            buffer = new byte[bufferLength];
             SingletonManager.Get<UnityEvent>().Subscribe(UnityEventType.Update, Update);
             hostId_ = hostId;
             channelId_ = channelId;
