@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using MagicCraft.GameStates;
+using MagicCraft.GUI;
 using TelnoFen.Utils;
 using UnityEngine;
 
@@ -20,7 +21,7 @@ namespace PlayerStandIn
     /// </summary>
     public class PlayerDriver
     {
-        public const string Commands = "click <text>, type <input> <text>, submit <input>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, mouse <0|1> down|up, axis <name> <value>, frames <n>, wait <text>, screen, scene, quit";
+        public const string Commands = "click <text>, drag <slot> <slot|out>, type <input> <text>, submit <input>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, mouse <0|1> down|up, axis <name> <value>, frames <n>, wait <text>, screen, scene, quit";
 
         public bool Paced;
         public double WaitSeconds = 30;
@@ -113,6 +114,8 @@ namespace PlayerStandIn
             {
                 case "click":
                     return Click(rest);
+                case "drag":
+                    return Drag(rest);
                 case "type":
                 case "submit":
                     return InputCommand(command, rest);
@@ -177,6 +180,26 @@ namespace PlayerStandIn
             if (disabled)
                 return "disabled: " + text;
             target.SendMessage("OnClick");
+            Frame();
+            return "ok";
+        }
+
+        /// <summary>
+        /// As NGUI does for a person's drag: OnDragStart to the slot view dragged, then OnDrop
+        /// (with it) to the slot view it is let go on, or, for "out", to the window's drop surface.
+        /// </summary>
+        string Drag(string rest)
+        {
+            string[] names = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (names.Length != 2)
+                return "usage: drag <slot> <slot|out>";
+            Component from = null, to = null;
+            Func<string, Component> find = name => name == "out" ? ScreenReader.All<DropSurfaceUI>().FirstOrDefault(d => d.gameObject.activeInHierarchy) : ScreenReader.FindSlot(name);
+            RunUntil(() => (from = ScreenReader.FindSlot(names[0])) != null && (to = find(names[1])) != null, FindSeconds);
+            if (from == null || to == null)
+                return "not found: " + (from == null ? names[0] : names[1] == "out" ? "a drop surface" : names[1]);
+            from.SendMessage("OnDragStart");
+            to.SendMessage("OnDrop", from.gameObject);
             Frame();
             return "ok";
         }

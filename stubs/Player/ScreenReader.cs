@@ -5,14 +5,17 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using TelnoFen.MagicCraft.Content;
 using UnityEngine;
 
 namespace PlayerStandIn
 {
     /// <summary>
     /// Only objects active in the hierarchy whose widget isVisible count; a control without a
-    /// widget of its own is visible when a widget under it is. A window is an object with a
-    /// UIPanel or a *Hierarchy view (a prefab's root); it is listed when something in it shows.
+    /// widget of its own is visible when a widget under it is, or its parent is. A window is an
+    /// object with a UIPanel or a *Hierarchy view (a prefab's root); it is listed when something
+    /// in it shows. A slot view is named by its slot (p0, b3, s1, c4, r for a craft result), a
+    /// recipe library cell by its column and row (0,1).
     /// </summary>
     public static class ScreenReader
     {
@@ -34,7 +37,7 @@ namespace PlayerStandIn
             if (go == null || !go.activeInHierarchy)
                 return false;
             UIWidget widget = go.GetComponent<UIWidget>();
-            return widget != null ? widget.isVisible : go.GetComponentsInChildren<UIWidget>().Any(w => w.isVisible);
+            return widget != null ? widget.isVisible : go.GetComponentsInChildren<UIWidget>().Any(w => w.isVisible) || go.transform.parent != null && Visible(go.transform.parent.gameObject);
         }
 
         /// <summary>
@@ -54,14 +57,15 @@ namespace PlayerStandIn
             return go.GetComponents<Component>().Any(c => IsClickable(c) || c is UIInput);
         }
 
-        /// <summary>A button, event trigger or toggle.</summary>
+        /// <summary>A button, event trigger, toggle, slot view or recipe library cell.</summary>
         static bool IsClickable(Component c)
         {
-            return c is UIButton || c is UIEventTrigger || c is UIToggle;
+            return c is UIButton || c is UIEventTrigger || c is UIToggle || c is InventoryUISlot || c is RecipeLibraryUISlot;
         }
 
         /// <summary>
-        /// The control a label outside every control belongs to: the sibling control whose name
+        /// The control a label outside every control belongs to: in a row of a list (a child of a
+        /// grid or table) with one control, that control; else the sibling control whose name
         /// shares the longest start with the label's (3 letters at least), as the prefabs' wiring
         /// puts a view's okButtonMessage or playButtonLabel beside its okButton or playButton.
         /// </summary>
@@ -70,6 +74,12 @@ namespace PlayerStandIn
             Transform parent = label.transform.parent;
             if (parent == null || InControl(label.gameObject))
                 return null;
+            if (parent.parent != null && (parent.parent.GetComponent<UIGrid>() != null || parent.parent.GetComponent<UITable>() != null))
+            {
+                GameObject[] controls = parent.Cast<Transform>().Select(t => t.gameObject).Where(IsControl).ToArray();
+                if (controls.Length == 1)
+                    return controls[0];
+            }
             GameObject owner = null;
             int best = 2;
             foreach (Transform sibling in parent)
@@ -128,6 +138,12 @@ namespace PlayerStandIn
             }
             disabled = false;
             return null;
+        }
+
+        /// <summary>The visible slot view of that name (ignoring case).</summary>
+        public static InventoryUISlot FindSlot(string name)
+        {
+            return All<InventoryUISlot>().FirstOrDefault(s => Visible(s.gameObject) && string.Equals(Name(s.gameObject), name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -221,6 +237,15 @@ namespace PlayerStandIn
             Component clickable = go.GetComponents<Component>().FirstOrDefault(IsClickable);
             if (clickable == null)
                 return null;
+            InventoryUISlot slot = clickable as InventoryUISlot;
+            RecipeLibraryUISlot cell = clickable as RecipeLibraryUISlot;
+            if (slot != null || cell != null)
+            {
+                ArtikulsEntries artikul;
+                string title = slot != null ? slot.itemName : ContentMap.Artikuls.TryGetValue(cell.artikulId, out artikul) ? artikul.title : "";
+                bool holds = slot != null ? slot.icon.enabled : cell.icon.enabled;
+                return ("slot " + Name(go) + (holds ? " \"" + title + "\" " + Plain((slot != null ? slot.label : cell.label).text) : " empty")).TrimEnd();
+            }
             string[] texts = Texts(go);
             string shown = texts.Length > 0 ? "\"" + string.Join("\" \"", texts) + "\"" : Name(go);
             UIToggle toggle = clickable as UIToggle;
@@ -231,6 +256,12 @@ namespace PlayerStandIn
 
         static string Name(GameObject go)
         {
+            InventoryUISlot slot = go.GetComponent<InventoryUISlot>();
+            if (slot != null && slot.ObservedItem != null)
+                return slot.ObservedItem.name;
+            RecipeLibraryUISlot cell = go.GetComponent<RecipeLibraryUISlot>();
+            if (cell != null)
+                return cell.x + "," + cell.y;
             return go.name.EndsWith("(Clone)", StringComparison.Ordinal) ? go.name.Substring(0, go.name.Length - 7) : go.name;
         }
 

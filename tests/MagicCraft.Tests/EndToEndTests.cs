@@ -15,13 +15,13 @@ using Xunit;
 public class EndToEndTests : IDisposable
 {
     readonly Backend backend_ = Backend.Start(0, Backend.DefaultDataFolder);
-    readonly PlayerDriver player_;
+    readonly string run_ = Path.Combine(Path.GetTempPath(), "end-to-end-tests", Guid.NewGuid().ToString("N"));
+    PlayerDriver player_;
 
     public EndToEndTests()
     {
         ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
-        string run = Path.Combine(Path.GetTempPath(), "end-to-end-tests", Guid.NewGuid().ToString("N"));
-        player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run, new string[0]);
+        player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
     }
 
     public void Dispose()
@@ -39,6 +39,14 @@ public class EndToEndTests : IDisposable
     void Reach(Func<bool> condition, string what)
     {
         Assert.True(player_.RunUntil(condition, 60), what + " not reached in " + State + "; the screen:\n" + player_.Execute("screen"));
+    }
+
+    string Screen => player_.Execute("screen");
+
+    /// <summary>A guest on his island, the ground ahead in sight.</summary>
+    void Enter(params string[] start)
+    {
+        Type(start.Concat(new[] { "wait Log", "frames 60", "axis Mouse Y -15", "frames 1", "axis Mouse Y 0" }).ToArray());
     }
 
     static GameStateType? State => SingletonManager.TryGet(out GameState state) ? state.type : (GameStateType?)null;
@@ -69,5 +77,44 @@ public class EndToEndTests : IDisposable
         Type("click UIMenuButton", "click Log out", "click Yes");
         Reach(() => State == GameStateType.MainMenu && ScreenReader.FindClickable("Play", out bool disabled) != null, "the main menu");
         Assert.Equal(0, ChunkMeshes);
+    }
+
+    [Fact]
+    public void Guest_MovesSwapsCraftsAndDropsBySlotViews_ChoosesARecipeByName_ARefusedMoveChangesNothing()
+    {
+        Enter("wait Play", "click Play", "click Emerald", "wait Skip", "click Skip");
+        Type("key E", "drag p1 b3", "drag p0 b3");
+        Assert.Contains("slot p0 \"Stone\" 32", Screen);
+        Type("click craftButton", "drag b3 c0");
+        Assert.Contains("slot r \"Planks\" 64", Screen);
+        Type("drag r b5", "drag b0 r", "click RecipeLibraryButton", "click Torch");
+        string screen = Screen;
+        foreach (string line in new[] { "slot b5 \"Planks\" 64", "slot b0 \"Coal\" 8", "slot r empty", "slot 0,0 \"Coal\"", "slot 0,1 \"Stick\"" })
+            Assert.Contains(line, screen);
+
+        Type("click backpackButton", "drag b0 out");
+        PlayerInventory inventory = backend_.State.InventoryOf(backend_.State.Characters.Values.Single());
+        Func<string> kept = () =>
+        {
+            lock (backend_.State)
+                return string.Join(" ", inventory.Slots.slots['p'][0].artikul, inventory.Slots.slots['b'][0].count, inventory.Slots.slots['b'][5].artikul, inventory.Loot.lootItems.Count);
+        };
+        Reach(() => ScreenReader.Scene().Contains("Loot") && kept() == "3 0 5 1", "the dropped coal lying as loot, the server's Stone p0, Coal b0, Planks b5, loot: " + kept());
+    }
+
+    [Fact]
+    public void Guest_PutsCoalIntoAPlacedStorage_TakesItBackAfterARestart()
+    {
+        Enter("wait Play", "click Play", "click Emerald", "wait Skip", "click Skip");
+        Type("key Alpha4", "mouse 0 down", "mouse 0 up", "frames 30", "mouse 0 down", "mouse 0 up", "drag b0 s2");
+        Assert.Contains("slot s2 \"Coal\" 8", Screen);
+
+        player_.Execute("quit");
+        player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
+        Enter("wait Skip", "click Skip");
+        Type("mouse 0 down", "mouse 0 up");
+        Reach(() => ScreenReader.Screen().Contains("slot s2 \"Coal\" 8"), "the coal kept in the storage");
+        Type("drag s2 b1");
+        Assert.Contains("slot b1 \"Coal\" 8", Screen);
     }
 }
