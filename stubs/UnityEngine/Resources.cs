@@ -126,19 +126,16 @@ public class Resources
         t == typeof(GameObject) || t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Material)
         || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 
-    // A component on a new child named after the field; a GameObject is an inactive child template with a UILabel.
+    // A component on a new child named after the field; a GameObject is a prefab asset of its own (outside the
+    // prefab's tree, so its copies are active and not remapped) carrying a UILabel.
     static object Make(GameObject owner, string name, Type t, List<Type> path)
     {
         if (t == typeof(Texture) || t == typeof(Texture2D)) return new Texture2D(64, 64) { name = name };
         if (t == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name, mainTexture = new Texture2D(64, 64) };
         if (path != null && path.Contains(t)) return null;
         var child = new GameObject(name, true);
-        child.transform.SetParent(owner.transform, false);
-        if (t == typeof(GameObject))
-        {
-            child.SetActive(false);
-            if (FindType("UILabel") is Type label) child.AddComponent(label);
-        }
+        if (t != typeof(GameObject)) child.transform.SetParent(owner.transform, false);
+        else if (FindType("UILabel") is Type label) child.AddComponent(label);
         Object result = t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : child.AddComponent(t);
         Fill(child, path);
         return result;

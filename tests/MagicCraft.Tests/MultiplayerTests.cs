@@ -323,6 +323,7 @@ public class MultiplayerTests : IDisposable
         view.SendButton.SendMessage("OnClick");
         Assert.True(Pump(() => chat.GetFirstChannel().Messages.Count == 2), "not echoed");
         Assert.Equal("hi all", (string)Server.ChatChannels[0].Messages[1].Properties["text"]);
+        Assert.True(Pump(() => view.MessagesTable.GetComponentsInChildren<UILabel>().Any(l => l.text.Contains("hi all") && l.isVisible)), "the line is not shown");
 
         view.ChannelButton.SendMessage("OnClick");
         Assert.Equal("Trade", view.ChannelLabel.text);
