@@ -101,6 +101,16 @@ namespace BackendStandIn
             Respond(context, 404, System.Text.Encoding.UTF8.GetBytes("Not found: " + path), "text/plain");
         }
 
+        /// <summary>The file at that path under data/static, else 404.</summary>
+        public void StaticFile(HttpListenerContext context, string path)
+        {
+            string file = Path.GetFullPath(Path.Combine(State.StaticFolder, path));
+            if (file.StartsWith(State.StaticFolder, StringComparison.Ordinal) && File.Exists(file))
+                Respond(context, 200, File.ReadAllBytes(file), "application/octet-stream");
+            else
+                NotFound(context, path);
+        }
+
         static void FindHandlers()
         {
             lock (commands_)
@@ -162,11 +172,7 @@ namespace BackendStandIn
                         await task.ConfigureAwait(false);
                     return;
                 }
-                string file = Path.GetFullPath(Path.Combine(State.StaticFolder, path));
-                if (file.StartsWith(State.StaticFolder, StringComparison.Ordinal) && File.Exists(file))
-                    Respond(context, 200, File.ReadAllBytes(file), "application/octet-stream");
-                else
-                    NotFound(context, path);
+                StaticFile(context, path);
             }
             catch (Exception e)
             {

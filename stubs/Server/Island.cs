@@ -1,6 +1,8 @@
 // Stand-in for the game's backend (realm server): each character's island, the sync and the voxel commands.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Interlace.Amf;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.Content;
@@ -40,7 +42,7 @@ namespace BackendStandIn
     {
         public readonly Dictionary<string, IslandVoxels> Islands = new Dictionary<string, IslandVoxels>();
 
-        /// <summary>Characters (pers ids) the sync marks as admins (main flags bit 0).</summary>
+        /// <summary>The users (e-mails, data/admins.json) whose characters the sync marks as admins (main flags bit 0).</summary>
         public readonly HashSet<string> Admins = new HashSet<string>();
 
         public IslandVoxels IslandOf(Character character)
@@ -63,13 +65,20 @@ namespace BackendStandIn
     /// </summary>
     public static class IslandCommands
     {
+        [Startup]
+        static void ReadAdmins(Backend backend)
+        {
+            foreach (JsonNode email in JsonNode.Parse(File.ReadAllText(Path.Combine(backend.State.DataFolder, "admins.json"))).AsArray())
+                backend.State.Admins.Add((string)email);
+        }
+
         [Command("sync")]
         static void Sync(Command c)
         {
             Character character = c.State.CharacterOf(c);
             var player = new AmfObject();
             c.State.WriteInventory(character, player);
-            player.Properties["main"] = Inventory.Rows(new[] { Inventory.Row(("flags", c.State.Admins.Contains(character.persId) ? 1 : 0)) });
+            player.Properties["main"] = Inventory.Rows(new[] { Inventory.Row(("flags", c.State.Admins.Contains(c.State.SessionOf(c).user.email) ? 1 : 0)) });
             c["player"] = player;
             c["common"] = Inventory.Row(("server_time", ServerState.Now));
         }

@@ -79,13 +79,25 @@ namespace BackendStandIn
         [Route("content/islands/")]
         static void PrivateIslandMap(Backend backend, HttpListenerContext context, string path)
         {
-            Backend.Respond(context, 200, map_.Value, "application/octet-stream");
+            Map(backend, context, path, "islands", "client_map_file");
         }
 
         [Route("content/common_islands/")]
         static void CommonIslandMap(Backend backend, HttpListenerContext context, string path)
         {
-            Backend.Respond(context, 200, map_.Value, "application/octet-stream");
+            Map(backend, context, path, "common_islands", "map_file");
+        }
+
+        /// <summary>The map under a map name of the table's rows; any other file from data/static, or 404.</summary>
+        static void Map(Backend backend, HttpListenerContext context, string path, string table, string column)
+        {
+            bool map;
+            lock (backend.State)
+                map = backend.State.Rows(table).Any(row => path == "content/" + table + "/" + (string)row[column]);
+            if (map)
+                Backend.Respond(context, 200, map_.Value, "application/octet-stream");
+            else
+                backend.StaticFile(context, path);
         }
 
         [Route("content/atlases/")]

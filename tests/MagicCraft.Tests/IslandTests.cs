@@ -259,7 +259,7 @@ public class IslandTests : IDisposable
     [Fact]
     public void AdminPressesI_DebugOverlayNamesTheBlockAimedAtAndWhetherItMayChange()
     {
-        Play(GameStateType.PrivateIsland, () => backend_.State.Admins.Add(hero_.persId));
+        Play(GameStateType.PrivateIsland, () => backend_.State.Admins.Add("hero@mail.local"));
         Aim(20);
         Frames(2);
         Press(KeyCode.I);
