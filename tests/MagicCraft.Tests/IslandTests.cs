@@ -273,7 +273,7 @@ public class IslandTests : IDisposable
     }
 
     [Fact]
-    public void PortalOfTheIsland_LoadedAsAShape_ClickOnItIsTheShapes()
+    public void PortalOfTheIsland_LoadedAsAShape_ClickOpensTheSelectionOfItsTargetIsland()
     {
         Enter();
         Shape portal = Get<ShapeManager>().Shapes.Single();
@@ -287,6 +287,9 @@ public class IslandTests : IDisposable
         Click();
         Assert.Same(portal, clicked.Shape);
         Assert.Equal(0, Requests(backend_, "create_voxel"));
+        Assert.True(Pump(() => All<SelectIslandButtonHierarchy>().Any(b => b.gameObject.activeInHierarchy && b.NameLabel.text == "Arena 1-1")), "no copy of the portal's island");
+        Assert.Equal(ContentMap.CommonIslands[1].description, Visible<SelectIslandWindowHierarchy>().Description.text);
+        Assert.Equal(1, Requests(backend_, "pvp_instances"));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 namespace TelnoFen.MagicCraft.GameStates
 {
     using TelnoFen.Infrastructure;
+    using TelnoFen.MagicCraft.Content;
     using TelnoFen.MagicCraft.Infrastructure;
     using TelnoFen.MagicCraft.Managers;
     using TelnoFen.MagicCraft.Models;
@@ -23,6 +24,7 @@ namespace TelnoFen.MagicCraft.GameStates
         private TelnoFen.Infrastructure.CursorManager cursorManager_;
         private SlotManager slotManager_;
         private PVPInstancesManager pvpInstancesManager_;
+        private ShapeEngine.ShapeManager shapeManager_;
         private bool isPrivateIsland_;
         private bool isOtherPlayerIsland_;
 
@@ -54,6 +56,7 @@ namespace TelnoFen.MagicCraft.GameStates
             SingletonManager.Get(out slotManager_);
             SingletonManager.Get(out windowsManager_);
             SingletonManager.Get(out nguiManager_);
+            SingletonManager.Get(out shapeManager_);
             // TryGet leaves these null when the singleton is not registered, so every use of them
             // below is guarded or limited to cases where they must exist.
             SingletonManager.TryGet(out pvpInstancesManager_);
@@ -84,6 +87,7 @@ namespace TelnoFen.MagicCraft.GameStates
                 if (SingletonManager.Contains<PVPInstancesManager>())
                 {
                     selectIslandWindow_ = new SelectIslandWindow();
+                    shapeManager_.ShapeClicked += HandleShapeClicked;
                 }
 
                 if (isPrivateIsland_)
@@ -194,7 +198,7 @@ namespace TelnoFen.MagicCraft.GameStates
 
             if (slotManager_.isAdmin)
             {
-                sideMenuManager_.AddLeftButton(Localisations.Get("UI_LeftSideMenu_PvP"), KeyCode.P, GoPvp);
+                sideMenuManager_.AddLeftButton(Localisations.Get("UI_LeftSideMenu_PvP"), KeyCode.P, () => GoPvp(string.Empty, -1));
 
                 // The Home button is hidden on the private island, since that island is home
                 // already.
@@ -233,19 +237,36 @@ namespace TelnoFen.MagicCraft.GameStates
         }
 
         /// <summary>
-        /// This is only reachable for admins. It assumes selectIslandWindow_ and
+        /// Reached from the admins' PvP button (every island, id -1) and from a click on an island
+        /// object that targets a common island. It assumes selectIslandWindow_ and
         /// pvpInstancesManager_ exist, which holds only when a PVPInstancesManager is registered.
         /// </summary>
-        private void GoPvp()
+        private void GoPvp(string description, int id)
         {
             if (!selectIslandWindow_.Visible)
             {
                 // The instance list is only requested when the window is about to open, not when
                 // the toggle is closing it.
-                pvpInstancesManager_.GetPVPInstances(-1, false);
+                pvpInstancesManager_.GetPVPInstances(id, false);
             }
 
-            OpenSelectPVPWindow(string.Empty, -1);
+            OpenSelectPVPWindow(description, id);
+        }
+
+        /// <summary>
+        /// An island object whose row has a target (a portal) opens the selection of that common
+        /// island's copies, described by the island's own text.
+        /// </summary>
+        private void HandleShapeClicked(object sender, ShapeEngine.ShapeEventArgs e)
+        {
+            int target = e.Shape.IsPrivateIsland ? e.Shape.islandObjectEntry.target_id
+                : e.Shape.IsCommonIsland ? e.Shape.commonIslandObjectEntry.target_id : 0;
+            if (target != 0)
+            {
+                CommonIslandsEntries island;
+                ContentMap.CommonIslands.TryGetValue(target, out island);
+                GoPvp(island != null ? island.description : string.Empty, target);
+            }
         }
 
         public void OpenStorageWindow()
@@ -312,6 +333,7 @@ namespace TelnoFen.MagicCraft.GameStates
                 if (selectIslandWindow_ != null)
                 {
                     selectIslandWindow_.Clear();
+                    shapeManager_.ShapeClicked -= HandleShapeClicked;
                 }
 
                 if (isPrivateIsland_)
