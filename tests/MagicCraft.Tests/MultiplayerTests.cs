@@ -303,6 +303,15 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
+    public void Limbo_WithoutSession_TheRefusalShownWithRestart()
+    {
+        Launch(default, "-gamestate", "LimboIsland");
+        Assert.True(Pump(() => TestFrames.All<UIDialogWindowHierarchy>().Any(d => d.gameObject.activeInHierarchy && d.message.text == "Session expired"
+            && d.okButtonMessage.text == Localisations.Get("UI_RestartButton"))), "no error shown");
+        Assert.Equal(GameStateType.LimboIsland, State.type);
+    }
+
+    [Fact]
     public void Chat_HistorySendSwitchChannelAndReportAbuse()
     {
         var hero = Hero("Hero", false);

@@ -8,7 +8,7 @@ namespace TelnoFen.MagicCraft
     /// <summary>
     /// Between islands, behind the splash screen: asks for the running PvP copies (a new one is
     /// started when none is open) and joins the fullest one that may still be joined; with none,
-    /// the player goes home.
+    /// the player goes home. A refused request shows its error and the way on (DialogueManager).
     /// </summary>
     public class LimboIslandGameState : GameState
     {
@@ -21,6 +21,8 @@ namespace TelnoFen.MagicCraft
             SingletonManager.Get(out timeManager_);
             SingletonManager.Get<LoadingScreenManager>().ShowSplashScreen(true);
             pvpInstancesManager_.PVPInstancesReceived += HandleInstancesReceived;
+            SingletonManager.Get<HttpService>().UnhandledError += (sender, e) =>
+                SingletonManager.Get<DialogueManager>().HandleError(e.ErrorCode, e.Message);
         }
 
         public override void OnDataLoaded()
