@@ -204,14 +204,40 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void Login_WrongPassword_ServerErrorShownWithRestart()
+    public void Login_WrongPassword_ServerReasonShownByTheWindow_AgainWithTheRightOne()
     {
         User user = AddUser("hero@mail.com");
         LogIn(user, "wrong");
 
-        Ok("Wrong e-mail or password", "UI_RestartButton");
-        Reach(GameStateType.MainMenu);
+        Ok("Wrong e-mail or password");
         Assert.Equal(0, Requests(backend_, "servers"));
+        Type("PasswordField", "secret1");
+        Click(Localisations.Enter);
+        Click("Emerald");
+    }
+
+    /// <summary>The user's character played on the island from a saved session, the in-game menu opened.</summary>
+    void OpenTheMenuOnTheIsland(User user, Character character)
+    {
+        Launch(Saved(user, backend_.State.OpenSession(user).sid, "1", character.persId));
+        Reach(GameStateType.PrivateIsland);
+        Component menu = null;
+        Assert.True(Pump(() => (menu = ScreenReader.FindClickable("UIMenuButton", out bool disabled)) != null), "no menu button");
+        menu.SendMessage("OnClick");
+    }
+
+    [Fact]
+    public void GuestRegistersOnTheIsland_ShortPasswordRefused_ServerReasonShown()
+    {
+        User guest = AddUser("guest1@guest.local", true);
+        OpenTheMenuOnTheIsland(guest, backend_.State.AddCharacter(guest, backend_.State.Realms[0], string.Empty));
+        Click(Localisations.Get("UI_InGameMenu_Login"));
+        Type("LoginField", "me@mail.com");
+        Type("NewPasswordField", "abc");
+        Click(Localisations.UI_Auth_Register);
+
+        Ok("Password length");
+        Assert.True(guest.guest);
     }
 
     [Fact]
@@ -253,7 +279,7 @@ public class SessionTests : IDisposable
         Type("LoginField", "taken@mail.com");
         Type("NewPasswordField", "secret2");
         Click(Localisations.UI_Auth_Register);
-        Ok("Error_ERR_INPUT_EMAIL_UNIQUE");
+        Ok("E-mail taken");
         Type("LoginField", "me@mail.com");
         Click(Localisations.UI_Auth_Register);
 

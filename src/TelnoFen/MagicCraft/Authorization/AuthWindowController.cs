@@ -38,6 +38,7 @@ namespace TelnoFen.MagicCraft.Authorization
                 this.view = new AuthWindowView(this.model, prefab, this.hierarchy);
                 this.view.ClickHappened += HandleViewClick;
                 this.model.StateChanged += HandleModelStateChanged;
+                this.model.Error += HandleError;
                 this.model.Message += (sender, args) =>
                 {
                     this.SendErrorMessage(args.Message, false);

@@ -17,6 +17,10 @@ namespace TelnoFen.MagicCraft.Authorization
         public event EventHandler<EventArgs> SessionIsInvalid;
         public event EventHandler<EventArgs> AuthSucceed;
         public event EventHandler<MessageEventArguments> Message;
+        /// <summary>
+        /// A refused login or registration; while nothing listens, HttpService.UnhandledError has it.
+        /// </summary>
+        public event EventHandler<ErrorEventArguments> Error;
         public event EventHandler<EventArgs> Started;
         public event EventHandler<EventArgs> StateChanged;
 
@@ -157,6 +161,7 @@ namespace TelnoFen.MagicCraft.Authorization
 
                 HttpCommandTask httpTask = sessionManager_.SendLogin(login, password, AuthServerCommands.LOGIN, false);
                 httpTask.Completed += CheckLogin;
+                httpTask.Error += Error;
             }
             else if (clickedButton_ == AuthBlockType.NewAccount)
             {
@@ -191,6 +196,7 @@ namespace TelnoFen.MagicCraft.Authorization
 
                 HttpCommandTask httpTask = sessionManager_.SendLogin(login, password, AuthServerCommands.EMAIL_CONFIRM, true);
                 httpTask.Completed += CheckEmailConfirm;
+                httpTask.Error += Error;
             }
             else if (clickedButton_ == AuthBlockType.BackButton)
             {
