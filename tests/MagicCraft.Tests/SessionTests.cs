@@ -9,6 +9,7 @@ using TelnoFen;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
 using TelnoFen.MagicCraft.GameStates;
+using TelnoFen.MagicCraft.Network.Chat;
 using UnityEngine;
 using Xunit;
 using static TestFrames;
@@ -306,6 +307,31 @@ public class SessionTests : IDisposable
         Assert.Equal(1, Requests(backend_, "login"));
         Assert.False(SavedNow().remember);
         Assert.Equal(string.Empty, SavedNow().login);
+    }
+
+    [Fact]
+    public void LoggedOutAndInAgain_ChatSendsAsTheNewSession_OnOneSocket()
+    {
+        User user = AddUser("hero@mail.com");
+        OpenTheMenuOnTheIsland(user, backend_.State.AddCharacter(user, backend_.State.Realms[0], "Hero"));
+        Assert.True(Pump(() => backend_.State.CountRequests("CHAT get_history") == 1), "chat not connected");
+        Click(Localisations.Get("UI_InGameMenu_Logout"));
+        Ok(nameof(Localisations.UI_Auth_LogoutConfirm), "yes");
+        Reach(GameStateType.MainMenu);
+        Click(Localisations.Get("UI_MainMenu_Auth"));
+        Type("LoginField", user.email);
+        Type("PasswordField", "secret1");
+        Click(Localisations.Enter);
+        Click("Emerald");
+        Click("Hero");
+        Assert.True(Pump(() => backend_.State.CountRequests("CHAT get_history") == 2 && backend_.State.ChatListeners.Count == 1), "not one chat socket");
+
+        ChatManager chat = SingletonManager.Get<ChatManager>();
+        chat.SendMessage("again");
+        Assert.True(Pump(() => chat.GetFirstChannel().Messages.Count == 1), "not echoed");
+        Frames(30);
+        Assert.Equal("again", chat.GetFirstChannel().Messages.Single().text);
+        Assert.Equal("again", (string)backend_.State.ChatChannels[0].Messages.Single().Properties["text"]);
     }
 
     [Fact]

@@ -134,11 +134,12 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
         /// <summary>
         /// Does nothing without a chat url or while Enabled is false; Ready turns true before the
-        /// socket actually opens.
+        /// socket actually opens. The socket before is closed first.
         /// </summary>
         public bool Connect()
         {
             ReconnectTimer.Stop();
+            Close();
             if (!string.IsNullOrEmpty(ChatURL) && Enabled)
             {
                 try
@@ -295,12 +296,13 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
         /// <summary>
         /// seq rises by one for each message built, whether or not it is sent; requires a character
-        /// to be entered first.
+        /// to be entered first. The sid is the session's own, as every request sends it, remembered
+        /// or not.
         /// </summary>
         public StringDic GetMessageBase(string command = null)
         {
             var dict = new StringDic();
-            dict["sid"] = sessionManager_.persistanceUserData.sesstionId;
+            dict["sid"] = sessionManager_.Data["sid"];
             dict["pers_id"] = sessionManager_.character.characterId;
             dict["seq"] = (++seq).ToString();
             if (!string.IsNullOrEmpty(command))
@@ -310,13 +312,14 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
         /// <summary>
         /// Chat is connected only when the entered character has a name; characters created with
-        /// an empty name are not.
+        /// an empty name are not. The messages go out with this session, the one just entered.
         /// </summary>
         internal static void TryConnect()
         {
             if (SingletonManager.TryGet<ChatManager>(out var manager)
                 && !string.IsNullOrEmpty(SingletonManager.Get<SessionManager>().character.name))
             {
+                SingletonManager.Get(out manager.sessionManager_);
                 manager.Connect();
             }
         }
