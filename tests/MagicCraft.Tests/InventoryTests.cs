@@ -235,6 +235,7 @@ public class InventoryJobTests : IDisposable
         SingletonManager.InitiatePhase(SingletonPhase.Init);
         SingletonManager.Add<VoxelManager>(false);
         SingletonManager.Add<VoxelDebug>(false);
+        SingletonManager.Add<TelnoFen.ShapeEngine.ShapeManager>(false);
         slots_.OnDataLoaded();
         Get<CraftManager>().OnDataLoaded();
         slots_.isAdmin = admin;
