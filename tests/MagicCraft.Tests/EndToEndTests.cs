@@ -108,6 +108,8 @@ public class EndToEndTests : IDisposable
         Enter("wait Play", "click Play", "click Emerald", "wait Skip", "click Skip");
         Type("key Alpha4", "mouse 0 down", "mouse 0 up", "frames 30", "mouse 0 down", "mouse 0 up", "drag b0 s2");
         Assert.Contains("slot s2 \"Coal\" 8", Screen);
+        PlayerInventory inventory = backend_.State.InventoryOf(backend_.State.Characters.Values.Single());
+        Reach(() => { lock (backend_.State) return inventory.Slots.slots['s'][2].count == 8; }, "the coal stored on the server");
 
         player_.Execute("quit");
         player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
