@@ -21,8 +21,14 @@ public class EndToEndTests : IDisposable
     public EndToEndTests()
     {
         ServerConfig.AUTH_BASE_URL = ServerConfig.DEPLOY_BASE_URL = "127.0.0.1:" + backend_.Port;
-        player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
+        player_ = Start();
     }
+
+    /// <summary>The player started on the test's run folder (a new start keeps its saved session).</summary>
+    PlayerDriver Start() => PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
+
+    /// <summary>The guest's inventory as the backend keeps it.</summary>
+    PlayerInventory Inventory => backend_.State.InventoryOf(backend_.State.Characters.Values.Single());
 
     public void Dispose()
     {
@@ -93,7 +99,7 @@ public class EndToEndTests : IDisposable
             Assert.Contains(line, screen);
 
         Type("click backpackButton", "drag b0 out");
-        PlayerInventory inventory = backend_.State.InventoryOf(backend_.State.Characters.Values.Single());
+        PlayerInventory inventory = Inventory;
         Func<string> kept = () =>
         {
             lock (backend_.State)
@@ -108,11 +114,11 @@ public class EndToEndTests : IDisposable
         Enter("wait Play", "click Play", "click Emerald", "wait Skip", "click Skip");
         Type("key Alpha4", "mouse 0 down", "mouse 0 up", "frames 30", "mouse 0 down", "mouse 0 up", "drag b0 s2");
         Assert.Contains("slot s2 \"Coal\" 8", Screen);
-        PlayerInventory inventory = backend_.State.InventoryOf(backend_.State.Characters.Values.Single());
+        PlayerInventory inventory = Inventory;
         Reach(() => { lock (backend_.State) return inventory.Slots.slots['s'][2].count == 8; }, "the coal stored on the server");
 
         player_.Execute("quit");
-        player_ = PlayerDriver.Start(Path.Combine(AppContext.BaseDirectory, "Resources"), run_, new string[0]);
+        player_ = Start();
         Enter("wait Skip", "click Skip");
         Type("mouse 0 down", "mouse 0 up");
         Reach(() => ScreenReader.Screen().Contains("slot s2 \"Coal\" 8"), "the coal kept in the storage");
