@@ -81,10 +81,12 @@ namespace PlayerStandIn
             return true;
         }
 
-        /// <summary>One command line; returns the text to print ("" for a blank line or a # comment).</summary>
+        /// <summary>One command line; returns the text to print ("" for a blank line or a # comment; " #" ends a command).</summary>
         public string Execute(string line)
         {
             line = (line ?? "").Trim();
+            if (line.IndexOf(" #") > 0)
+                line = line.Substring(0, line.IndexOf(" #")).Trim();
             if (line.Length == 0 || line[0] == '#')
                 return "";
             int space = line.IndexOf(' ');

@@ -86,7 +86,7 @@ public class EndToEndTests : IDisposable
     }
 
     [Fact]
-    public void Guest_MovesSwapsCraftsAndDropsBySlotViews_ChoosesARecipeByName_ARefusedMoveChangesNothing()
+    public void Guest_MovesSwapsCraftsAndDropsBySlotViews_ChoosesARecipeByName_ARefusedMoveChangesNothing_TheLibraryClosesByItsButton()
     {
         Enter("wait Play", "click Play", "click Emerald", "wait Skip", "click Skip");
         Type("key E", "drag p1 b3", "drag p0 b3");
@@ -97,6 +97,8 @@ public class EndToEndTests : IDisposable
         string screen = Screen;
         foreach (string line in new[] { "slot b5 \"Planks\" 64", "slot b0 \"Coal\" 8", "slot r empty", "slot 0,0 \"Coal\"", "slot 0,1 \"Stick\"" })
             Assert.Contains(line, screen);
+        Type("click RecipeLibraryButton");
+        Assert.DoesNotContain("UIRecipeLibraryWindow", Screen);
 
         Type("click backpackButton", "drag b0 out");
         PlayerInventory inventory = Inventory;
