@@ -85,8 +85,9 @@ namespace PlayerStandIn
         public string Execute(string line)
         {
             line = (line ?? "").Trim();
-            if (line.IndexOf(" #") > 0)
-                line = line.Substring(0, line.IndexOf(" #")).Trim();
+            int comment = line.IndexOf(" #");
+            if (comment > 0)
+                line = line.Substring(0, comment).Trim();
             if (line.Length == 0 || line[0] == '#')
                 return "";
             int space = line.IndexOf(' ');
