@@ -34,10 +34,12 @@ public class InGameAuthManager
         if (authWindow_ == null)
         {
             authWindow_ = new AuthWindowController();
-            // Handlers are attached only on creation; an auth window first built by EmailConfirm
-            // keeps CloseAuth and never moves on to realm selection.
-            authWindow_.Completed += this.Step1_SelectRealm;
         }
+        // The window may have run for EmailConfirm before: its handler and mode are swapped back.
+        authWindow_.Completed -= CloseAuth;
+        authWindow_.Completed -= this.Step1_SelectRealm;
+        authWindow_.Completed += this.Step1_SelectRealm;
+        authWindow_.emailConfirm = false;
 
         authWindow_.Start();
     }
@@ -109,11 +111,12 @@ public class InGameAuthManager
         if (authWindow_ == null)
         {
             authWindow_ = new AuthWindowController();
-            authWindow_.Completed += CloseAuth;
         }
+        // The window may have run for Step0_Authorize before: its handler and mode are swapped.
+        authWindow_.Completed -= this.Step1_SelectRealm;
+        authWindow_.Completed -= CloseAuth;
+        authWindow_.Completed += CloseAuth;
 
-        // The flag is set and never cleared here, so later starts of this window also run in email
-        // confirmation mode.
         authWindow_.emailConfirm = true;
         authWindow_.Start();
     }

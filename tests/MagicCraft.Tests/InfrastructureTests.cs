@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using TelnoFen;
 using TelnoFen.Infrastructure;
+using TelnoFen.Infrastructure.FileSystem;
 using TelnoFen.Infrastructure.SingletonManagerCore;
 using TelnoFen.MagicCraft.GameStates;
 using TelnoFen.Utils;
@@ -144,6 +145,35 @@ public class InfrastructureTests
         Host.Frames(3);
 
         Assert.Equal((1, 3), (stateFrames, permanentFrames));
+        SingletonManager.Dispose();
+    }
+
+    [Fact]
+    public void UnzipTask_AfterAFailedExtraction_ExtractsAgain()
+    {
+        Boot();
+        AddEvents();
+        SingletonManager.InitiatePhase(SingletonPhase.Init);
+        var archive = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(archive, System.IO.Compression.ZipArchiveMode.Create, true))
+        using (var entry = new StreamWriter(zip.CreateEntry("map.txt", System.IO.Compression.CompressionLevel.NoCompression).Open()))
+            entry.Write("hill");
+        byte[] damaged = archive.ToArray();
+        damaged[damaged.AsSpan().IndexOf("hill"u8)] = (byte)'m';
+        var holder = new FileHolder { loadedBytes = damaged };
+        new HttpLoadFileTask(holder, "http://127.0.0.1/maps.zip", FileType.Bytes, false, null);
+        bool done = false;
+        var failed = new UnzipTask("a", holder);
+        IOUtils.DeleteDirectory(failed.Destination);
+        failed.Error += (s, e) => done = true;
+        failed.Start();
+        Assert.True(Pump(() => done, 5000), "no error");
+
+        holder.loadedBytes = archive.ToArray();
+        var whole = new UnzipTask("a", holder);
+        whole.Start();
+        Assert.True(Pump(() => whole.Progress == 1, 5000));
+        Assert.Equal("hill", File.ReadAllText(Path.Combine(whole.Destination, "map.txt")));
         SingletonManager.Dispose();
     }
 

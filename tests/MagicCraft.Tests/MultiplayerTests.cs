@@ -348,6 +348,33 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
+    public void Chat_ClosedByTheServer_ReconnectedInAFrame_LeftChatStaysLeft()
+    {
+        Launch(Hero("Hero", false));
+        Reach(GameStateType.InitSession);
+        ChatManager chat = SingletonManager.Get<ChatManager>();
+        Assert.True(Pump(() => Server.CountRequests("CHAT get_history") == 1), "not connected");
+        TelnoFen.MagicCraft.Content.ContentMap.ClientSettings.ChatReconnectDelay = 1;
+        chat.Send(chat.LeaveChat()); // the server closes the socket
+        Assert.True(Pump(() => !chat.Ready), "no reconnect begun");
+        System.Threading.Thread.Sleep(1500); // the delay passes while no frame runs
+        Assert.False(chat.Ready, "connected off the main thread, between frames");
+        Assert.True(Pump(() => Server.ChatListeners.Count == 1 && Server.CountRequests("CHAT get_history") == 2), "not reconnected");
+
+        chat.Disconnect();
+        Assert.True(Pump(() => Server.ChatListeners.Count == 0), "not left");
+        Assert.False(Pump(() => Server.ChatListeners.Count == 1, 2500), "rejoined the chat it left");
+    }
+
+    [Fact]
+    public void Chat_LinesOfMessagesWithoutASenderType_Formatted()
+    {
+        var channel = new Channel();
+        TestChatFiller.GenerateTestChat(channel, 3);
+        Assert.All(channel.Messages, m => Assert.Contains("[FFFFFF][u]", m.ToBBString()));
+    }
+
+    [Fact]
     public void UnityServer_LoadsAndListens_TestMessagesLogged()
     {
         var log = new StringWriter();

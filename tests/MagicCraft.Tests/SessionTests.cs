@@ -8,6 +8,7 @@ using PlayerStandIn;
 using TelnoFen;
 using TelnoFen.Infrastructure;
 using TelnoFen.MagicCraft;
+using TelnoFen.MagicCraft.Authorization;
 using TelnoFen.MagicCraft.GameStates;
 using TelnoFen.MagicCraft.Network.Chat;
 using UnityEngine;
@@ -176,7 +177,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void Login_EmptyFieldsTold_Remembered_CharacterChosen_InitSession_ChatConnected()
+    public void Login_EmptyFieldsTold_Remembered_CharacterChosen_InitSession_ChatConnected_LogOutForgetsThePassword()
     {
         User user = AddUser("hero@mail.com");
         Character hero = backend_.State.AddCharacter(user, backend_.State.Realms[1], "Hero");
@@ -202,6 +203,12 @@ public class SessionTests : IDisposable
         Assert.Equal(new[] { user.email, "secret1", "2", hero.persId, backend_.State.Sessions.Values.Single().sid },
             new[] { saved.login, saved.password, saved.realmId, saved.persId, saved.sesstionId });
         Assert.True(Pump(() => backend_.State.ChatListeners.Count == 1), "the named character's chat is not connected");
+
+        var auth = new AuthWindowModel();
+        auth.StateChanged += delegate { };
+        auth.Init();
+        auth.Handle(new WindowAuthViewEventArgs(AuthBlockType.LogOut));
+        Assert.Equal(new[] { string.Empty, string.Empty }, new[] { SavedNow().login, SavedNow().password });
     }
 
     [Fact]

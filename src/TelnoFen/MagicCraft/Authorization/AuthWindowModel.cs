@@ -48,6 +48,7 @@ namespace TelnoFen.MagicCraft.Authorization
             {
                 userData_.remember = false;
                 userData_.login = string.Empty;
+                userData_.password = string.Empty;
                 userData_.sesstionId = string.Empty;
                 userData_.userId = string.Empty;
                 PersistanceManager.Save(userData_);

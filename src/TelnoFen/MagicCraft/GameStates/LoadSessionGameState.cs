@@ -112,7 +112,7 @@ namespace TelnoFen.MagicCraft.GameStates
 
         public override void Dispose()
         {
-            // Dispose does not remove the UnhandledError handler added in Init.
+            this.httpService_.UnhandledError -= this.HandleError;
             this.sessionManager_.InternetConnectionCheckingCompleted -= this.HandleInternetConnectionCheckingCompleted;
             this.sessionManager_.SessionCheckingCompleted -= this.HandleSessionCheckingCompleted;
         }

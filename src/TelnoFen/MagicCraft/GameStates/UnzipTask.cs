@@ -52,7 +52,8 @@ namespace TelnoFen.MagicCraft.GameStates
             var streamSource = fileHolder_.loadedBytes;
 
 
-            // Any existing folder, even a partly extracted one, skips extraction entirely.
+            // The folder is there only once an extraction completed: a failed or interrupted one
+            // stays under the ".part" name and is extracted again.
             if (Directory.Exists(Destination))
             {
                 Complete();
@@ -63,10 +64,10 @@ namespace TelnoFen.MagicCraft.GameStates
                 // Progress is polled each frame and stops when the archive completes.
                 unityEvent_.Subscribe(UnityEventType.Update, Report);
 
-                TelnoFen.Utils.IOUtils.DeleteDirectory(Destination);
-                Directory.CreateDirectory(Destination);
+                TelnoFen.Utils.IOUtils.DeleteDirectory(Destination + ".part");
+                Directory.CreateDirectory(Destination + ".part");
 
-                zip_.ExtractFile(streamSource, Destination);
+                zip_.ExtractFile(streamSource, Destination + ".part");
                 // The handlers are attached after ExtractFile is called, so they only take effect
                 // if extraction completes asynchronously.
                 zip_.Completed += HandleZipCompleted;
@@ -77,12 +78,13 @@ namespace TelnoFen.MagicCraft.GameStates
         private void HandleZipCompleted(object sender, EventArgs e)
         {
             unityEvent_.Unsubscribe(UnityEventType.Update, Report);
+            Directory.Move(Destination + ".part", Destination);
             Complete();
         }
 
         private void HandleError(object sender, ErrorEventArguments e)
         {
-            // The Update subscription stays in place on error.
+            unityEvent_.Unsubscribe(UnityEventType.Update, Report);
             CompleteWithError(e.Message, -1);
         }
 

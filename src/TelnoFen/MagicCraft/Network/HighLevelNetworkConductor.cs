@@ -39,7 +39,7 @@ namespace TelnoFen.MagicCraft.Network
         {
             if (CurrentNetworkManager != null)
             {
-                GameObject.Destroy(CurrentNetworkManager);
+                GameObject.Destroy(CurrentNetworkManager.gameObject);
             }
 
             base.Dispose();

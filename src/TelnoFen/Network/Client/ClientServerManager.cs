@@ -120,6 +120,11 @@ namespace TelnoFen.Network.Client
 
         public void Dispose()
         {
+            unityEvent_.Unsubscribe(UnityEventType.ApplicationPause, OnPause);
+            server_.UnhandledError -= HandleServerError;
+            server_.SpawnLoot -= HandleSpawnLoot;
+            server_.PlayerDataSync -= HandlePlayerDataSync;
+
             voxelSandbox.Dispose();
 
             voxelSandbox.VoxelInteraction.VoxelValueChanged -= HandleVoxelValueChanged;

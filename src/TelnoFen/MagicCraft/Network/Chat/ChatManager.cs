@@ -73,6 +73,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
         WebSocket webSocket;
         bool leaving;
         System.Timers.Timer ReconnectTimer;
+        volatile bool reconnectDue_;
         public float ReconnectDelay = 5f;
 
         public ChatManager()
@@ -106,19 +107,25 @@ namespace TelnoFen.MagicCraft.Network.Chat
                 ReconnectDelay = settings.ChatReconnectDelay;
             }
             ReconnectTimer = new System.Timers.Timer(ReconnectDelay * 1000);
-            // Elapsed fires on a thread-pool thread, so Connect runs off the Unity main thread.
-            ReconnectTimer.Elapsed += (System.Object o, System.Timers.ElapsedEventArgs e) => Connect();
+            // Elapsed fires on a thread-pool thread, so it only marks the reconnect, which the next
+            // view update runs on the Unity main thread.
+            ReconnectTimer.Elapsed += (System.Object o, System.Timers.ElapsedEventArgs e) => reconnectDue_ = true;
             ReconnectTimer.AutoReset = false;
             ReconnectTimer.Enabled = true;
             ReconnectTimer.Stop();
         }
 
         /// <summary>
-        /// Runs on each view update; a closed socket triggers a delayed reconnect.
+        /// Runs on each view update: a reconnect that came due connects; a closed socket, unless the
+        /// chat was left, triggers a delayed reconnect.
         /// </summary>
         void UpdateConnection()
         {
-            if (webSocket != null)
+            if (reconnectDue_)
+            {
+                Connect();
+            }
+            if (webSocket != null && !leaving)
             {
                 if (webSocket.ReadyState == WebSocketSharp.WebSocketState.Closed)
                 {
@@ -139,7 +146,9 @@ namespace TelnoFen.MagicCraft.Network.Chat
         public bool Connect()
         {
             ReconnectTimer.Stop();
+            reconnectDue_ = false;
             Close();
+            leaving = false;
             if (!string.IsNullOrEmpty(ChatURL) && Enabled)
             {
                 try

@@ -25,9 +25,11 @@ namespace TelnoFen.MagicCraft.Network.Chat
         public void ReadAMF(AmfObject amf)
         {
             AmfHelper.TryGet(amf, "pers_id", out persId);
-            AmfHelper.TryGet(amf, "pers_name", out persName);
+            if (AmfHelper.TryGet(amf, "pers_name", out string name))
+                persName = name;
             AmfHelper.TryGet(amf, "pers_type", out persType);
-            AmfHelper.TryGet(amf, "lang", out lang);
+            if (AmfHelper.TryGet(amf, "lang", out string language))
+                lang = language;
             AmfHelper.TryGet(amf, "type", out type);
             AmfHelper.TryGet(amf, "text", out text);
             if (amf.Properties.ContainsKey("ts"))
@@ -41,7 +43,7 @@ namespace TelnoFen.MagicCraft.Network.Chat
             DateTime offset = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             DateTime d = offset.AddMilliseconds(ts * 1000).ToLocalTime();
 
-            return string.Format("[AFAFAF]{0}[-] [{4}][u][url={1}]{2}[/url][/u]: [-][AFAFAF]{3}[-]", d.ToString("HH:mm:ss"), persId, persName, text, colors[persType - 1]);
+            return string.Format("[AFAFAF]{0}[-] [{4}][u][url={1}]{2}[/url][/u]: [-][AFAFAF]{3}[-]", d.ToString("HH:mm:ss"), persId, persName, text, colors[Math.Max(persType, 1) - 1]);
         }
 
         public static int CompareByTime(Message A, Message B)
