@@ -150,6 +150,9 @@ public class ArtikulView : IDisposable
         // Only non-hand views subscribed, so only they unsubscribe.
         if(!hand_)
         unityEvent_.Unsubscribe(UnityEventType.Update, UpdateBillboars);
+        // Each view built its own quad mesh, so the mesh goes with it.
+        if (model_ != null)
+            GameObject.Destroy(model_.GetComponent<MeshFilter>().sharedMesh);
         GameObject.Destroy(model_);
         GameObject.Destroy(View);
         // The shared material is not destroyed here, since every instance uses it.

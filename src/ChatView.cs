@@ -77,7 +77,7 @@ public class ChatView
         try
         {
             float limitT = Time.unscaledTime - MessageLimitTime;
-            EnableSend(times.Count == 0 || limitT > times.Peek());
+            EnableSend(times.Count < MessageLimitCount || limitT > times.Peek());
         }
         catch (Exception ee)
         {

@@ -36,10 +36,12 @@ public class ContentSizeFitter : MonoBehaviour
 
 			//отследить позицию таргета
 			Vector3 pos = transform.localPosition;
+			// The target's position in this widget's parent space, where the padding's pixels are.
+			Vector3 targetPos = transform.parent != null ? transform.parent.InverseTransformPoint(target.position) : target.position;
 			// Offsets the target position by minus padding.min plus half of padding.max, using
 			// integer division. Example: a padding.max.x of 21 adds 10, not 10.5.
-			pos.x = target.position.x - (int)padding.min.x + (int)padding.max.x/2;
-			pos.y = target.position.y - (int)padding.min.y + (int)padding.max.y/2;
+			pos.x = targetPos.x - (int)padding.min.x + (int)padding.max.x/2;
+			pos.y = targetPos.y - (int)padding.min.y + (int)padding.max.y/2;
 
 			transform.localPosition = pos;
 		}

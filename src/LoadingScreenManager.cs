@@ -65,18 +65,18 @@ public class LoadingScreenManager : Singleton
 
     public void ShowSplashScreen(bool showLoadingIndicator = false, string description = "")
     {
-        // The loading indicator is set and subscribed only on first creation; later calls change
-        // only the description.
+        // Built on the first call; every call shows or hides the loading indicator as asked (its
+        // update, once subscribed, stays subscribed).
         if (SplashScreen == null)
         {
             this.prefabsManager_.Load(PrefabHolders.LoadingScreen);
             this.SplashScreen = this.prefabsManager_.InstantiateNGUIIn<SplashScreenHierarchy>(PrefabNamesNGUI.SplashScreen, this.nguiManager_.UiRoot.gameObject);
             this.SplashScreen.widget.SetAnchor(this.nguiManager_.UiRoot.gameObject, 0, 0, 0, 0);
-                SplashScreen.loadingLabel.gameObject.SetActive(showLoadingIndicator);
-            if (showLoadingIndicator)
-            {
-                unityEvent_.Subscribe(UnityEventType.Update, UpdateLoadingIndicator);
-            }
+        }
+        SplashScreen.loadingLabel.gameObject.SetActive(showLoadingIndicator);
+        if (showLoadingIndicator)
+        {
+            unityEvent_.Subscribe(UnityEventType.Update, UpdateLoadingIndicator);
         }
 
             this.SplashScreen.description.text = description;

@@ -106,7 +106,8 @@ class SelectIslandWindow : GameWindow
         var time = timeManager_.CurrentTimestamp;
         foreach (var island in islandButtons)
         {
-            // Rows with endTime 0 are skipped and keep whatever countdown text they last had.
+            // Rows with endTime 0 have no countdown and are never locked, also when the row last
+            // showed a copy that was closing.
             if (island.endTime != 0)
             {
                 island.TimeLeftLabel.text = TimeUtils.GetTimeLeft(time, island.endTime);
@@ -126,6 +127,13 @@ class SelectIslandWindow : GameWindow
                     island.TimeLeftLabel.color = Color.white;
                     island.JoinButton.gameObject.SwitchActive(true);
                 }
+            }
+            else
+            {
+                island.TimeLeftLabel.text = string.Empty;
+                island.UnderDestructionLabel.text = string.Empty;
+                island.TimeLeftLabel.color = Color.white;
+                island.JoinButton.gameObject.SwitchActive(true);
             }
         }
     }

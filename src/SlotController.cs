@@ -301,6 +301,12 @@ public class SlotController
         }
         
         slotManager_.OnSlotsViewUpdated -= UpdateView;
+
+        // Only the main constructor subscribed to the input buttons.
+        if (inputManager_ != null)
+        {
+            inputManager_.ButtonPressed -= OnButtonPressed;
+        }
         
         // After this, the views are gone, so UpdateView and FillSlotView must not run on this
         // controller.

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Threading;
 using BackendStandIn;
 using TelnoFen;
@@ -75,6 +76,7 @@ public class ContentTests : IDisposable
     public void Load_FillsTheTables_RaisesLoaded_AndHandsTheTextsToLocalisations()
     {
         Boot();
+        backend_.State.Tables["artikul_skills"].AsArray().Add(JsonNode.Parse("{\"artikul_id\": 11, \"skill_id\": \"digging\", \"value\": 1}"));
         LoadAndWait(1);
 
         Assert.Equal(1, Requests("GET versions.info"));
@@ -85,6 +87,7 @@ public class ContentTests : IDisposable
         Assert.Equal(1, ContentMap.Artikuls[11].instrument_id);
         Assert.Equal(8, ContentMap.Voxels[4].logic_flags & 8);
         Assert.Equal(4, ContentMap.RecipeItems.Values.Count(item => item.recipe_id == 3));
+        Assert.Equal(new[] { "mining", "digging" }, ContentMap.ArtikulSkills.Values.Where(skill => skill.artikul_id == 11).Select(skill => skill.skill_id));
         Assert.Equal(5, ContentMap.ClientSettings.ChatReconnectDelay);
         Assert.Equal(3.5f, ContentMap.ClientSettings.interactionMeleeCombatDistance);
         // voxel_settings comes as rows of id and string value.

@@ -435,6 +435,25 @@ public class InventoryJobTests : IDisposable
     }
 
     [Fact]
+    public void SelectIsland_RowOfAClosingCopy_ReusedForACopyWithoutEnd_CanJoin()
+    {
+        Start(GameStateType.PrivateIsland, admin: true, online: true);
+        Get<TimeManager>().SetStartTime(ServerState.Now);
+        Key(KeyCode.P);
+        SelectIslandButtonHierarchy[] rows = null;
+        Assert.True(Pump(() => (rows = Views<SelectIslandButtonHierarchy>(Visible<SelectIslandWindowHierarchy>().IslandsTable)).Length == 2));
+        lock (backend_.State)
+            backend_.State.PvpInstances[0].endTime = ServerState.Now + 30;   // the Arena's copy, within its forbid time
+        Assert.True(Pump(() => !rows[0].JoinButton.gameObject.activeSelf), "not locked");
+
+        lock (backend_.State)
+            backend_.State.PvpInstances.RemoveAt(0);                          // gone: the Lobby's copy takes its row
+        Assert.True(Pump(() => rows[0].NameLabel.text == "Lobby 2-2"));
+        Assert.True(rows[0].JoinButton.gameObject.activeSelf);
+        Assert.Equal(new[] { "", "" }, new[] { rows[0].UnderDestructionLabel.text, rows[0].TimeLeftLabel.text });
+    }
+
+    [Fact]
     public void Rate_StarsCommentSend_RewardSlotsFilled_ThanksShown()
     {
         Start(GameStateType.PrivateIsland, online: true);
@@ -554,6 +573,23 @@ public class InventoryJobTests : IDisposable
         Assert.True(row != null, "no row " + text);
         Click(row);
         return row;
+    }
+
+    [Fact]
+    public void OnAnotherPlayersIsland_AdminPvpKeyOpensNothing_ClearedWindowsLeaveTheCrosshair()
+    {
+        DataStorage.otherPlayerName = "Friend";
+        Start(GameStateType.OtherPlayerIsland, admin: true);
+        Key(KeyCode.P);
+        Assert.Empty(Host.Errors);
+        Assert.Null(Visible<SelectIslandWindowHierarchy>());
+
+        var crossHair = Get<NGUIManager>().UiRoot.GetComponentsInChildren<Transform>(true).First(t => t.name == "CrossHair");
+        Get<CursorManager>().SetVisiblePlease(this, false);
+        Assert.True(crossHair.gameObject.activeSelf);
+        windows_.Clear();
+        Get<CursorManager>().SetVisiblePlease(this, true);
+        Assert.True(crossHair.gameObject.activeSelf);
     }
 
     [Fact]

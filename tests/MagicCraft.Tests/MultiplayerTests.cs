@@ -217,6 +217,24 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
+    public void TargetCycling_NearestFirst_InRangeOnly_FollowsWhoLeavesAndComes()
+    {
+        Join();
+        Vector3 feet = Players.PlayerActor.GameObject.transform.position;
+        TelnoFen.Data.ActorData At(int userId, float z) => new TelnoFen.Data.ActorData { userId = userId, nickname = "P" + userId, spawnPosition = feet + new Vector3(0, 0, z) };
+        var targets = Players.TargetManager;
+        int Next() { targets.SelectNextTargetByDistance(); return targets.CurrentTarget.TargetActor.UserId; }
+
+        Players.SetActors(new[] { At(901, 8), At(902, 4), At(903, 50) });
+        Frames(2);
+        Assert.Equal(new[] { 902, 901, 902 }, new[] { Next(), Next(), Next() });   // 903 is beyond the maximum range
+
+        Players.SetActors(new[] { At(901, 8), At(903, 50), At(904, 6) });           // 902 leaves as 904 comes
+        Frames(2);
+        Assert.Equal(new[] { 904, 901 }, new[] { Next(), Next() });
+    }
+
+    [Fact]
     public void TargetPanelVisit_LoadsTheOtherPlayersIsland()
     {
         Join();
@@ -331,6 +349,7 @@ public class MultiplayerTests : IDisposable
         Assert.True(Pump(() => view.SendButton.isEnabled));
         view.SendButton.SendMessage("OnClick");
         Assert.True(Pump(() => chat.GetFirstChannel().Messages.Count == 2), "not echoed");
+        Assert.True(view.SendButton.isEnabled, "one message of the three allowed disabled the send");
         Assert.Equal("hi all", (string)Server.ChatChannels[0].Messages[1].Properties["text"]);
         Assert.True(Pump(() => view.MessagesTable.GetComponentsInChildren<UILabel>().Any(l => l.text.Contains("hi all") && l.isVisible)), "the line is not shown");
 

@@ -220,6 +220,30 @@ public class WindowTests
     }
 
     [Fact]
+    public void ContentSizeFitter_UnderAScaledRoot_FitsAndFollowsItsTarget()
+    {
+        Host.Boot(Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(Path.GetTempPath(), "ui-window-tests"));
+        var root = new GameObject("UI Root").transform;
+        root.localScale = Vector3.one * 0.5f;
+        var target = new GameObject("Label").AddComponent<UIWidget>();
+        target.transform.SetParent(root, false);
+        target.transform.localPosition = new Vector3(100, 40, 0);
+        target.width = 50;
+        target.height = 20;
+        var fitter = new GameObject("Back").AddComponent<ContentSizeFitter>();
+        fitter.transform.SetParent(root, false);
+        fitter.target = target.transform;
+        fitter.padding = new Rect(4, 2, 10, 6);
+
+        Host.Frames(2);
+        Assert.Equal(new[] { 64, 28 }, new[] { fitter.GetComponent<UIWidget>().width, fitter.GetComponent<UIWidget>().height });
+        Assert.Equal(new Vector3(103, 42, 0), fitter.transform.localPosition);
+        target.transform.localPosition = new Vector3(-60, 10, 0);
+        Host.Frame();
+        Assert.Equal(new Vector3(-57, 12, 0), fitter.transform.localPosition);
+    }
+
+    [Fact]
     public void EveryHolderLoads()
     {
         Start(GameStateType.PrivateIsland);

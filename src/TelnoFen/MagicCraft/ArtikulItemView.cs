@@ -16,6 +16,7 @@ namespace TelnoFen.MagicCraft
     {
         MeshBuilder builder;
         GameObject gameobject_;
+        Mesh mesh_;
         InstrumentView instrumantView_;
         ArtikulView articulView_;
         public ArtikulItemView(Transform parent, ArtikulsEntries articul, float yOffset = 0.0f, float scale = 0.2f)
@@ -59,7 +60,7 @@ namespace TelnoFen.MagicCraft
                         var mf = gameobject_.AddComponent<MeshFilter>();
                         // Each preview gets its own new Mesh, filled by the builder with just this
                         // one voxel.
-                        mf.sharedMesh = new Mesh();
+                        mf.sharedMesh = mesh_ = new Mesh();
                         builder.BuildSingleVoxel(voxel, mf.sharedMesh);
                         mr.sharedMaterial = voxelManager.Settings.VoxelMaterial;
                     }
@@ -104,6 +105,8 @@ namespace TelnoFen.MagicCraft
                 // for the rest of the current frame.
                 UnityEngine.Object.Destroy(gameobject_);
             }
+            // A voxel preview's own mesh goes with it.
+            UnityEngine.Object.Destroy(mesh_);
         }
     }
 }

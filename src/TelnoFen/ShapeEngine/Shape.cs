@@ -80,8 +80,9 @@ namespace TelnoFen.ShapeEngine
 
         public void SetName(string name)
         {
-            gameObject.name = "shape:" + name;
+            // A component's name is its game object's, so the prefixed name is set last.
             this.name = name;
+            gameObject.name = "shape:" + name;
         }
 
         /// <summary>

@@ -310,7 +310,7 @@ namespace TelnoFen.MagicCraft.Actors
             hitSequence_
                 .Insert(0.2f * HitDuration, DOTween.To(() => AnimTool.transform.localRotation, (Quaternion p) => {
                     AnimTool.transform.localRotation = p;
-                    HandShakingDampher = Mathf.Lerp(HandShakingDampher, 0, 0.2f);
+                    HandShakingDampher = Mathf.Lerp(HandShakingDampher, 1, 0.2f);
                 }, new Vector3(0, 0, 0), HitDuration * 0.8f).SetEase(Ease.InOutQuad));
 
             // Отодвижение предмета

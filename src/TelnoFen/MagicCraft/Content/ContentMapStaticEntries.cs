@@ -62,14 +62,16 @@ namespace TelnoFen.MagicCraft.Content
         public string  skill_id;
         public int     value;
 
+        private static int rows_;
+
         public override void Deserialize()
         {
             base.Deserialize();
 
             artikul_id = TryGetInt("artikul_id");
-            // Keyed by artikul_id rather than by a row id, so two skill rows for the same artikul
-            // produce the same key.
-            this.intKey = artikul_id;
+            // The table has no row id and an artikul may have several skill rows, so each row is
+            // keyed by a running count and every one is kept.
+            this.intKey = rows_++;
             skill_id = TryGetString("skill_id");
             value = TryGetInt("value");
 

@@ -74,10 +74,10 @@ namespace TelnoFen.MagicCraft.Content
 
 		public Island(IslandsEntries entry)
 		{
-			Log.Temp(entry.client_map_file, entry.prerendered_mesh);
-			
 			if (entry == null)
 				ThrowException();
+			
+			Log.Temp(entry.client_map_file, entry.prerendered_mesh);
 			
 			MapFileURL = entry.GetFullClientMapPath();
 			if (!string.IsNullOrEmpty(entry.prerendered_mesh))

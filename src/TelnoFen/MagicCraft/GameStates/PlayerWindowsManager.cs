@@ -238,12 +238,12 @@ namespace TelnoFen.MagicCraft.GameStates
 
         /// <summary>
         /// Reached from the admins' PvP button (every island, id -1) and from a click on an island
-        /// object that targets a common island. It assumes selectIslandWindow_ and
-        /// pvpInstancesManager_ exist, which holds only when a PVPInstancesManager is registered.
+        /// object that targets a common island. Without the select island window (another player's
+        /// island, or no PVPInstancesManager registered) it does nothing.
         /// </summary>
         private void GoPvp(string description, int id)
         {
-            if (!selectIslandWindow_.Visible)
+            if (selectIslandWindow_ != null && !selectIslandWindow_.Visible)
             {
                 // The instance list is only requested when the window is about to open, not when
                 // the toggle is closing it.
@@ -318,8 +318,10 @@ namespace TelnoFen.MagicCraft.GameStates
         /// </summary>
         public override void Clear()
         {
+            cursorManager_.VisibleChanged -= OnCursorVisibleChanged;
             hudWindow_.InventoryButtonClicked -= HandleInventoryClick;
             hudWindow_.MenuButtonClicked -= HandleMenuClick;
+            hudWindow_.HomeButtonClicked -= HandleHomeClick;
 
             hudWindow_.Clear();
 

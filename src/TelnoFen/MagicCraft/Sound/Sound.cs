@@ -40,6 +40,7 @@ namespace TelnoFen.MagicCraft.Sound
             if (result)
             {
                 clip = www.GetAudioClip(false, false);
+                www.Dispose();
             }
 
             return result;

@@ -275,7 +275,7 @@ namespace TelnoFen.MagicCraft.Sound
 
                 if (clip != null)
                 {
-                    AudioSource.PlayClipAtPoint(clip, Vector3.zero, Volume * EffectsVolume);
+                    AudioSource.PlayClipAtPoint(clip, position, Volume * EffectsVolume);
                 }
             }
             catch { }
@@ -296,7 +296,7 @@ namespace TelnoFen.MagicCraft.Sound
 
                 if (clip != null)
                 {
-                    AudioSource.PlayClipAtPoint(clip, Vector3.zero, Volume * EffectsVolume);
+                    AudioSource.PlayClipAtPoint(clip, position, Volume * EffectsVolume);
                 }
             }
             catch { }

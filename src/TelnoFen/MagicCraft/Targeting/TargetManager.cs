@@ -57,8 +57,8 @@ namespace TelnoFen.MagicCraft.Targeting
         }
 
         /// <summary>
-        /// Each call steps to the next entry in distance order, wrapping to the nearest one after
-        /// the last.
+        /// Each call steps from the current target to the next entry in distance order; the first
+        /// call, and a call after the last entry, take the nearest one.
         /// </summary>
         public void SelectNextTargetByDistance()
         {
@@ -72,22 +72,24 @@ namespace TelnoFen.MagicCraft.Targeting
 
             targets.Sort(CompareOrder);
 
-            SelectedTargetId++;
+            SelectedTargetId = targets.FindIndex(target => CurrentTarget != null && target.TargetActor == CurrentTarget.TargetActor) + 1;
             SelectedTargetId %= targets.Count;
 
             var NearestTarget = targets[SelectedTargetId];
-            // Past max distance selection restarts from the nearest target, skipping any closer
-            // than the minimum distance.
-            if (NearestTarget.Distance > TargetingMaxDistance)
+            // Out of range, selection restarts from the nearest target, skipping any closer than
+            // the minimum distance; when that one is out of range too, nothing is selected.
+            if (NearestTarget.Distance > TargetingMaxDistance || NearestTarget.Distance < TargetingMinDistance)
             {
                 SelectedTargetId = 0;
                 NearestTarget = targets[SelectedTargetId];
 
-                while (NearestTarget.Distance < TargetingMinDistance)
+                while (NearestTarget.Distance < TargetingMinDistance && SelectedTargetId + 1 < targets.Count)
                 {
-                    // No bound check: if every target is inside the minimum distance, the index
-                    // runs off the list and throws.
                     NearestTarget = targets[++SelectedTargetId];
+                }
+                if (NearestTarget.Distance < TargetingMinDistance || NearestTarget.Distance > TargetingMaxDistance)
+                {
+                    NearestTarget = null;
                 }
             }
 
@@ -124,7 +126,7 @@ namespace TelnoFen.MagicCraft.Targeting
 
         /// <summary>
         /// Drops a target that leaves max range, refreshes the UI, then rebuilds the list when the
-        /// remote player count changes.
+        /// remote players change.
         /// </summary>
         public void Update()
         {
@@ -154,9 +156,9 @@ namespace TelnoFen.MagicCraft.Targeting
                     nguiManager_.SetTarget(remote.Nickname, remote.PersId);
             }
             
-            // Only the count is compared, so swapping one player for another leaves the list
-            // stale.
-            if (playerManager_.RemotePlayerActors.Count != targets.Count)
+            // Rebuilt when a player joins or leaves, also when one takes another's place.
+            if (playerManager_.RemotePlayerActors.Count != targets.Count
+                || !targets.TrueForAll(target => playerManager_.RemotePlayerActors.ContainsValue(target.TargetActor as RemotePlayerActor)))
             {
                 targets.Clear();
                 foreach (var Pair in playerManager_.RemotePlayerActors)
