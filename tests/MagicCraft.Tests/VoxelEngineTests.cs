@@ -146,6 +146,45 @@ public partial class VoxelEngineTests : IDisposable
         Assert.Equal(new Vector3(16, 0, 16), chunk.views[0].GameObject.transform.position);
     }
 
+    // Records how deep in the stack each run of it is.
+    class DepthTask : VoxelChunkTask
+    {
+        public static readonly System.Collections.Generic.List<int> depths = new System.Collections.Generic.List<int>();
+        protected override void Perform() => depths.Add(new System.Diagnostics.StackTrace().FrameCount);
+    }
+
+    static bool Visible(VoxelChunk chunk) =>
+        (bool)typeof(VoxelChunk).GetField("visible", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(chunk);
+
+    [Fact]
+    public void ForegroundQueue_RunsEveryChunk_AtOneStackDepth()
+    {
+        var manager = World();
+        var queue = new VoxelEnviromentTaskQueue<DepthTask>();
+        queue.SetUp(VoxelChunkState.Null, VoxelChunkState.ReadyToLoad, false, null);
+        for (int i = 0; i < 300; i++) Assert.True(queue.TryAdd(manager.map[i], true, false));
+        DepthTask.depths.Clear();
+        queue.TryStart();
+        Assert.Equal(300, DepthTask.depths.Count);
+        Assert.Equal(DepthTask.depths[0], DepthTask.depths.Max());
+    }
+
+    [Fact]
+    public void PrerenderedOnlySyncRuntime_TimerSetsTheChunksInView()
+    {
+        var manager = World();
+        TestFrames.AddEvents().Init();
+        SingletonManager.Add(new VoxelEnviroment { prerenderedOnlyMode = true, loadSyncMode = true }, false);
+        var runtime = new VoxelEnviromentRuntime { visibilityRange = 40 };
+        SingletonManager.Add(runtime, false);
+        runtime.Init();
+        typeof(VoxelEnviromentRuntime).GetMethod("Start", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(runtime, null);
+
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => Visible(manager.GetChunk(1, 0, 1)), 5000));
+        Assert.False(Visible(manager.GetChunk(3, 0, 3)));
+        runtime.Dispose();
+    }
+
     [Fact]
     public void SaveThenLoad_KeepsEveryVoxel_OfLoadedAndOfUnloadedEditedChunks()
     {
@@ -175,6 +214,30 @@ public partial class VoxelEngineTests : IDisposable
         var headers = new MapFileDeserializeTask(new MemoryStream(bytes), true);
         headers.Start();
         Assert.Equal(2, Enumerable.Range(0, 4096).Count(i => headers.ChunksHeaders[i] != null));
+    }
+
+    [Fact]
+    public void ChunkOfASecondMap_IsReadFromThatMap()
+    {
+        var manager = World();
+        foreach (VoxelChunk c in new[] { manager.GetChunk(0, 0, 0), manager.GetChunk(1, 0, 1) })
+        {
+            c.Init(false);
+            c.SetVoxel(I(3, 3, 3), Stone, false, false);
+        }
+        byte[] first = Save(manager);
+        manager = World();
+        manager.GetChunk(1, 0, 1).Init(false);
+        manager.GetChunk(1, 0, 1).SetVoxel(I(5, 5, 5), Glass, false, false);
+        byte[] second = Save(manager);
+
+        manager = World();
+        manager.Settings.mapFile = new VoxelMapFile(first, false);
+        Load(manager.GetChunk(0, 0, 0));
+        manager.Settings.mapFile = new VoxelMapFile(second, false);
+        VoxelChunk chunk = manager.GetChunk(1, 0, 1);
+        Load(chunk);
+        Assert.Equal((Glass, (ushort)0), (At(chunk, 5, 5, 5).Value, At(chunk, 3, 3, 3).Value));
     }
 
     [Fact]

@@ -10,6 +10,7 @@ namespace TelnoFen.VoxelEngine {
 
         private class BinaryReaderHolder {
             public BinaryReader reader = null;
+            public byte[] data = null;
         }
 
         private class BinaryReaderPool : ThreadObjectPool<BinaryReaderHolder> { }
@@ -32,10 +33,11 @@ namespace TelnoFen.VoxelEngine {
                 return false;
             }
 
-            // The reader is created once per pooled holder and kept for reuse, so every load after
-            // the first reuses the same stream over the map data.
-            if (holder_.reader == null) {
+            // The reader is created once per pooled holder and map and kept for reuse, so every load
+            // after the first reuses the same stream over the map data; another map gets a new one.
+            if (holder_.reader == null || holder_.data != mapFile_.Data) {
                 holder_.reader = new BinaryReader(new MemoryStream(mapFile_.Data));
+                holder_.data = mapFile_.Data;
             }
 
             return true;
@@ -64,14 +66,15 @@ namespace TelnoFen.VoxelEngine {
         }
 
         /// <summary>
-        /// Runs the whole life of the task on the calling thread, and the holder always goes back
-        /// to the pool. A false result from CollectData is not checked here.
+        /// Runs the whole life of the task on the calling thread, and the holder goes back to the
+        /// pool. When CollectData gets no holder, nothing runs and the chunk is left as it is.
         /// </summary>
         internal void FullProcess(VoxelChunk chunk) {
             Assign(chunk);
-            CollectData();
-            Start();
-            ReleaseData();
+            if (CollectData()) {
+                Start();
+                ReleaseData();
+            }
         }
     }
 

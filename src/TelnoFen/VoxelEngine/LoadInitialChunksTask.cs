@@ -103,6 +103,9 @@ namespace TelnoFen.VoxelEngine {
                         timer.Dispose();
                     }
 
+                    // chunk failures of later loads are not this load's
+                    VoxelChunkTask.SomethingWentWrong -= HandleSomethingWentWrong;
+
                     // we must get them all or we are stuck in "Complete" state
                     Monitor.Enter(tasks_);
 

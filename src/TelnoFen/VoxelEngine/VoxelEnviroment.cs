@@ -49,6 +49,13 @@ namespace TelnoFen.VoxelEngine
             {
                 mapMeshFile_.Dispose();
             }
+            if (VoxelModels != null)
+            {
+                foreach (FileHolder model in VoxelModels.Values)
+                {
+                    model.Dispose();
+                }
+            }
         }
         public override void Init()
         {

@@ -25,7 +25,7 @@ namespace TelnoFen.VoxelEngine
         private Vector3 playerPosition3D_;
         private VoxelEnviromentTaskQueue[] queues_;
         private System.Timers.Timer updateStatusInterval_;
-        bool updatingStatus_ = false;
+        int updatingStatus_ = 0;
         PlayerManager playerManager_;
         private Vector2 playerPosition2D_;
         private bool started_;
@@ -86,15 +86,15 @@ namespace TelnoFen.VoxelEngine
             }
         }
         /// <summary>
-        /// This can be entered from the timer thread and from the main thread. updatingStatus_
-        /// drops re-entrant calls, but it is a plain flag and not a lock.
+        /// This can be entered from the timer thread and from the main thread. updatingStatus_ is
+        /// set atomically, so one call at a time runs; a forced call that finds another running
+        /// leaves the full pass to the next tick.
         /// </summary>
         public void UpdateStatus(bool force)
         {
-            if (started_ && !updatingStatus_)
+            if (started_ && System.Threading.Interlocked.CompareExchange(ref updatingStatus_, 1, 0) == 0)
             {
                 threadManager_.inProgressBy.SetEnable(this, true);
-                updatingStatus_ = true;
 
                 float distance = Vector3.Distance(lastPlayerPosition_, playerPosition3D_);
                 // The full visibility pass and queue sort run only after the player moves more
@@ -122,8 +122,12 @@ namespace TelnoFen.VoxelEngine
                         queue.TryStart(0);
                     }
                 }
-                updatingStatus_ = false;
+                updatingStatus_ = 0;
                 threadManager_.inProgressBy.SetEnable(this, false);
+            }
+            else if (started_ && force)
+            {
+                needToUpdateStatus = true;
             }
         }
         internal void Start()
@@ -297,12 +301,13 @@ namespace TelnoFen.VoxelEngine
         {
             if (voxelEnviroment_.prerenderedOnlyMode)
             {
+                // Prerendered-only mode uses a single load queue, and none in sync mode, where
+                // every chunk is loaded already. chunksToClear_ is never created.
+                queues_ = new VoxelEnviromentTaskQueue[0];
                 if (!voxelEnviroment_.loadSyncMode)
                 {
                     VoxelEnviromentTaskQueue load;
                     load = new VoxelEnviromentTaskQueue<LoadChunkTask>();
-                    // Prerendered-only mode uses a single load queue, and only when not in sync
-                    // mode. In that case queues_ stays null and chunksToClear_ is never created.
                     load.SetUp(1, 2, false, null);
                     queues_ = new VoxelEnviromentTaskQueue[] { load };
                 }
@@ -348,7 +353,7 @@ namespace TelnoFen.VoxelEngine
                     {
                         AddChunkNeighboursToQueue(chunk, 1);
                     }
-                    else
+                    else if (queues_.Length > 0)
                     {
                         AddChunkNeighboursToQueue(chunk, 0);
                     }
@@ -414,7 +419,7 @@ namespace TelnoFen.VoxelEngine
             bool entered = false;
             try
             {
-                if (!updatingStatus_)
+                if (updatingStatus_ == 0)
                 {
                     System.Threading.Monitor.Enter(this);
                     entered = true;
@@ -426,7 +431,7 @@ namespace TelnoFen.VoxelEngine
                 Log.Exception(ex);
                 // The flag is reset on an exception, or every later tick would see an update in
                 // progress and skip.
-                updatingStatus_ = false;
+                updatingStatus_ = 0;
             }
             finally
             {
@@ -498,14 +503,15 @@ namespace TelnoFen.VoxelEngine
         {
             if (playerManager_ != null)
             {
-                playerPosition3D_ = playerManager_.PlayerActor.GameObject.transform.position;
+                Vector3 position = playerManager_.PlayerActor.GameObject.transform.position;
                 // The streaming centre is pushed half a chunk along the flat forward direction, so
-                // loading favours what the player faces.
+                // loading favours what the player faces. It is stored in one step, as the timer
+                // thread reads it.
                 Vector3 forward = playerManager_.PlayerActor.GameObject.transform.forward;
                 forward.y = 0f;
                 forward.Normalize();
                 forward *= voxelManager_.Settings.VoxelsChunkHalfSize;
-                playerPosition3D_ += forward;
+                playerPosition3D_ = position + forward;
                 playerPosition2D_ = new Vector2(playerPosition3D_.x, playerPosition3D_.z);
             }
             if (!voxelEnviroment_.prerenderedOnlyMode)

@@ -93,7 +93,10 @@ namespace TelnoFen.VoxelEngine
             allowAutoStart = false;
             allowAutoAdd = false;
             nextQueue_ = null;
-            queue_.Clear();
+            lock (queue_)
+            {
+                queue_.Clear();
+            }
         }
         /// <summary>
         /// Initialize the agent 
@@ -209,60 +212,61 @@ namespace TelnoFen.VoxelEngine
         /// <param name="index">Index in Consumer Queue</param>
         public void TryStart(int index = 0)
         {
-            // With background disabled the queue lock is not taken here, and GetClosest still
-            // locks on its own.
-            if (!enabled) return;
-            VoxelChunkTask task = null;
-            try
+            // A task run on this thread is followed by the next item in this loop, not by a call
+            // from its completion, so working through a long queue does not deepen the stack.
+            while (enabled)
             {
-                if (allowBackground)
-                    Monitor.Enter(queue_);
-                // An index past the end returns an empty item whose chunk is null, so nothing
-                // runs.
-                VoxelQueueItem item = GetClosest(index);
-                if (item.chunk != null)
+                VoxelChunkTask task = null;
+                try
                 {
-                    task = GetTask(item.chunk);
-                    // A task runs in the background only if both the item and this queue allow it;
-                    // otherwise it runs on the calling thread.
-                    bool background = item.background && allowBackground;
-                    //start in background if  background threads are available
-                    if (!background || threadManager_.TryReserve(out task.threadHolder))
+                    Monitor.Enter(queue_);
+                    // An index past the end returns an empty item whose chunk is null, so nothing
+                    // runs.
+                    VoxelQueueItem item = GetClosest(index);
+                    if (item.chunk != null)
                     {
-                        //prepare data(and check if it is ok to continue with mesh building)
-                        if (task.CollectData())
+                        task = GetTask(item.chunk);
+                        // A task runs in the background only if both the item and this queue allow it;
+                        // otherwise it runs on the calling thread.
+                        bool background = item.background && allowBackground;
+                        //start in background if  background threads are available
+                        if (!background || threadManager_.TryReserve(out task.threadHolder))
                         {
-                            // Start removes the item and owns the task from here on, so the
-                            // release calls below must be skipped.
-                            Start(item, task);
-                            return;
+                            //prepare data(and check if it is ok to continue with mesh building)
+                            if (task.CollectData())
+                            {
+                                // Start removes the item and owns the task from here on, so the
+                                // release calls below must be skipped.
+                                Start(item, task);
+                                if (!background && allowAutoStart)
+                                    continue;
+                                return;
+                            }
+                            //abort mission
+                            ReleaseThread(task);
+                            // CollectData refused: the thread slot and the task are returned, and the
+                            // item stays queued for a later try.
+                            ReleaseTask(task);
                         }
-                        //abort mission
+                        //no thread available , we should try another time 
+                        else
+                            ReleaseTask(task);
+                    }
+                }
+                catch (Exception err)
+                {
+                    Log.Exception(err);
+                    if (task != null)
+                    {
                         ReleaseThread(task);
-                        // CollectData refused: the thread slot and the task are returned, and the
-                        // item stays queued for a later try.
                         ReleaseTask(task);
                     }
-                    //no thread available , we should try another time 
-                    else
-                        ReleaseTask(task);
                 }
-            }
-            catch (Exception err)
-            {
-                Log.Exception(err);
-                if (task != null)
+                finally
                 {
-                    ReleaseThread(task);
-                    ReleaseTask(task);
-                }
-            }
-            finally
-            {
-                // Must match the conditional Enter above; if allowBackground changes between the
-                // two, the lock count becomes unbalanced.
-                if (allowBackground)
                     Monitor.Exit(queue_);
+                }
+                return;
             }
         }
 
@@ -333,7 +337,8 @@ namespace TelnoFen.VoxelEngine
             try
             {
                 VoxelChunkTask task = (VoxelChunkTask)sender;
-                
+                // A task run on the calling thread is followed by the loop in TryStart instead.
+                bool background = task.item.background && allowBackground;
                 ReleaseThread(task);
                 VoxelChunk chunk = task.Chunk;
                 task.ReleaseData();
@@ -356,7 +361,7 @@ namespace TelnoFen.VoxelEngine
                 }
                 // The task goes back to the pool only after its chunk and item have been read.
                 ReleaseTask(task);
-                if (allowAutoStart)
+                if (allowAutoStart && background)
                     TryStart();
             }
             catch (Exception err)
@@ -406,16 +411,16 @@ namespace TelnoFen.VoxelEngine
             {
                 threadManager_.Start(task.threadHolder, task.Start,
                                      true, string.Format("{0} {1}", task.GetType().Name, task.Chunk.ToString()));
+                if (allowAutoStart)
+                    TryStart(0);
             }
             else
             {
                 // Foreground path: a slot held from an earlier reservation is returned before the
-                // task runs inline.
+                // task runs inline; TryStart goes on with the next item.
                 ReleaseThread(task);
                 task.Start();
             }
-            if (allowAutoStart)
-                TryStart(0);
         }
 
         public override string ToString()

@@ -50,6 +50,8 @@ namespace TelnoFen.VoxelEngine.MapFile
             {
                 BackgroundWorker task = new BackgroundWorker();
                 task.DoWork += (s, a) => { Perform(); };
+                // The worker keeps what Perform throws; it is reported here, which also completes.
+                task.RunWorkerCompleted += (s, a) => { if (a.Error != null) CompleteWithError(a.Error.Message, -1); };
                 task.RunWorkerAsync();
             }
         }
