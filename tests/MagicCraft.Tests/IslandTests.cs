@@ -123,6 +123,15 @@ public class IslandTests : IDisposable
         Assert.NotEmpty(ChunkOf(underFeet_).views);
         Assert.Equal(4, Get<VoxelSandbox>().VoxelInteraction.HandArticulId);
         Assert.Equal(4, Get<PlayerStatus>().handArtikul);
+
+        // Disposed, the interaction no longer aims its ray each frame (the debug view follows that ray).
+        Aim(89);
+        Frames(1);
+        Assert.True(Get<VoxelDebug>().look);
+        Get<VoxelSandbox>().VoxelInteraction.Dispose();
+        Get<VoxelDebug>().look = false;
+        Frames(2);
+        Assert.False(Get<VoxelDebug>().look);
     }
 
     [Fact]
@@ -168,6 +177,18 @@ public class IslandTests : IDisposable
         Click();
         Assert.Equal(1, opened);
         Assert.Equal(6, Voxel(key).Value);
+    }
+
+    [Fact]
+    public void BuildingAboveTheWorldsTop_RefusedWithTheHeightMessage()
+    {
+        var top = new VoxelKey(64, 255, 64);
+        Play(GameStateType.PrivateIsland, () => backend_.State.IslandOf(hero_).Set(top, 3, 0));
+        Assert.True(Pump(() => ChunkOf(top).State == VoxelChunkState.Rendered, 3000));
+        Player.Place(new Vector3(64.5f, 258, 64.5f), new Vector3(89, 0, 0));
+        Click();
+        Assert.True(Pump(() => PopUp == Localisations.Get("Message_BuildForbidden_Height"), 3000), "no refusal shown: " + PopUp);
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]

@@ -326,6 +326,8 @@ public partial class VoxelEngineTests : IDisposable
         VoxelChunk chunk = manager.GetChunk(2, 0, 2);
         chunk.Init(false);
         chunk.SetVoxel(I(1, 1, 1), Stone, false, false);
+        Mesh released = chunk.AddView().Mesh;
+        chunk.ClearView(true);
         var source = new GameObject("2x0x2");
         source.AddComponent<MeshRenderer>();
         Mesh baked = source.AddComponent<MeshFilter>().sharedMesh = new Mesh();
@@ -333,6 +335,8 @@ public partial class VoxelEngineTests : IDisposable
         Render(manager, chunk);
         Assert.Equal(VoxelChunkState.Rendered, chunk.State);
         Assert.Same(baked, chunk.views[0].Mesh);
+        Host.Frame();
+        Assert.True(released == null);
 
         chunk.SetVoxel(I(1, 2, 1), Stone, true, true);
         Render(manager, chunk);
@@ -361,6 +365,30 @@ public partial class VoxelEngineTests : IDisposable
         var outside = new VoxelWrap();
         manager.GetVoxel(outside, new VoxelKey(-1, 3, 5));
         Assert.True(outside.isNull && outside.parent == null && outside.Value == 0);
+    }
+
+    [Fact]
+    public void StairFaces_LitByTheirOwnNormals_ExactMeshesStayOutOfThePools()
+    {
+        var manager = World();
+        var stair = new Mesh();
+        new StairBuilder(manager.Settings.uvSize).BuildSingleVoxel(manager.Settings.dataMap[Stone], stair);
+        Vector3[] normals = { Vector3.right, Vector3.left, Vector3.left, Vector3.up, Vector3.up,
+            Vector3.down, Vector3.forward, Vector3.forward, Vector3.back, Vector3.back };
+        Assert.Equal(normals, stair.normals.Where((n, i) => i % 4 == 0));
+
+        // An exact-size mesh, handed back, is not given out later as one of the smallest pool's.
+        var exact = new MultiPoolMeshHolder(true);
+        var box = new BoxData { meshHolder = exact, voxelData = manager.Settings.dataMap[Stone] };
+        manager.Settings.defaultMeshBuilders.BuildByData(box);
+        exact.CloseBuffer();
+        exact.Release();
+        var pooled = new MultiPoolMeshHolder(false);
+        box.meshHolder = pooled;
+        manager.Settings.defaultMeshBuilders.BuildByData(box);
+        manager.Settings.defaultMeshBuilders.BuildByData(box);
+        pooled.CloseBuffer();
+        Assert.Equal((128, 12), (pooled.meshes[0].MaxQuadCount, pooled.meshes[0].visibleQuadCount));
     }
 
     [Fact]

@@ -588,7 +588,7 @@ namespace TelnoFen.VoxelEngine
 			data.vertices[1] = new Vector3(0.5f, 1, 1f);
 			data.vertices[2] = new Vector3(0.5f, .5f, 1f);
 			data.vertices[3] = new Vector3(0.5f, .5f, 0f);
-			data.normal = new Vector3(-1, 0, 1);
+			data.normal = normalesBySide_[side];
 
 			QuadBuilder.PushQuad(boxData, data);
 
@@ -606,7 +606,7 @@ namespace TelnoFen.VoxelEngine
 				data.vertices[1] = new Vector3(0, .5f, 1f);
 				data.vertices[2] = new Vector3(0, 0, 1f);
 				data.vertices[3] = new Vector3(0, 0, 0f);
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 
 				QuadBuilder.PushQuad(boxData, data);
 			}
@@ -636,7 +636,7 @@ namespace TelnoFen.VoxelEngine
 			data.vertices[1] = new Vector3(.5f, .5f, 0);
 			data.vertices[2] = new Vector3(.5f, .5f, 1);
 			data.vertices[3] = new Vector3(0, .5f, 1);
-			data.normal = new Vector3(-1, 0, 1);
+			data.normal = normalesBySide_[side];
 
 			QuadBuilder.PushQuad(boxData, data);
 
@@ -654,7 +654,7 @@ namespace TelnoFen.VoxelEngine
 				data.vertices[1] = new Vector3(1, 1, 0);
 				data.vertices[2] = new Vector3(1, 1, 1);
 				data.vertices[3] = new Vector3(0.5f, 1, 1);
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 
 				QuadBuilder.PushQuad(boxData, data);
 			}
@@ -692,7 +692,7 @@ namespace TelnoFen.VoxelEngine
 				data.uv[1] = (br + tr) / 2;
 				data.uv[2] = tr;
 				data.uv[3] = tl;
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 					
 				QuadBuilder.PushQuad(boxData, data);
 
@@ -709,7 +709,7 @@ namespace TelnoFen.VoxelEngine
 				// Average of all four corners, which is the texture centre and matches the
 				// quarter's inner corner (0.5, 0.5).
 				data.uv[3] = (bl + br + tr + tl) / 4;
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 				
 				QuadBuilder.PushQuad(boxData, data);
 			}
@@ -736,7 +736,7 @@ namespace TelnoFen.VoxelEngine
 				data.uv[1] = (br + tr) / 2;
 				data.uv[2] = tr;
 				data.uv[3] = tl;
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 				
 				QuadBuilder.PushQuad(boxData, data);
 
@@ -751,7 +751,7 @@ namespace TelnoFen.VoxelEngine
 				data.uv[1] = (bl + br) / 2;
 				data.uv[2] = (bl + br + tr + tl) / 4;
 				data.uv[3] = (tl + bl) / 2;
-				data.normal = new Vector3(-1, 0, 1);
+				data.normal = normalesBySide_[side];
 				
 				QuadBuilder.PushQuad(boxData, data);
 			}

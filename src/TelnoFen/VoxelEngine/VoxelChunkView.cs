@@ -126,6 +126,9 @@ namespace TelnoFen.VoxelEngine
         internal static VoxelChunkView CreatePrerendered(VoxelChunk chunk, GameObject source, Material material, Transform parent, int v1, bool renderGraphics, bool v2)
         {
             var view = pool.Get();
+            // A mesh made at runtime, not taken from a source, is not destroyed with its object.
+            if (view.GameObject != null && !view.Prerendered)
+                UnityEngine.Object.Destroy(view.Mesh);
             view.Prerendered = true;
             if(view.GameObject != null)
                 UnityEngine.Object.Destroy(view.GameObject);

@@ -3,6 +3,7 @@ using TelnoFen.MagicCraft.Content;
 using TelnoFen.MagicCraft.GameStates;
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace TelnoFen.VoxelEngine
@@ -59,9 +60,9 @@ namespace TelnoFen.VoxelEngine
             holder_ = new VoxelBoxHolder();
             voxelSelector_ = new VoxelSelector();
 
-            // Application.dataPath ends in the Assets folder, so removing "Assets" puts the box
-            // folder beside it at the project or data root.
-            path = Path.Combine(Application.dataPath.Replace("Assets", string.Empty), VoxelBoxDirectory);
+            // Application.dataPath ends in the Assets folder, so removing that trailing "Assets" puts
+            // the box folder beside it at the project or data root.
+            path = Path.Combine(Regex.Replace(Application.dataPath, "Assets$", string.Empty), VoxelBoxDirectory);
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -264,7 +265,7 @@ namespace TelnoFen.VoxelEngine
                         holder_.SetTo(voxelManager_, voxelSelector_.region.min, true);
                 }
                 // save
-                if (Input.GetKeyDown(KeyCode.KeypadPlus))
+                if (Input.GetKeyDown(KeyCode.KeypadPlus) && voxelBoxesWindow_ != null)
                 {
                     voxelBoxesWindow_.ShowSave();
                     if (!voxelBoxesWindow_.Visible)
@@ -288,7 +289,7 @@ namespace TelnoFen.VoxelEngine
                 voxelManager_.FillRegion(voxelSelector_.region, GetVoxelAtHand());
             }
             // load
-            if (Input.GetKeyDown(KeyCode.KeypadMinus))
+            if (Input.GetKeyDown(KeyCode.KeypadMinus) && voxelBoxesWindow_ != null)
             {
                 // The file list is re-read on each open so it shows files saved since the last
                 // look.

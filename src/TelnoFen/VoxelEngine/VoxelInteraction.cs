@@ -190,6 +190,9 @@ namespace TelnoFen.VoxelEngine {
 
         public void Dispose() {
             VoxelValueChanged = null;
+            unityEvent_.Unsubscribe(UnityEventType.Update, UnityUpdate);
+            SingletonManager.Get<CursorManager>().VisibleChanged -= HandleCursorVisibleChanged;
+            this.handController.HitEvent -= HitHappened;
         }
 
         public void HandleClick(object sender, InputEventArgs args) {

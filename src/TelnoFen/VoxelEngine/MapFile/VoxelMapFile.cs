@@ -56,9 +56,9 @@ namespace TelnoFen.VoxelEngine.MapFile
 
         public static void SaveCurrentMap()
         {
-            // Every occurrence of Assets is removed from the data path, and the result is joined
+            // The trailing Assets folder is removed from the data path, and the result is joined
             // with SavedMaps.
-            string destination = System.IO.Path.Combine(Application.dataPath.Replace("Assets", String.Empty), "SavedMaps");
+            string destination = System.IO.Path.Combine(System.Text.RegularExpressions.Regex.Replace(Application.dataPath, "Assets$", String.Empty), "SavedMaps");
             DateTime now = DateTime.Now;
             // Produces names such as NewMap_ followed by eight date digits, an underscore and six
             // time digits, with no extension added here.
