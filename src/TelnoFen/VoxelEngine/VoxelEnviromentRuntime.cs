@@ -303,13 +303,16 @@ namespace TelnoFen.VoxelEngine
             {
                 // Prerendered-only mode uses a single load queue, and none in sync mode, where
                 // every chunk is loaded already. chunksToClear_ is never created.
-                queues_ = new VoxelEnviromentTaskQueue[0];
                 if (!voxelEnviroment_.loadSyncMode)
                 {
                     VoxelEnviromentTaskQueue load;
                     load = new VoxelEnviromentTaskQueue<LoadChunkTask>();
                     load.SetUp(1, 2, false, null);
                     queues_ = new VoxelEnviromentTaskQueue[] { load };
+                }
+                else
+                {
+                    queues_ = new VoxelEnviromentTaskQueue[0];
                 }
             }
             else

@@ -22,6 +22,14 @@ namespace TelnoFen.MagicCraft.GameStates
             private set;
         }
 
+        /// <summary>
+        /// Where the archive is extracted until it completes; then it is moved to Destination.
+        /// </summary>
+        private string PartDestination
+        {
+            get { return Destination + ".part"; }
+        }
+
 
         /// <summary>
         /// Constructor
@@ -64,10 +72,10 @@ namespace TelnoFen.MagicCraft.GameStates
                 // Progress is polled each frame and stops when the archive completes.
                 unityEvent_.Subscribe(UnityEventType.Update, Report);
 
-                TelnoFen.Utils.IOUtils.DeleteDirectory(Destination + ".part");
-                Directory.CreateDirectory(Destination + ".part");
+                TelnoFen.Utils.IOUtils.DeleteDirectory(PartDestination);
+                Directory.CreateDirectory(PartDestination);
 
-                zip_.ExtractFile(streamSource, Destination + ".part");
+                zip_.ExtractFile(streamSource, PartDestination);
                 // The handlers are attached after ExtractFile is called, so they only take effect
                 // if extraction completes asynchronously.
                 zip_.Completed += HandleZipCompleted;
@@ -78,7 +86,7 @@ namespace TelnoFen.MagicCraft.GameStates
         private void HandleZipCompleted(object sender, EventArgs e)
         {
             unityEvent_.Unsubscribe(UnityEventType.Update, Report);
-            Directory.Move(Destination + ".part", Destination);
+            Directory.Move(PartDestination, Destination);
             Complete();
         }
 

@@ -78,7 +78,7 @@ namespace TelnoFen.MagicCraft.Targeting
             var NearestTarget = targets[SelectedTargetId];
             // Out of range, selection restarts from the nearest target, skipping any closer than
             // the minimum distance; when that one is out of range too, nothing is selected.
-            if (NearestTarget.Distance > TargetingMaxDistance || NearestTarget.Distance < TargetingMinDistance)
+            if (OutOfRange(NearestTarget))
             {
                 SelectedTargetId = 0;
                 NearestTarget = targets[SelectedTargetId];
@@ -87,13 +87,18 @@ namespace TelnoFen.MagicCraft.Targeting
                 {
                     NearestTarget = targets[++SelectedTargetId];
                 }
-                if (NearestTarget.Distance < TargetingMinDistance || NearestTarget.Distance > TargetingMaxDistance)
+                if (OutOfRange(NearestTarget))
                 {
                     NearestTarget = null;
                 }
             }
 
             CurrentTarget = NearestTarget;
+        }
+
+        private bool OutOfRange(Target target)
+        {
+            return target.Distance < TargetingMinDistance || target.Distance > TargetingMaxDistance;
         }
 
         /// <summary>
