@@ -308,9 +308,12 @@ public class IslandTests : IDisposable
         Click();
         Assert.Same(portal, clicked.Shape);
         Assert.Equal(0, Requests(backend_, "create_voxel"));
+        // Counted before any more frames run: the open window asks again every 5 s of frame time.
+        Assert.True(SpinWait.SpinUntil(() => Requests(backend_, "pvp_instances") > 0, 30000), "the click asked for no copies");
+        Thread.Sleep(200);
+        Assert.Equal(1, Requests(backend_, "pvp_instances"));
         Assert.True(Pump(() => All<SelectIslandButtonHierarchy>().Any(b => b.gameObject.activeInHierarchy && b.NameLabel.text == "Arena 1-1")), "no copy of the portal's island");
         Assert.Equal(ContentMap.CommonIslands[1].description, Visible<SelectIslandWindowHierarchy>().Description.text);
-        Assert.Equal(1, Requests(backend_, "pvp_instances"));
     }
 
     [Fact]
