@@ -294,14 +294,14 @@ namespace TelnoFen.VoxelEngine
 
                         // An existing entry is merged, so setting only rotation keeps an earlier
                         // stored value.
-                        var eaa = dif[voxelIndex3D];
-                        if(eaa == null)
+                        var edit = dif[voxelIndex3D];
+                        if(edit == null)
                         {
-                            eaa = new VoxelHolder();
+                            edit = new VoxelHolder();
                         }
-                        if (value.HasValue) eaa.value = value;
-                        if (rotation.HasValue) eaa.rotation = rotation;                       
-                        dif[voxelIndex3D] = eaa;
+                        if (value.HasValue) edit.value = value;
+                        if (rotation.HasValue) edit.rotation = rotation;                       
+                        dif[voxelIndex3D] = edit;
                     // Without update the neighbours are still flagged as having dif, but their
                     // state is left as it is.
                     if (!update)
