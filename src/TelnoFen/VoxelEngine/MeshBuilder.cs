@@ -214,18 +214,18 @@ namespace TelnoFen.VoxelEngine
 				
 				for (var i = 0; i < meshCount; i++)
 				{
-					var bufferPool = new SizedMeshPool();
-					bufferPool.size = innerSize * (i + 1);
-					pool_.Add(bufferPool);
-					bufferPool.Release(bufferPool.Get());
+					var sizedPool = new SizedMeshPool();
+					sizedPool.size = innerSize * (i + 1);
+					pool_.Add(sizedPool);
+					sizedPool.Release(sizedPool.Get());
 				}
 
 				for (var i = 0; i < meshCount; i++)
 				{
-					var imagePool = new SizedMeshPool();
-					imagePool.size = faceSize * (i + 1);
-					pool_.Add(imagePool);
-					imagePool.Release(imagePool.Get());
+					var sizedPool = new SizedMeshPool();
+					sizedPool.size = faceSize * (i + 1);
+					pool_.Add(sizedPool);
+					sizedPool.Release(sizedPool.Get());
 				}
 
 				pool_.Sort((a, b) => a.size.CompareTo(b.size));
