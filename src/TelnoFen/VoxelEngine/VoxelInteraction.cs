@@ -88,9 +88,9 @@ namespace TelnoFen.VoxelEngine {
             SingletonManager.Get(out voxelDebug_);
             SingletonManager.Get(out soundManager_);
 
-            var GameManager_ = SingletonManager.Get<MagicCraft.GameStates.GameState>();
-            isOtherPlayerIsland_ = GameManager_.type == MagicCraft.GameStates.GameStateType.OtherPlayerIsland;
-            isCommonIsland_ = GameManager_.type == MagicCraft.GameStates.GameStateType.CommonIsland;
+            var gameState = SingletonManager.Get<MagicCraft.GameStates.GameState>();
+            isOtherPlayerIsland_ = gameState.type == MagicCraft.GameStates.GameStateType.OtherPlayerIsland;
+            isCommonIsland_ = gameState.type == MagicCraft.GameStates.GameStateType.CommonIsland;
 
             allowBuild = allowDig = true;
             voxelManager_.Settings.reaycastCamera = cameraManager_.PlayerCamera;
@@ -714,20 +714,20 @@ namespace TelnoFen.VoxelEngine {
                 {
                     if (!CompileConstants.MOBILE) {
                         this.voxelCursor_.Set(Busy.GlobalKey);
-                        VoxelsEntries _Voxel = null;
+                        VoxelsEntries voxelEntry = null;
                             if (Busy.Voxel != null && ContentMap.Voxels.ContainsKey(Busy.Voxel.Value))
                             {
-                                _Voxel = ContentMap.Voxels[Busy.Voxel.Value];
+                                voxelEntry = ContentMap.Voxels[Busy.Voxel.Value];
                             }
                             else
                             {
-                                _Voxel = null;
+                                voxelEntry = null;
                             }
                             // The cursor is hidden on blocks with durability 0, meaning
                             // indestructible ones. It stays visible if the voxel has no content
                             // entry.
-                            this.voxelCursor_.SetVisible(_Voxel != null ? _Voxel.durability != 0 : true);
-                        if (Input.GetKeyDown(KeyCode.V) && _Voxel != null)
+                            this.voxelCursor_.SetVisible(voxelEntry != null ? voxelEntry.durability != 0 : true);
+                        if (Input.GetKeyDown(KeyCode.V) && voxelEntry != null)
                         {
                             // Cycles through 24 orientations, from 0 to 23, then remeshes the
                             // chunk so the change is drawn.
