@@ -221,7 +221,7 @@ namespace TelnoFen.VoxelEngine
                 debugGameObject.name = string.Format("{0}: {1}", ChunkKey, VoxelChunkState.ToString(State));
                 // Only states below Rendered show the debug cube, so it disappears once the chunk
                 // is drawn.
-                debugGameObject.SetActive(State < 65536);
+                debugGameObject.SetActive(State < VoxelChunkState.Rendered);
                 // Lower states give a larger cube, since the state's bit position is taken from
                 // 16.
                 var power = 16 - EnumUtils.WhatPowerOfTwo(State);
