@@ -29,7 +29,7 @@ namespace TelnoFen.VoxelEngine {
                     if (nextChunk == null)
                         continue;
 
-                    if ((int)nextChunk.State < neighbourState)
+                    if (nextChunk.State < neighbourState)
                         return false;
                 }
             }
@@ -44,7 +44,7 @@ namespace TelnoFen.VoxelEngine {
                     if (nextChunk == null)
                         continue;
 
-                    if ((int)nextChunk.State < neighbourState)
+                    if (nextChunk.State < neighbourState)
                         return false;                
                 }
             }

@@ -80,7 +80,7 @@ namespace TelnoFen.VoxelEngine {
             int key = VoxelMath.KeyToIndexHex(x, y, z);
             // Keys outside the 16 x 16 x 16 map are dropped, so near the world edge fewer tasks
             // are queued.
-            if (key < 0 || key >= (int)16 * 16 * 16)
+            if (key < 0 || key >= 16 * 16 * 16)
                 return;
 
             VoxelChunk chunk = voxelManager_.map[key];
@@ -187,7 +187,7 @@ namespace TelnoFen.VoxelEngine {
             tasks_.Sort((VoxelChunkTask a, VoxelChunkTask b) => {
                 // Sorting by ReadyState puts every load before any light finding, light spreading
                 // or render, so earlier stages reach the head of the list first.
-                return ((int)a.ReadyState).CompareTo((int)(b.ReadyState));
+                return a.ReadyState.CompareTo(b.ReadyState);
             });
 
             threadManager_.Release(getClosestChunksThread);
@@ -234,8 +234,8 @@ namespace TelnoFen.VoxelEngine {
                     VoxelChunkTask task = tasks_[0];
                     // Each ReadyState is twice the state the chunk must be in before the task may
                     // run, so a task at the head waits for that state.
-                    int needState = (int)task.ReadyState / 2;
-					if ((int)task.Chunk.State != needState) {
+                    int needState = task.ReadyState / 2;
+					if (task.Chunk.State != needState) {
 						// The lock is released in finally and the same head task is tried again,
 						// so a task that is not ready stalls every later task.
 						continue;

@@ -356,7 +356,7 @@ namespace TelnoFen.VoxelEngine
                 ++count;
                 if (data.id > maxVoxelId)
                 {
-                    maxVoxelId = (int)data.id;
+                    maxVoxelId = data.id;
                 }
             }
             // dataMap and meshBuilders are sized to the largest voxel id plus one, so they can be
