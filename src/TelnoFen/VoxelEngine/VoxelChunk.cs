@@ -101,7 +101,7 @@ namespace TelnoFen.VoxelEngine
         /// </summary>
         protected VoxelManager voxelManager_;
         /// <summary>
-        /// Not set or read in this file.
+        /// Whether the chunk is in view range; the runtime and the initial load set it.
         /// </summary>
         internal bool visible;
 
@@ -793,8 +793,7 @@ namespace TelnoFen.VoxelEngine
 
         #endregion
         /// <summary>
-        /// Set when an edit touches this chunk's face from a neighbour; it is not cleared in this
-        /// file.
+        /// Set when an edit touches this chunk's face from a neighbour; it is never cleared.
         /// </summary>
         public bool neighbourHasDif;
     }

@@ -307,8 +307,8 @@ namespace TelnoFen.VoxelEngine
             try
             {
                 Monitor.Enter(queue_);
-                // The probe item only needs the chunk, which suggests equality is based on the
-                // chunk alone.
+                // A probe with tryPassToNextQueue false matches a queued item for the chunk
+                // whatever that item's flag.
                 var newItem = new VoxelQueueItem();
                 newItem.tryPassToNextQueue = false;
                 newItem.chunk = chunk;
