@@ -281,8 +281,7 @@ namespace TelnoFen.VoxelEngine
                 Monitor.Enter(queue_);
                 if (queue_.Count > index)
                 {
-                    VoxelQueueItem item = queue_[index];
-                    return item;
+                    return queue_[index];
                 }
                 return new VoxelQueueItem();
             }
