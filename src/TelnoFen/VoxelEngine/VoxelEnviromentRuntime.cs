@@ -228,10 +228,10 @@ namespace TelnoFen.VoxelEngine
             for (int idx = 0; idx < voxelManager_.map.Length; ++idx)
             {
                 VoxelChunk chunk = voxelManager_.map[idx];
-                Vector2 posCharTo2D = new Vector2(chunk.WorldPositionMid.x, chunk.WorldPositionMid.z);
+                Vector2 chunkPosition2D = new Vector2(chunk.WorldPositionMid.x, chunk.WorldPositionMid.z);
                 // Distance is measured in the horizontal plane only, so a whole chunk column
                 // shares the same visibility.
-                chunk.distance = Vector2.Distance(posCharTo2D, playerPosition2D_);
+                chunk.distance = Vector2.Distance(chunkPosition2D, playerPosition2D_);
                 chunk.visible = chunk.distance < visibilityRange;
                 CheckChunkState(chunk);
             }
