@@ -92,7 +92,7 @@ namespace TelnoFen.VoxelEngine
 
         public ushort GetVoxelAtHand()
         {
-            if (ContentMap.Artikuls.TryGetValue((Int32)voxelInteraction_.HandArticulId, out ArtikulsEntries entry))
+            if (ContentMap.Artikuls.TryGetValue(voxelInteraction_.HandArticulId, out ArtikulsEntries entry))
                 return (ushort)entry.voxel_id;
             return 0;
         }
