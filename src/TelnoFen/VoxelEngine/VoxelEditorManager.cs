@@ -247,7 +247,7 @@ namespace TelnoFen.VoxelEngine
             {
                 voxelSelector_.RegionHolded = true;
                 // The size passed is max minus min, which is one less than the block count on each
-                // axis; line 220 subtracts 1 from holder_.scale to size the selector the same way.
+                // axis; SetScale below subtracts 1 from holder_.scale to size the selector the same way.
                 holder_.GetFrom(voxelManager_, voxelSelector_.region.min, voxelSelector_.region.max - voxelSelector_.region.min);
             }
             // While a copy is held, the selector follows its size, so a rotation that swaps axes
