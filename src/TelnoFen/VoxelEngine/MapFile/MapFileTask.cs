@@ -156,7 +156,7 @@ namespace TelnoFen.VoxelEngine.MapFile
                 
                 if (dataSize == sizeof(UInt32)) { writer.Write((UInt32)value); }
 
-                if (dataSize == sizeof(UInt64)) { writer.Write((UInt64)value); }
+                if (dataSize == sizeof(UInt64)) { writer.Write(value); }
 
                 writer.Write(count);
             }
