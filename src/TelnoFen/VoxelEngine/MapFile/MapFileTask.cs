@@ -288,9 +288,7 @@ namespace TelnoFen.VoxelEngine.MapFile
             {
                 // Packs the channels as r<<24 | g<<16 | b<<8 | a, e.g. r=255, g=0, b=128, a=255
                 // gives 0xFF0080FF.
-                UInt64 color = (UInt64)((((uint)(vox.r)) << 24) | (((uint)(vox.g)) << 16) | (((uint)(vox.b)) << 8) | ((uint)(vox.a)));
-
-                return color;
+                return (UInt64)((((uint)(vox.r)) << 24) | (((uint)(vox.g)) << 16) | (((uint)(vox.b)) << 8) | ((uint)(vox.a)));
             }
 
             return 0;
