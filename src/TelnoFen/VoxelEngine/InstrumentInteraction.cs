@@ -29,10 +29,10 @@ namespace TelnoFen.VoxelEngine
 			MinimumTime = ContentMap.VoxelSettings.MinimumTime;
 			HandDPS = ContentMap.VoxelSettings.defaultDamage;
             // Check Current occupied state either in which Island , e.g CastleIsalnd , personal , dungeon 
-            SingletonManager.Get(out GameState sceneState_);
+            SingletonManager.Get(out GameState gameState);
             FixedTimeEnabled = false;
 
-            if (sceneState_.type == GameStateType.PrivateIsland)
+            if (gameState.type == GameStateType.PrivateIsland)
                 FixedTimeEnabled = true;
         }
 
