@@ -93,7 +93,7 @@ namespace TelnoFen.VoxelEngine
                         builder.Append(wrap.parent.ToString());
                     }
                     // The sandbox singleton must have a current island here, or this throws.
-                    builder.Append("\nCan change: " + ((VoxelSandbox)voxelSandbox_).CurrentIsland.IsAllowChange(LookAtVoxel));
+                    builder.Append("\nCan change: " + voxelSandbox_.CurrentIsland.IsAllowChange(LookAtVoxel));
                     builder.Append("\n");
                 }
                 else
