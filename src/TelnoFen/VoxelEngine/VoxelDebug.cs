@@ -37,8 +37,8 @@ namespace TelnoFen.VoxelEngine
 
         public VoxelDebug()
         {
-            var count = new GameObject("FPSCounter");
-            FPSCounter_ = count.AddComponent<FPSCounter>();
+            var counterObject = new GameObject("FPSCounter");
+            FPSCounter_ = counterObject.AddComponent<FPSCounter>();
 
             // On by default in the editor only.
             if (CompileConstants.EDITOR)
