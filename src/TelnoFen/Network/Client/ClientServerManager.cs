@@ -327,7 +327,7 @@ namespace TelnoFen.Network.Client
 
         private bool TryAddToPanelOrBackpack(ushort articulId, int count, out SlotModel slot)
         {
-            if (slotManager_.GetFirstAvalibleSlot('p', 'b', articulId, count, out slot))
+            if (slotManager_.GetFirstAvalibleSlot(SlotLogic.Panel, SlotLogic.Backpack, articulId, count, out slot))
             {
                 slot.artikul = articulId;
                 slot.count += count;
