@@ -49,8 +49,7 @@ namespace TelnoFen.MagicCraft.GameStates
             string filename = Path.GetFileNameWithoutExtension(fileHolder_.fileGetter.Address);
             string directoryPath = Path.Combine(filename, directory);
 
-            string persistentDataPath = Application.persistentDataPath;
-            Destination = Path.Combine(persistentDataPath, directoryPath);
+            Destination = Path.Combine(Application.persistentDataPath, directoryPath);
         }
 
         public override void Start()

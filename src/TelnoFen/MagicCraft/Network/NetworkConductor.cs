@@ -19,8 +19,7 @@ namespace TelnoFen.MagicCraft.Network
 
         protected ConnectionConfig GetConfig()
         {
-            ConnectionConfig config = new ConnectionConfig();
-            return config;
+            return new ConnectionConfig();
         }
 
         public override void Init()

@@ -335,15 +335,11 @@ namespace TelnoFen.MagicCraft.Network.Chat
 
         public StringDic LeaveChat()
         {
-            var dict = GetMessageBase(ChatServerCommands.LEAVE_CHAT);
-
-            return dict;
+            return GetMessageBase(ChatServerCommands.LEAVE_CHAT);
         }
         public StringDic GetHistory()
         {
-            var dict = GetMessageBase(ChatServerCommands.GET_HISTORY);
-            
-            return dict;
+            return GetMessageBase(ChatServerCommands.GET_HISTORY);
         }
         public StringDic NewMessage(string channel, string lang, int type, string text)
         {
