@@ -176,10 +176,10 @@ namespace TelnoFen.MagicCraft.GameStates
             }
             else
             {
-                ContentManager contentManager_ = SingletonManager.Get<ContentManager>();
-                contentManager_.Loaded -= PerformDataLoaded;
-                contentManager_.Loaded += PerformDataLoaded;
-                contentManager_.Load();
+                ContentManager contentManager = SingletonManager.Get<ContentManager>();
+                contentManager.Loaded -= PerformDataLoaded;
+                contentManager.Loaded += PerformDataLoaded;
+                contentManager.Load();
             }
         }
 

@@ -60,9 +60,9 @@ namespace TelnoFen.MagicCraft.GameStates
 
             queueManager_.AddTask(clientServerManager_.voxelSandbox.TryShowRateMeWindow);
 
-            NGUIManager nguiManager_;
-            SingletonManager.Get(out nguiManager_);
-            queueManager_.AddTask(nguiManager_.SetControlSpriteAlpha);
+            NGUIManager nguiManager;
+            SingletonManager.Get(out nguiManager);
+            queueManager_.AddTask(nguiManager.SetControlSpriteAlpha);
 
             observer.RemoveQueue(queueManager_.DefaultQueue);
 

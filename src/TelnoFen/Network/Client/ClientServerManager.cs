@@ -357,10 +357,10 @@ namespace TelnoFen.Network.Client
 
                 VoxelMath.GlobalKeyToIndex3D(gWorldPos, out chunkIndex, out localVoxelIndex);
 
-                ushort _errorVoxel = (ushort)ContentMap.ClientSettings.errorBlock;
+                ushort errorVoxel = (ushort)ContentMap.ClientSettings.errorBlock;
 
                 VoxelChunk chunk = voxelManager_.map[chunkIndex];
-                chunk.SetVoxel(localVoxelIndex, _errorVoxel, false, true);
+                chunk.SetVoxel(localVoxelIndex, errorVoxel, false, true);
             }
             catch
             {
