@@ -66,10 +66,10 @@ namespace TelnoFen.MagicCraft.GameStates
                     object voxelDataAmf = chunkAndCoordAmf.Properties["chunk"];
                     AmfObject voxelSparseArrayDataAmf = voxelDataAmf as AmfObject;
 
-                    object voxelRotationsOriginal = chunkAndCoordAmf.Properties["rotation"];
-                    AmfObject voxelRotationsOriginalAmf = voxelRotationsOriginal as AmfObject;
+                    object voxelRotations = chunkAndCoordAmf.Properties["rotation"];
+                    AmfObject voxelRotationsAmf = voxelRotations as AmfObject;
 
-                    if (chunk != null && (voxelSparseArrayDataAmf != null || voxelRotationsOriginalAmf != null))
+                    if (chunk != null && (voxelSparseArrayDataAmf != null || voxelRotationsAmf != null))
                     {
                         if (voxelSparseArrayDataAmf != null)
                         {
@@ -83,14 +83,14 @@ namespace TelnoFen.MagicCraft.GameStates
                         }
 
                         // Rotations
-                        if (voxelRotationsOriginalAmf != null)
+                        if (voxelRotationsAmf != null)
                         {
-                            foreach (var _voxel in voxelRotationsOriginalAmf.Properties)
+                            foreach (var rotationAmf in voxelRotationsAmf.Properties)
                             {
-                                var index = Int32.Parse(_voxel.Key);
+                                var index = Int32.Parse(rotationAmf.Key);
                                 // A null block id updates only the rotation. Rotations are applied
                                 // after the block ids so they land on the new blocks.
-                                chunk.SetVoxel(index, null, saveToDif: true, update: false, rotation: (byte)(int)_voxel.Value);
+                                chunk.SetVoxel(index, null, saveToDif: true, update: false, rotation: (byte)(int)rotationAmf.Value);
                             }
                         }
                     }
