@@ -123,8 +123,8 @@ namespace TelnoFen.MagicCraft
 
         private void EnterStep3_GetServers()
         {
-            HttpCommandTask umi = this.GetServers();
-            umi.Completed += this.EnterStep4_HandleServers;
+            HttpCommandTask serversTask = this.GetServers();
+            serversTask.Completed += this.EnterStep4_HandleServers;
         }
 
         private void EnterStep4_HandleServers(object sender, EventArgs e)
@@ -151,8 +151,8 @@ namespace TelnoFen.MagicCraft
 
         private void EnterStep5_ServerEnter(RealmData realm)
         {
-            HttpCommandTask server = this.ServerEnter(realm);
-            server.Completed += this.EnterStep6_HandleServerEnderResponce;
+            HttpCommandTask serverEnterTask = this.ServerEnter(realm);
+            serverEnterTask.Completed += this.EnterStep6_HandleServerEnderResponce;
         }
 
         private void EnterStep6_HandleServerEnderResponce(object sender, EventArgs e)
