@@ -217,8 +217,7 @@ namespace TelnoFen.MagicCraft
             var request = HttpService.BuildRequest("server_enter");
             request["server_id"] = realm.id;
 
-            var task = HttpService.Send(request);
-            return task;
+            return HttpService.Send(request);
         }
 
         internal void DeleteSesstion()
