@@ -128,7 +128,7 @@ public class CraftController : SlotController
                 // Each view is chosen by the model's own index, not by the loop position.
                 slotsView_[newSlot.index].ObservedItem = newSlot;
 
-                FillSlotView(slotsView_[newSlot.index], (SlotModel)newSlot);
+                FillSlotView(slotsView_[newSlot.index], newSlot);
             }
         }
         resultCraftSlotView.ObservedItem = craftManager_.currentMediator.resultCraftSlot;
