@@ -60,7 +60,7 @@ public class HUDWindow : TelnoFen.MagicCraft.GameWindow {
             if(!CompileConstants.MOBILE) this.inventoryButton_.bindKeyLabel.text = KeyCode.E.ToString();
             EventDelegate.Set(this.inventoryButton_.button.onClick, HandleInventoryClick);
 
-            // These two subscriptions exist only in this branch, which is why Clear checks
+            // These three subscriptions exist only in this branch, which is why Clear checks
             // isOtherPlayerIsland_ before removing them.
             this.slotManager_.ActiveSlotChanged += OnActiveSlotChanged;
             this.inputManager_.ButtonAlphaReleased += HandleInputManagerButtonPressed;
