@@ -46,14 +46,14 @@ public class GridPanel
         {
             grid_.pivot = UIWidget.Pivot.Center;
             // All four edges are anchored to the parent's center with zero offsets.
-            gridWidget.SetAnchor(parent.gameObject, 0.5f, 0, 0.5f, 0, 0.5f, 0, 0.5f, 0);
+            gridWidget.SetAnchor(parent.gameObject, NGUIAnchors.HorizontalCenter, 0, NGUIAnchors.VerticalCenter, 0, NGUIAnchors.HorizontalCenter, 0, NGUIAnchors.VerticalCenter, 0);
         }
         else
         {
             grid_.pivot = UIWidget.Pivot.Bottom;
             // The left, right and bottom edges sit at the parent's bottom center. The top edge is
             // offset by 80 + height, so it is 130 pixels up for the default height of 50.
-            gridWidget.SetAnchor(parent.gameObject, 0.5f, 0, 0.0f, 0, 0.5f, 0, 0.0f, 80 + height);
+            gridWidget.SetAnchor(parent.gameObject, NGUIAnchors.HorizontalCenter, 0, NGUIAnchors.VerticalBottom, 0, NGUIAnchors.HorizontalCenter, 0, NGUIAnchors.VerticalBottom, 80 + height);
         }
     }
 
