@@ -151,13 +151,13 @@ public class SlotController
         InventoryUISlot.StopDrag();
         BackpackUISlot.ClearCurrentSelection();
 
-        List <SlotModel> backpackSlots = slotManager_.slots[storageType_];
+        List <SlotModel> storageSlots = slotManager_.slots[storageType_];
 
-        foreach (var slot in backpackSlots)
+        foreach (var slot in storageSlots)
         {
-            InventoryUISlot backpackSlot = slotsView_[slot.index];
+            InventoryUISlot slotView = slotsView_[slot.index];
 
-            FillSlotView(backpackSlot, slot);
+            FillSlotView(slotView, slot);
         }
     }
 
