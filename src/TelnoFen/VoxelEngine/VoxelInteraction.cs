@@ -8,6 +8,7 @@ namespace TelnoFen.VoxelEngine {
     using TelnoFen.MagicCraft;
     using TelnoFen.MagicCraft.Actors;
     using TelnoFen.MagicCraft.Content;
+    using TelnoFen.MagicCraft.Managers;
 
     public class VoxelInteraction : IDisposable {
         #region Fields
@@ -278,7 +279,7 @@ namespace TelnoFen.VoxelEngine {
                                     // args.used is set only when a block was actually placed.
                                     if (voxelManager_.BlockLogic.BuildVoxelLogic(Free, Busy, voxelId, side, cameraManager_.PlayerCamera.transform.position, point)) {
                                         if (InteractiveVoxelAdded != null
-                                            && articul.building_id != 0 && articul.type_id == 2)
+                                            && articul.building_id != 0 && articul.type_id == ArtikulTypeId.Building)
                                             InteractiveVoxelAdded(
                                                 this,
                                                 new InteractiveVoxelArgs(
@@ -334,7 +335,7 @@ namespace TelnoFen.VoxelEngine {
         /// </summary>
         private static ArtikulsEntries InteractiveArtikul(ushort value) {
             foreach (var ar in ContentMap.Artikuls.Values)
-                if (ar.voxel_id != 0 && ar.voxel_id == value && ar.building_id != 0 && ar.type_id == 2)
+                if (ar.voxel_id != 0 && ar.voxel_id == value && ar.building_id != 0 && ar.type_id == ArtikulTypeId.Building)
                     return ar;
             return null;
         }
