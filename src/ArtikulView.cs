@@ -103,8 +103,8 @@ public class ArtikulView : IDisposable
             model_.transform.SetParent(View.transform, false);
             model_.transform.localPosition = Vector3.zero;
             var filter = model_.AddComponent<MeshFilter>();
-            var modelRenderer_ = model_.AddComponent<MeshRenderer>();
-            modelRenderer_.sharedMaterial = material;
+            var modelRenderer = model_.AddComponent<MeshRenderer>();
+            modelRenderer.sharedMaterial = material;
             filter.sharedMesh = mesh;
 
             if (hand)
@@ -115,9 +115,9 @@ public class ArtikulView : IDisposable
             }
             else
             {
-                CameraManager cameraManager_;
-                SingletonManager.Get(out cameraManager_);
-                playerCamera = cameraManager_.PlayerCamera.transform;
+                CameraManager cameraManager;
+                SingletonManager.Get(out cameraManager);
+                playerCamera = cameraManager.PlayerCamera.transform;
                 // Must be matched by Unsubscribe in Dispose, which does so only when hand is
                 // false, the same condition as here.
                 unityEvent_.Subscribe(UnityEventType.Update, UpdateBillboars);
