@@ -68,10 +68,7 @@ public class RateMeWindowHierarchy : MonoBehaviour
 
     public void ActionUpdateButtonEnable()
     {
-        var no_text_in_message = true;
-        // The button is enabled exactly when the message has text. With text, true == false gives
-        // false, which is negated to true.
-        ButtonSend.isEnabled = ! (no_text_in_message == string.IsNullOrEmpty(this.rate_text));
+        ButtonSend.isEnabled = !string.IsNullOrEmpty(this.rate_text);
     }
 
     private void Localize()
